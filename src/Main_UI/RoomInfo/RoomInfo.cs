@@ -1,0 +1,572 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using com.ootii.Messages;
+using LitJson;
+using MELTAVIA.Caches;
+using MELTAVIA.Net;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+
+namespace Main_UI
+{
+	public class RoomInfo : HFGenerateBase
+	{
+		public override void Init()
+		{
+			this.RoomInfoPanel = this.BaseMono.gameObject;
+			this.roominfoAsset = this.RoomInfoPanel.GetComponent<ShareVRRoomPanelMark>();
+		}
+
+		public override void Awake()
+		{
+		}
+
+		public override void Start()
+		{
+			this.roominfoAsset.btn_next.onClick.AddListener(delegate()
+			{
+				this.NextPage();
+			});
+			this.roominfoAsset.btn_up.onClick.AddListener(delegate()
+			{
+				this.UpPage();
+			});
+			this.roominfoAsset.btn_back.onClick.AddListener(delegate()
+			{
+				this.getRoomSelectController.OpenPanel("RoomListPanel");
+			});
+			this.roominfoAsset.openshare.onClick.AddListener(delegate()
+			{
+				this.ShareNowRoom();
+			});
+			this.roominfoAsset.closeshare.onClick.AddListener(delegate()
+			{
+				this.CloseShareNowRoom();
+			});
+			this.roominfoAsset.btn_enter.onClick.AddListener(delegate()
+			{
+				this.SelectAvatar();
+			});
+			this.roominfoAsset.btn_Refresh.onClick.AddListener(delegate()
+			{
+				this.RefreshRoomInfo();
+			});
+			this.roominfoAsset.btn_SelctAvatar.onClick.AddListener(delegate()
+			{
+				this.getRoomSelectController.InitAvatars();
+			});
+		}
+
+		public override void OnEnable()
+		{
+		}
+
+		public void InitRoomInfoPanel(JsonData avatarinfo, JsonData roominfo, RoomButtonMark rbm = null, bool hasdata = true)
+		{
+			Debug.Log("Init RoomInfo");
+			this.nowpage = 0;
+			this.NowRoomButton = rbm;
+			GUIManager.NowRoomButton = rbm;
+			this.NowRoominfo = roominfo;
+			GUIManager.NowRoominfo = roominfo;
+			this.AvatarJsonlist.Clear();
+			this.AvatarIDlist.Clear();
+			this.AvatarPages.Clear();
+			int num = 1;
+			int num2 = 0;
+			if (avatarinfo != null && avatarinfo["alist"].Count > 0)
+			{
+				float num3 = (float)avatarinfo["alist"].Count / 24f;
+				int num4 = Mathf.CeilToInt(num3);
+				for (int i = 0; i < num4; i++)
+				{
+					List<JsonData> item = new List<JsonData>();
+					this.AvatarPages.Add(item);
+				}
+				foreach (object obj in avatarinfo["alist"])
+				{
+					num2++;
+					if (num2 > num * 24)
+					{
+						num++;
+					}
+					JsonData jsonData = (JsonData)obj;
+					this.AvatarJsonlist.Add(jsonData);
+					this.AvatarIDlist.Add(jsonData["id"].ToString());
+					this.AvatarPages[num - 1].Add(jsonData);
+				}
+			}
+			if (rbm == null)
+			{
+				this.roominfoAsset.sharePanel.SetActive(false);
+			}
+			else
+			{
+				this.roominfoAsset.sharePanel.SetActive(false);
+				if (roominfo["vr_rooms_token"].ToString() != "")
+				{
+					this.SetShareStatus();
+				}
+				else
+				{
+					this.SetCloseStatus();
+				}
+			}
+			this.SetRoomInfo();
+			if (roominfo != null && roominfo["vr_scenes_id"].ToString() != "0" && roominfo["vr_scenes_id"].ToString() != "")
+			{
+				WsSceneInfo wsSceneInfo = new WsSceneInfo
+				{
+					iskod = false,
+					isremote = true,
+					isupdate = false,
+					scene = roominfo["vr_scenes_id"].ToString(),
+					id = roominfo["vr_scenes_id"].ToString()
+				};
+				mStaticThings.I.nowRoomLinkScene = wsSceneInfo;
+			}
+			else
+			{
+				mStaticThings.I.nowRoomLinkScene.id = "";
+				mStaticThings.I.nowRoomLinkScene.scene = "";
+				mStaticThings.I.nowRoomLinkScene.name = "";
+			}
+			if (mStaticThings.I.enhide || this.getRoomSelectController.selectAvatarController.NowAvatarCounnt > 0)
+			{
+				this.roominfoAsset.SetAvatarRoot.SetActive(true);
+			}
+			else
+			{
+				this.roominfoAsset.SetAvatarRoot.SetActive(false);
+			}
+			if (roominfo != null && rbm == null && hasdata)
+			{
+				string token = roominfo["vr_rooms_icon"].ToString();
+				mStaticThings.I.nowroomtoken = roominfo["vr_rooms_token"].ToString();
+				if (token.StartsWith("http"))
+				{
+					string md = VRUtils.GetMD5(token);
+					if (VRLoadAssetsData.CachedFileDic.ContainsKey(md))
+					{
+						return;
+					}
+					LocalFileCache.GetLocalPath(token, token, md, delegate(WebResponse res)
+					{
+						if (res.Error == null)
+						{
+							WebRequest.GetImg("File://" + res.localpath, delegate(WebResponse res2)
+							{
+								if (res2.Error == null)
+								{
+									this.roominfoAsset.roomicon.texture = res2.img;
+									return;
+								}
+								this.roominfoAsset.roomicon.texture = this.roominfoAsset.defaltroomicon;
+							}, null, 0);
+							return;
+						}
+						this.roominfoAsset.roomicon.texture = this.roominfoAsset.defaltroomicon;
+					}, null, false, false, false, false, 0);
+				}
+				else
+				{
+					this.roominfoAsset.roomicon.texture = this.roominfoAsset.defaltroomicon;
+				}
+			}
+			else if (rbm != null)
+			{
+				this.roominfoAsset.roomicon.texture = rbm.roomicon.mainTexture;
+			}
+			else
+			{
+				this.roominfoAsset.roomicon.texture = this.roominfoAsset.defaltroomicon;
+			}
+			this.RoomInfoPanel.SetActive(true);
+		}
+
+		private void SetRoomInfo()
+		{
+			this.roominfoAsset.roomname.text = this.NowRoominfo["vr_rooms_name"].ToString();
+			string text = this.NowRoominfo["vr_rooms_socketioserver"].ToString();
+			string text2 = "";
+			if (!text.Contains("127.0.0.1"))
+			{
+				text2 = this.AvatarJsonlist.Count.ToString() + " / " + this.NowRoominfo["vr_rooms_max"].ToString();
+			}
+			this.roominfoAsset.roommax.text = text2;
+			this.InitAllAvatars(this.nowpage);
+		}
+
+		public void NextPage()
+		{
+			this.nowpage++;
+			this.InitAllAvatars(this.nowpage);
+		}
+
+		public void UpPage()
+		{
+			this.nowpage--;
+			this.InitAllAvatars(this.nowpage);
+		}
+
+		public void InitAllAvatars(int page)
+		{
+			this.InitAvatarlist(this.roominfoAsset, page);
+		}
+
+		private void InitAvatarlist(ShareVRRoomPanelMark svrp, int page)
+		{
+			int num = page;
+			if (page == 0)
+			{
+				svrp.btn_up.gameObject.SetActive(false);
+				if (this.AvatarPages.Count > 1)
+				{
+					svrp.btn_next.gameObject.SetActive(true);
+				}
+			}
+			else
+			{
+				svrp.btn_up.gameObject.SetActive(true);
+				if (page >= this.AvatarPages.Count - 1)
+				{
+					svrp.btn_next.gameObject.SetActive(false);
+					num = this.AvatarPages.Count - 1;
+				}
+				else if (page > 0)
+				{
+					svrp.btn_next.gameObject.SetActive(true);
+				}
+			}
+			for (int i = 0; i < svrp.MemberRoot.childCount; i++)
+			{
+				UnityEngine.Object.Destroy(svrp.MemberRoot.GetChild(i).gameObject);
+			}
+			if (this.AvatarPages.Count > 0 && num <= this.AvatarPages.Count)
+			{
+				for (int j = 0; j < this.AvatarPages[num].Count; j++)
+				{
+					if (this.AvatarPages[num][j]["id"] != null)
+					{
+						GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(svrp.memberprefab);
+						gameObject.transform.SetParent(svrp.MemberRoot);
+						gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
+						gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
+						gameObject.transform.localEulerAngles = new Vector3(0f, 0f, 0f);
+						gameObject.transform.Find("Text").GetComponent<Text>().text = this.AvatarPages[num][j]["name"].ToString();
+						try
+						{
+							if (this.AvatarPages[num][j]["ae"].ToString() == "True")
+							{
+								gameObject.transform.Find("Image").GetComponent<Image>().color = this.normalcolor;
+							}
+							else
+							{
+								gameObject.transform.Find("Image").GetComponent<Image>().color = this.hidecolor;
+								gameObject.transform.Find("Text").GetComponent<Text>().color = Color.red;
+							}
+						}
+						catch
+						{
+						}
+					}
+				}
+			}
+		}
+
+		public void EnterRoom()
+		{
+			this.getRoomSelectController.MenuConnectWSRoom(this.AvatarIDlist, this.NowRoominfo);
+		}
+
+		public void SelectAvatar()
+		{
+			if (this.AvatarIDlist.Contains(mStaticThings.I.mAvatarID))
+			{
+				GameManager.Instance.infoController.InfoLog(string.Format(LanguageDataBase.GetLanguageString("UIController", "VRMenuController_0"), mStaticThings.I.mNickName), InfoColor.red, 8f);
+				return;
+			}
+			this.getRoomSelectController.InitAvatars();
+		}
+
+		private void SetShareStatus()
+		{
+			this.roominfoAsset.sharecode.text = this.NowRoominfo["vr_rooms_token"].ToString();
+			this.roominfoAsset.openshare.gameObject.SetActive(false);
+			this.roominfoAsset.closeshare.gameObject.SetActive(true);
+			this.roominfoAsset.sharebg.gameObject.SetActive(true);
+			if (this.NowRoomButton != null)
+			{
+				this.NowRoomButton.ShareOn.gameObject.SetActive(true);
+				this.NowRoomButton.ShareOff.gameObject.SetActive(false);
+			}
+		}
+
+		private void SetCloseStatus()
+		{
+			this.roominfoAsset.sharecode.text = "";
+			this.roominfoAsset.openshare.gameObject.SetActive(true);
+			this.roominfoAsset.closeshare.gameObject.SetActive(false);
+			this.roominfoAsset.sharebg.gameObject.SetActive(false);
+			if (this.NowRoomButton != null)
+			{
+				this.NowRoomButton.ShareOn.gameObject.SetActive(false);
+				this.NowRoomButton.ShareOff.gameObject.SetActive(true);
+			}
+		}
+
+		public void ClosePanel()
+		{
+			this.RoomInfoPanel.SetActive(false);
+		}
+
+		public void ShareNowRoom()
+		{
+			if (!this.issharing)
+			{
+				GUIManager.Instance.StartCoroutine(this.IE_ShareNowRoom());
+				this.issharing = true;
+				GUIManager.Instance.StopCoroutine(this.csharing());
+				GUIManager.Instance.StartCoroutine(this.csharing());
+				return;
+			}
+			GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRRoomInfoController_0"), InfoColor.magenta, 3f);
+		}
+
+		private IEnumerator csharing()
+		{
+			yield return new WaitForSeconds(2f);
+			this.issharing = false;
+			yield break;
+		}
+
+		private IEnumerator IE_ShareNowRoom()
+		{
+			string gentoken = this.GenerateRandomString(6);
+			string url = mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/sharerooms?roomid=" + this.NowRoominfo["vr_rooms_id"].ToString() + "&token=" + gentoken;
+			url += mStaticThings.urltokenfix;
+			UnityWebRequest www = UnityWebRequest.Get(url);
+			yield return www.SendWebRequest();
+			if (www.error != null)
+			{
+				Debug.LogWarning("Room Server get /userlogin error");
+				GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRRoomInfoController_1") + www.error, InfoColor.red, 6f);
+				www.Dispose();
+			}
+			else
+			{
+				JsonData js = JsonMapper.ToObject(www.downloadHandler.text);
+				if (js["info"].ToString() == "ok")
+				{
+					if (this.NowRoomButton != null)
+					{
+						this.NowRoomButton.nowtoken = gentoken;
+					}
+					this.NowRoominfo["vr_rooms_token"] = GUIManager.Instance.ToJsonData(gentoken);
+					this.SetShareStatus();
+					GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRRoomInfoController_2"), InfoColor.green, 6f);
+				}
+				else
+				{
+					GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRRoomInfoController_3") + js["info"].ToString(), InfoColor.red, 6f);
+				}
+			}
+			yield break;
+		}
+
+		public void CloseShareNowRoom()
+		{
+			if (!this.issharing)
+			{
+				GUIManager.Instance.StartCoroutine(this.IE_CloseShareNowRoom());
+				this.issharing = true;
+				GUIManager.Instance.StopCoroutine(this.csharing());
+				GUIManager.Instance.StartCoroutine(this.csharing());
+				return;
+			}
+			GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRRoomInfoController_4"), InfoColor.magenta, 3f);
+		}
+
+		private IEnumerator IE_CloseShareNowRoom()
+		{
+			string url = mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/closerooms?roomid=" + this.NowRoominfo["vr_rooms_id"].ToString();
+			url += mStaticThings.urltokenfix;
+			UnityWebRequest www = UnityWebRequest.Get(url);
+			yield return www.SendWebRequest();
+			if (www.error != null)
+			{
+				Debug.LogWarning("Room Server get /userlogin error");
+				GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRRoomInfoController_5") + www.error, InfoColor.red, 6f);
+				www.Dispose();
+			}
+			else
+			{
+				JsonData js = JsonMapper.ToObject(www.downloadHandler.text);
+				if (js["info"].ToString() == "ok")
+				{
+					if (this.NowRoomButton != null)
+					{
+						this.NowRoomButton.nowtoken = "";
+					}
+					this.NowRoominfo["vr_rooms_token"] = GUIManager.Instance.ToJsonData("");
+					this.SetCloseStatus();
+					GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRRoomInfoController_6"), InfoColor.green, 4f);
+				}
+				else
+				{
+					GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRRoomInfoController_7") + js["info"].ToString(), InfoColor.red, 6f);
+				}
+			}
+			yield break;
+		}
+
+		public void RefreshRoomInfo()
+		{
+			if (mStaticThings.I.WsAvatarIsReady)
+			{
+				return;
+			}
+			if (!this.RoomInfoPanel.activeInHierarchy)
+			{
+				return;
+			}
+			Debug.Log("Refresh Avatars");
+			string socketioserver = this.NowRoominfo["vr_rooms_socketioserver"].ToString();
+			string roomid = this.NowRoominfo["vr_rooms_firstroom"].ToString();
+			if (socketioserver.Contains("127.0.0.1"))
+			{
+				return;
+			}
+			this.getnumrequest = WebRequest.GetTxt(VRUtils.getrealRoomGetServer(socketioserver) + "/avatars", new Dictionary<string, object>
+			{
+				{
+					"apikey",
+					mStaticThings.apikey
+				},
+				{
+					"apitoken",
+					mStaticThings.apitoken
+				},
+				{
+					"room",
+					roomid
+				},
+				{
+					"id",
+					mStaticThings.I.mAvatarID
+				}
+			}, delegate(WebResponse res)
+			{
+				if (mStaticThings.I.WsAvatarIsReady)
+				{
+					return;
+				}
+				if (!this.RoomInfoPanel.activeInHierarchy)
+				{
+					return;
+				}
+				if (res.Error == null)
+				{
+					JsonData avatarinfo = JsonMapper.ToObject(res.txt);
+					this.InitRoomInfoPanel(avatarinfo, this.NowRoominfo, this.NowRoomButton, true);
+					return;
+				}
+				this.roominfoAsset.roomname.text = this.NowRoominfo["vr_rooms_name"].ToString() + "   连接错误";
+			}, delegate(WebResponse res)
+			{
+			}, null, 0);
+		}
+
+		public string GenerateRandomString(int length)
+		{
+			string text = string.Empty;
+			using (System.Security.Cryptography.RandomNumberGenerator random = System.Security.Cryptography.RandomNumberGenerator.Create())
+			{
+				byte[] buffer = new byte[4];
+				for (int i = 0; i < length; i++)
+				{
+					random.GetBytes(buffer);
+					uint value = BitConverter.ToUInt32(buffer, 0);
+					text += this.constant[(int)(value % 29u)];
+				}
+			}
+			return text;
+		}
+
+		public string Md5Sum(string strToEncrypt)
+		{
+			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(strToEncrypt);
+			byte[] buffer = System.Security.Cryptography.MD5.Create().ComputeHash(bytes);
+			string text = "";
+			for (int i = 0; i < buffer.Length; i++)
+			{
+				text += System.Convert.ToString(buffer[i], 16).PadLeft(2, '0');
+			}
+			return text.PadLeft(32, '0');
+		}
+
+		public ChannelPanel getRoomSelectController;
+
+		public GameObject RoomInfoPanel;
+
+		private JsonData NowRoominfo;
+
+		public RoomButtonMark NowRoomButton;
+
+		private ShareVRRoomPanelMark roominfoAsset;
+
+		private List<JsonData> AvatarJsonlist = new List<JsonData>();
+
+		private List<string> AvatarIDlist = new List<string>();
+
+		private List<List<JsonData>> AvatarPages = new List<List<JsonData>>();
+
+		public int nowpage;
+
+		public object DoRefreshRoomInfo;
+
+		private bool issharing;
+
+		public Color normalcolor = Color.white;
+
+		public Color hidecolor = new Color(0.2735f, 0.2735f, 0.2735f);
+
+		private WebRequest getnumrequest;
+
+		private char[] constant = new char[]
+		{
+			'1',
+			'2',
+			'3',
+			'4',
+			'5',
+			'6',
+			'7',
+			'8',
+			'9',
+			'a',
+			'b',
+			'c',
+			'd',
+			'e',
+			'f',
+			'g',
+			'h',
+			'i',
+			'j',
+			'k',
+			'm',
+			'n',
+			'p',
+			'r',
+			's',
+			't',
+			'w',
+			'x',
+			'y'
+		};
+	}
+}
