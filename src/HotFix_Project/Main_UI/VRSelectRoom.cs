@@ -84,7 +84,7 @@ namespace Main_UI
         }
         void GetPublicRooms(IMessage msg)
         {
-            if (msg.Sender)
+            if ((bool)msg.Sender)
             {
                 JsonData resjson = msg.Data as JsonData;
                 isshareon = false;
@@ -94,7 +94,7 @@ namespace Main_UI
         }
         void GetGroupRooms(IMessage msg)
         {
-            if (msg.Sender || mStaticThings.I.AutoLogin || ( mStaticThings.I.GrouplinkedroomID != "" && mStaticThings.I.GrouplinkedroomID != "0"))
+            if ((bool)msg.Sender || mStaticThings.I.AutoLogin || ( mStaticThings.I.GrouplinkedroomID != "" && mStaticThings.I.GrouplinkedroomID != "0"))
             {
                 isshareon = true;
                 JsonData resjson = msg.Data as JsonData;
@@ -104,7 +104,7 @@ namespace Main_UI
         }
         void GetSelfRooms(IMessage msg)
         {
-            if (msg.Sender)
+            if ((bool)msg.Sender)
             {
                 isshareon = true;
                 JsonData resjson = msg.Data as JsonData;

@@ -137,11 +137,11 @@ namespace HotFix_Project
         {
             if (!GUIManager.Instance.bDisableMicBtn && !GameDataManager.socketIOData.isonline)
             {
-                GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "LoginUIController_5"), InfoColor.Yellow, 2f);
+                GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "LoginUIController_5"), InfoColor.yellow, 2f);
             }
             if (GameManager.Instance.userLoginController.kickouttrigger)
             {
-                GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "LoginUIController_6"), InfoColor.Red, 4f);
+                GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "LoginUIController_6"), InfoColor.red, 4f);
                 GameManager.Instance.userLoginController.kickouttrigger = false;
             }
         }
@@ -157,22 +157,22 @@ namespace HotFix_Project
             {
                 if (mStaticThings.I.nowRoomEnable3dSound != 1)
                 {
-                    GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "LoginUIController_4"), InfoColor.Blue, 2f);
+                    GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "LoginUIController_4"), InfoColor.blue, 2f);
                 }
                 else
                 {
-                    GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "VRRoomShareController_8"), InfoColor.Blue, 2f);
+                    GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "VRRoomShareController_8"), InfoColor.blue, 2f);
                 }
             }
             else
             {
                 if (mStaticThings.I.nowRoomEnable3dSound != 1)
                 {
-                    GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "VRRoomShareController_6"), InfoColor.Blue, 2f);
+                    GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "VRRoomShareController_6"), InfoColor.blue, 2f);
                 }
                 else
                 {
-                    GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "VRRoomShareController_7"), InfoColor.Blue, 2f);
+                    GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "VRRoomShareController_7"), InfoColor.blue, 2f);
                 }
             }
 
@@ -553,7 +553,7 @@ namespace HotFix_Project
 
             BaseMono.ExtralDatas[6].Target.GetComponent<Button>().onClick.AddListener(delegate
             {
-                GameManager.Instance.infoController.InfoLog("QuitAPP", InfoColor.White, 3);
+                GameManager.Instance.infoController.InfoLog("QuitAPP", InfoColor.white, 3);
                 Application.Quit();
             });
 
@@ -719,7 +719,7 @@ namespace HotFix_Project
             GMESecondController.ScriptUpdate();
             if (isgcon && Time.frameCount % 30 == 0)
             {
-                GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("VRController", "VROrderController_8") + (System.GC.GetTotalMemory(false) / 100000).ToString(), InfoColor.White, 1);
+                GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("VRController", "VROrderController_8") + (System.GC.GetTotalMemory(false) / 100000).ToString(), InfoColor.white, 1);
             }
         }
 
@@ -827,13 +827,13 @@ namespace HotFix_Project
                 }
                 else
                 {
-                    GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_0"), InfoColor.Red, 5);
+                    GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_0"), InfoColor.red, 5);
                 }
             }
             else
             {
                 Debug.LogWarning(uwr.error);
-                GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_0"), InfoColor.Red, 5);
+                GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_0"), InfoColor.red, 5);
             }
             uwr.Dispose();
         }

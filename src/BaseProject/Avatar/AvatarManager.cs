@@ -1,0 +1,211 @@
+// The main app's avatar manager: an avatar root with a child per room member (CustomAvatarDriver), their frames and the admin's selection.
+using System.Collections.Generic;
+using UnityEngine;
+using com.ootii.Messages;
+
+public class AvatarManager : MonoBehaviour
+{
+    public static AvatarManager Instance
+    {
+        get
+        {
+            return GameManager.Instance.avatarManager;
+        }
+    }
+
+    public List<WsAvatarFrame> SelectwsAvatarFrames = new List<WsAvatarFrame>();
+    public bool CancelAllSelect;
+
+    public bool loadansys;
+    public int retrycount;
+    public int downloadtimeout;
+    public string maledefaultaid = "";
+    public string femaledefaultaid = "";
+    public float interval = 1f;
+    public int maxshowavatarcount;
+    public int maxpersionalcount;
+    public bool modelloadansys;
+    public bool loadanimaton = true;
+    public int initavatarframe = 5;
+    public int checkavatarcountframe = 60;
+
+    GameObject avatarroot;
+    Dictionary<string, CustomAvatarDriver> drivers = new Dictionary<string, CustomAvatarDriver>();
+
+    void Awake()
+    {
+        GetAvatarRoot();
+    }
+
+    void OnEnable()
+    {
+        MessageDispatcher.AddListener(VrDispMessageType.EnterRoom.ToString(), OnEnterRoom, true);
+        MessageDispatcher.AddListener(VrDispMessageType.AvatarListChange.ToString(), OnAvatarListChange, true);
+    }
+
+    void OnDisable()
+    {
+        MessageDispatcher.RemoveListener(VrDispMessageType.EnterRoom.ToString(), OnEnterRoom, true);
+        MessageDispatcher.RemoveListener(VrDispMessageType.AvatarListChange.ToString(), OnAvatarListChange, true);
+    }
+
+    public GameObject GetAvatarRoot()
+    {
+        if (avatarroot == null)
+        {
+            avatarroot = new GameObject("AvatarRoot");
+            avatarroot.transform.SetParent(transform);
+        }
+        return avatarroot;
+    }
+
+    void OnEnterRoom(IMessage msg)
+    {
+        WsAvatarFrame frame = msg.Data as WsAvatarFrame;
+        if (frame != null)
+        {
+            AddAvatar(frame);
+        }
+    }
+
+    void OnAvatarListChange(IMessage msg)
+    {
+        WsAvatarFrameList list = msg.Data as WsAvatarFrameList;
+        if (list == null || list.alist == null)
+        {
+            return;
+        }
+        List<string> ids = new List<string>();
+        mStaticThings.AllStaticAvatarList.Clear();
+        mStaticThings.AllStaticAvatarsDic.Clear();
+        mStaticThings.AllActiveAvatarList.Clear();
+        for (int i = 0; i < list.alist.Count; i++)
+        {
+            WsAvatarFrame frame = list.alist[i];
+            ids.Add(frame.id);
+            mStaticThings.AllStaticAvatarList.Add(frame.id);
+            mStaticThings.AllStaticAvatarsDic[frame.id] = frame;
+            mStaticThings.AllActiveAvatarList.Add(frame.id);
+            AddAvatar(frame);
+        }
+        foreach (string id in new List<string>(drivers.Keys))
+        {
+            if (!ids.Contains(id))
+            {
+                RemoveAvatar(id);
+            }
+        }
+        for (int i = SelectwsAvatarFrames.Count - 1; i >= 0; i--)
+        {
+            if (!ids.Contains(SelectwsAvatarFrames[i].id))
+            {
+                SelectwsAvatarFrames.RemoveAt(i);
+            }
+        }
+    }
+
+    void AddAvatar(WsAvatarFrame frame)
+    {
+        CustomAvatarDriver driver;
+        if (drivers.TryGetValue(frame.id, out driver) && driver != null)
+        {
+            driver.SetAvatarFrame(frame);
+            return;
+        }
+        GameObject go = new GameObject(frame.id);
+        go.transform.SetParent(GetAvatarRoot().transform);
+        driver = go.AddComponent<CustomAvatarDriver>();
+        driver.SetAvatarFrame(frame);
+        drivers[frame.id] = driver;
+    }
+
+    void RemoveAvatar(string id)
+    {
+        CustomAvatarDriver driver;
+        if (drivers.TryGetValue(id, out driver))
+        {
+            drivers.Remove(id);
+            MessageDispatcher.SendMessageData("DeleteCustomAvatarWSDriver", id);
+            if (driver != null)
+            {
+                Destroy(driver.gameObject);
+            }
+        }
+    }
+
+    public void ClearAvatars()
+    {
+        foreach (string id in new List<string>(drivers.Keys))
+        {
+            RemoveAvatar(id);
+        }
+        SelectwsAvatarFrames.Clear();
+    }
+
+    public Dictionary<string, CustomAvatarDriver> GetAllAvatarDrivers()
+    {
+        return drivers;
+    }
+
+    public WsAvatarFrameJian GetCurrentAvatarFrameJian()
+    {
+        Transform root = mStaticThings.I.MainVRROOT;
+        WsAvatarFrameJian frame = new WsAvatarFrameJian();
+        frame.id = mStaticThings.I.mAvatarID;
+        frame.lp = CommonVREventController.I.lpose;
+        if (root != null)
+        {
+            frame.wp = root.position;
+            frame.wr = root.rotation;
+            frame.ws = root.localScale;
+        }
+        return frame;
+    }
+
+    public void RecieveWsAvatar(WsAvatarFrameJian frame)
+    {
+        if (frame == null)
+        {
+            return;
+        }
+        CustomAvatarDriver driver;
+        if (drivers.TryGetValue(frame.id, out driver) && driver != null)
+        {
+            driver.RecieveFrame(frame);
+        }
+    }
+
+    public void SetSelfAvatarSitRotation(Quaternion look)
+    {
+        CustomAvatarDriver driver;
+        if (drivers.TryGetValue(mStaticThings.I.mAvatarID, out driver) && driver != null)
+        {
+            driver.GetInterpolatControl().RemoveItem(driver.transform, TransformInterpolat.InterpolatType.Rotation);
+            driver.transform.rotation = look;
+        }
+    }
+
+    public void SetDownloadDefaultConfig(bool loadansys, int retrycount, int downloadtimeout, string maledefaultaid, string femaledefaultaid)
+    {
+        this.loadansys = loadansys;
+        this.retrycount = retrycount;
+        this.downloadtimeout = downloadtimeout;
+        this.maledefaultaid = maledefaultaid;
+        this.femaledefaultaid = femaledefaultaid;
+    }
+
+    public void SetModelLoaderDefaultConfig(float interval, int maxshowavatarcount, int maxpersionalcount, bool modelloadansys, bool loadanimaton)
+    {
+        this.interval = interval;
+        this.maxshowavatarcount = maxshowavatarcount;
+        this.maxpersionalcount = maxpersionalcount;
+        this.modelloadansys = modelloadansys;
+        this.loadanimaton = loadanimaton;
+    }
+
+    public void SetAvatarManagerTimer(int initavatarframe, int checkavatarcountframe)
+    {
+        this.initavatarframe = initavatarframe;
+        this.checkavatarcountframe = checkavatarcountframe;
+    }
+}
