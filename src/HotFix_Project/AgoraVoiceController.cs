@@ -7,10 +7,7 @@ using agora_gaming_rtc;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using LitJson;
-using DG.Tweening;
 using MELTAVIA.Net;
-using Cloud_Render;
-using mqtt.data;
 
 namespace HotFix_Project
 {

@@ -5,7 +5,6 @@ using LitJson;
 using MELTAVIA;
 using MELTAVIA.Caches;
 using MELTAVIA.Net;
-using MELTAVIA.Net.RequestData;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;

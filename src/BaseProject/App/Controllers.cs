@@ -8,7 +8,7 @@ using com.ootii.Messages;
 
 public class InfoController : MonoBehaviour
 {
-    public void InfoLog(string text, InfoColor color, float time = 2f)
+    public void InfoLog(string text, InfoColor color = InfoColor.white, float time = 2f)
     {
         Console.WriteLine("[INFO " + color + "] " + text);
     }

@@ -90,6 +90,14 @@ public class CommonVRActorController : MonoBehaviour
         }
         nowDevice = actors[0];
     }
+
+    void Start()
+    {
+        if (nowDevice.actor.MainVRROOT == null)
+        {
+            nowDevice.actor.MainVRROOT = mStaticThings.I.MainVRROOT;
+        }
+    }
 }
 
 public class SelfEyeCameraController : MonoBehaviour

@@ -1,4 +1,4 @@
-// The language strings: language.json (beside the program, else src/BaseProject/ found upwards from it) holds per section and key one text per language, in mStaticThings.I.NowLanguageType order.
+// The language strings: language.json (beside the program, else src/BaseProject/ found upwards from it or from the working folder) holds per section and key one text per language, in mStaticThings.I.NowLanguageType order.
 using System;
 using System.IO;
 using System.Text.Json;
@@ -11,9 +11,12 @@ public static class LanguageDataBase
     static string FindFile()
     {
         string path = Path.Combine(AppContext.BaseDirectory, "language.json");
-        for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); !File.Exists(path) && dir != null; dir = dir.Parent)
+        foreach (string start in new string[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
         {
-            path = Path.Combine(dir.FullName, "src", "BaseProject", "language.json");
+            for (DirectoryInfo dir = new DirectoryInfo(start); !File.Exists(path) && dir != null; dir = dir.Parent)
+            {
+                path = Path.Combine(dir.FullName, "src", "BaseProject", "language.json");
+            }
         }
         return path;
     }

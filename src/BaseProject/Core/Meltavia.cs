@@ -53,7 +53,7 @@ namespace MELTAVIA.Net
             }
             if (request != null)
             {
-                request.Abort();
+                request.Dispose();
                 request = null;
             }
         }
@@ -200,42 +200,5 @@ namespace MELTAVIA.Caches
                 File.Delete(file);
             }
         }
-    }
-}
-
-namespace MELTAVIA.Net.RequestData
-{
-    // The SN device start's answer (getSnInfo): the scene to load and the user to log in as.
-    public class SNAllData
-    {
-        public int status;
-        public SNData data;
-    }
-
-    public class SNData
-    {
-        public SNScene scene;
-        public SNUser user;
-    }
-
-    public class SNScene
-    {
-        public string url;
-        public string md5;
-        public string iconwait;
-        public string key;
-        public int encryption;
-    }
-
-    public class SNUser
-    {
-        public string username;
-        public string password;
-        public string teachercode;
-        public string nickname;
-        public string roomid;
-        public string voiceid;
-        public string avatarid;
-        public int gender;
     }
 }

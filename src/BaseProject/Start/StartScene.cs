@@ -12,10 +12,10 @@ public static class StartScene
     {
         stage = N(root, "Stage");
         Transform prefabs = Off(N(root, "Prefabs"));
+        Transform hotfix = N(root, "HotFix");
         Transform ui = N(root, "PCUI_sys");
         Transform login = N(ui, "LoginUICanvas", typeof(Canvas), typeof(BoxCollider));
         Transform room = N(ui, "RoomUICanvas", typeof(Canvas));
-        Transform hotfix = N(root, "HotFix");
 
         // objects shared with the main app or read by hosts elsewhere
         N(login, "LoginBg", typeof(Image));
@@ -170,10 +170,10 @@ public static class StartScene
             Btn(stage, "SearchBtn", "Search"), Btn(stage, "AllBtn", "All"), Off(Btn(ctl, "FixOn", "Fix on")), Off(Btn(ctl, "LaserOn", "Laser on")),
             Off(Btn(ctl, "PenOn", "Pen on")), Off(Btn(ctl, "MicOn", "Mic on")), Off(Btn(ctl, "ForceMuteOn", "Force mute on"))), uiAvatarBtn.gameObject);
 
-        UnityEngine.Object.Destroy(stage.gameObject);
+        UnityEngine.Object.DestroyImmediate(stage.gameObject);
 
         // pages closed once their hosts are set up (the room-choice pages are called into before they are first shown)
-        Transform[] closed = { register, selectRoom, joinRoom, roomList, roomInfo, selectAvatar, selectGroup };
+        Transform[] closed = { register, channel, selectRoom, joinRoom, roomList, roomInfo, selectAvatar, selectGroup };
         FrameRunner.Post(() =>
         {
             foreach (Transform t in closed)

@@ -1,10 +1,8 @@
 using UnityEngine;
-using DG.Tweening;
 using LitJson;
 using UnityEngine.UI;
 using com.ootii.Messages;
 using FrameWork;
-using DraroLin;
 
 namespace Main_UI
 {

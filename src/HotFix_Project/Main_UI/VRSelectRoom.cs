@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
-using DG.Tweening;
 using LitJson;
 using UnityEngine.UI;
 using com.ootii.Messages;
 using FrameWork;
-using DraroLin;
-using DG.Tweening.Plugins.Options;
 using MELTAVIA.Net;
 
 namespace Main_UI

@@ -5,13 +5,8 @@ using HotFix_Project;
 using UnityEngine;
 using agora_gaming_rtc;
 using com.ootii.Messages;
-using DG.Tweening;
-using EasyMobile;
-using Fungus;
-using ovr_video_sample;
 using MELTAVIA.Net;
 using UnityEngine.UI;
-using VRCore;
 
 
 namespace HotFix_Project

@@ -1,18 +1,12 @@
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
-using Solrelia.Sports;
-using Loading;
 using com.ootii.Messages;
-using Fungus;
-using FuncRateLimit;
 using System.Linq;
 using HotFix_Project;
 using MELTAVIA;
 using MELTAVIA.Net;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using VRCore;
 using Debug = UnityEngine.Debug;
 
 

@@ -1,17 +1,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Fungus;
 using HotFix_Project;
 using MELTAVIA.Net;
 using TencentMobileGaming;
 using UnityEngine;
 using com.ootii.Messages;
-using com.ootii.StateMachine;
 using MELTAVIA;
 using UMP;
 using UnityEngine.Video;
-using VRCore;
 
 namespace HotFix_Project
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Telletix;
 using com.ootii.Messages;
 using System;
 using System.Collections;
@@ -8,10 +7,8 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using UnityEngine.Events;
-using DG.Tweening;
 using LitJson;
 using UnityEngine.Networking;
-using UTT;
 
 namespace Main_UI
 {

@@ -1,6 +1,5 @@
 using FrameWork;
 using HotFix_Project;
-using DraroLin;
 using UnityEngine;
 using UnityEngine.UI;
 

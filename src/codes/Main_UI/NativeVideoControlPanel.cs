@@ -3,8 +3,5 @@ namespace Main_UI
 {
     public class NativeVideoControlPanel : HFGenerateBaseMsg
     {
-        public override void HandleMsg(int msgId, object data)
-        {
-        }
     }
 }

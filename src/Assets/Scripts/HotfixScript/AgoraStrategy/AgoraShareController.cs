@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using agora_gaming_rtc;
 using com.ootii.Messages;
-using DG.Tweening;
 using HotFix_Project;
 using RootMotion.FinalIK;
-using Paroxe.PDFRenderer;
-using RootMotion.Demos;
 using UnityEngine;
 using UnityEngine.UI;
 

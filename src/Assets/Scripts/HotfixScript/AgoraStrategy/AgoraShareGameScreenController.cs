@@ -6,7 +6,6 @@ using UMP;
 using UnityEngine;
 using UnityEngine.UI;
 using agora_gaming_rtc;
-using DG.Tweening;
 using UnityEngine.Networking;
 
 namespace HotFix_Project

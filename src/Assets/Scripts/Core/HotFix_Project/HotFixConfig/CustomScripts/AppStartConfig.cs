@@ -1,22 +1,17 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ActorIdentity;
 using com.ootii.Messages;
-using DigitalRubyShared;
 using FrameWork;
 using LitJson;
 using ProtoBuf;
 using MELTAVIA.Caches;
-using MELTAVIA.Filebrowser;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Video;
-using VRClient;
-using utils;
 
 
 

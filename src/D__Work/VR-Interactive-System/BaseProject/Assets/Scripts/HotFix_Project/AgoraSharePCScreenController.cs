@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using com.ootii.Messages;
 using agora_gaming_rtc;
 using UnityEngine.EventSystems;

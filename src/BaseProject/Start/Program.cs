@@ -1,0 +1,280 @@
+// The start program (the host's part): the settings, the main app's objects and the Start scene, the frame loop and the commands read from standard input.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using com.ootii.Messages;
+using FrameWork;
+using LitJson;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+    public static Dictionary<string, string> Settings = new Dictionary<string, string>();
+
+    public static int Main(string[] args)
+    {
+        StartApp();
+        BlockingCollection<string> lines = new BlockingCollection<string>();
+        Thread reader = new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                lines.Add(line);
+            }
+            lines.CompleteAdding();
+        });
+        reader.IsBackground = true;
+        reader.Start();
+        DateTime waitUntil = DateTime.MinValue;
+        while (!FrameRunner.QuitRequested)
+        {
+            string line;
+            if (DateTime.Now >= waitUntil && lines.TryTake(out line))
+            {
+                try
+                {
+                    waitUntil = Run(line);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("! " + e.Message);
+                }
+            }
+            else if (DateTime.Now >= waitUntil && lines.IsCompleted)
+            {
+                break;
+            }
+            FrameRunner.Tick();
+            Thread.Sleep(10);
+        }
+        FrameRunner.SendApplicationQuit();
+        FrameRunner.Tick();
+        return 0;
+    }
+
+    // Settings from settings.json beside the program, each overridable by the environment variable VR_<NAME>.
+    public static void LoadSettings()
+    {
+        JsonData file = JsonMapper.ToObject(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "settings.json")));
+        foreach (string key in file.Keys)
+        {
+            Settings[key] = Environment.GetEnvironmentVariable("VR_" + key.ToUpperInvariant()) ?? file[key].ToString();
+        }
+    }
+
+    // The main app's objects with the settings applied, then the Start scene with its hot-fix hosts.
+    public static void StartApp()
+    {
+        LoadSettings();
+        Application.persistentDataPath = Path.GetFullPath(Settings["datadir"]);
+        Application.platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), Settings["platform"]);
+        Application.productName = Settings["appname"];
+        Application.version = Settings["appversion"];
+        foreach (string pair in Settings["hostmap"].Split(',', StringSplitOptions.RemoveEmptyEntries))
+        {
+            string[] kv = pair.Split('=');
+            UnityWebRequest.HostMap[kv[0]] = kv[1];
+        }
+        mStaticThings.serverhttp = Settings["serverhttp"];
+        mStaticThings.apiversion = Settings["apiversion"];
+        mStaticThings.userversion = Settings["userversion"];
+        VRSetVersionController.nowAppname = Settings["appname"];
+        VRSetVersionController.nowVersion = Settings["appversion"];
+
+        SceneManager.LoadScene("Start");
+        Transform root = SceneBuilder.Node(null, "Start");
+        Transform app = SceneBuilder.Node(root, "MainApp");
+        mStaticThings st = app.gameObject.AddComponent<mStaticThings>();
+        st.now_ServerURL = Settings["server"];
+        st.now_ScenePrefix = Settings["sceneprefix"];
+        st.nowdevicename = Settings["devicename"];
+        st.DeviceSNnumber = Settings["sn"];
+        st.ismobile = Settings["ismobile"] == "true";
+        st.isVRApp = Settings["isVRApp"] == "true";
+        st.AppVersionSettings["guestlogin"] = Settings["guestlogin"];
+        st.MainVRROOT = SceneBuilder.Node(app, "MainVRROOT");
+        st.Maincamera = SceneBuilder.Node(st.MainVRROOT, "MainCamera", typeof(Camera));
+        st.PCCamra = SceneBuilder.Node(st.MainVRROOT, "PCCamera", typeof(Camera));
+        st.VRCameras = new Camera[] { st.Maincamera.GetComponent<Camera>(), st.PCCamra.GetComponent<Camera>() };
+        VRSetVersionController.I.appnameset = Settings["appname"];
+        VRPublishSettingController.I.PublishDeviceType = (PublishVRDevice)Enum.Parse(typeof(PublishVRDevice), Settings["devicetype"]);
+
+        GameManager gm = GameManager.Instance;
+        gm.transform.SetParent(app);
+        Transform bigScreen = SceneBuilder.Node(app, "BigScreen");
+        HFExtralData screenData = gm.gameObject.AddComponent<HFExtralData>();
+        screenData.ExtralDatas = new ExtralData[]
+        {
+            new ExtralData { Target = SceneBuilder.Node(bigScreen, "Unused0") },
+            new ExtralData { Target = SceneBuilder.Node(bigScreen, "Unused1") },
+            new ExtralData { Target = SceneBuilder.Node(bigScreen, "Screen", typeof(RawImage)) },
+            new ExtralData { Target = SceneBuilder.Node(bigScreen, "VideoProgress", typeof(Scrollbar)) }
+        };
+
+        StartScene.Build(root);
+        GUIManager gui = SceneBuilder.Node(app, "GUIManager").gameObject.AddComponent<GUIManager>();
+        Transform login = Find("LoginUICanvas");
+        gui.UICanvasMain = login.GetComponent<Canvas>();
+        gui.MenuRoot = login;
+        gui.LoginPanelbg = Find("LoginUICanvas/LoginBg").gameObject;
+        gui.languageDropdowns = new Dropdown[] { Find("LanguagePanel/Language").GetComponent<Dropdown>() };
+        gui.LoginPage = Find("LoginUICanvas/Login").gameObject;
+        gui.RegisterPage = Find("LoginUICanvas/RegisterPanel").gameObject;
+        gui.RoomSelectPage = Find("LoginUICanvas/ChannelPanel").gameObject;
+        SceneBuilder.ActivateHosts();
+    }
+
+    // The object whose path ends with the given path ("a/b/c"), inactive ones included.
+    public static Transform Find(string path)
+    {
+        string[] want = path.Split('/');
+        foreach (GameObject go in SceneManager.GetActiveScene().GetRootGameObjects())
+        {
+            foreach (Transform t in go.GetComponentsInChildren<Transform>(true))
+            {
+                Transform p = t;
+                int i = want.Length - 1;
+                while (i >= 0 && p != null && p.name == want[i])
+                {
+                    p = p.parent;
+                    i--;
+                }
+                if (i < 0)
+                {
+                    return t;
+                }
+            }
+        }
+        throw new ArgumentException("no object " + path);
+    }
+
+    // Runs one command; returns the time until which the next command waits.
+    public static DateTime Run(string line)
+    {
+        string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0].StartsWith("#"))
+        {
+            return DateTime.MinValue;
+        }
+        string rest = line.Trim().Substring(words[0].Length).Trim();
+        switch (words[0])
+        {
+            case "show":
+                Console.Write(Show(rest == "" ? null : Find(rest), 0));
+                break;
+            case "type":
+                Find(words[1]).GetComponent<InputField>().text = words.Length > 2 ? words[2] : "";
+                break;
+            case "click":
+                Button button = Find(words[1]).GetComponent<Button>();
+                if (!button.gameObject.activeInHierarchy || !button.interactable)
+                {
+                    Console.WriteLine("! " + words[1] + " is not clickable");
+                    break;
+                }
+                button.onClick.Invoke();
+                break;
+            case "toggle":
+                Find(words[1]).GetComponent<Toggle>().isOn = words[2] == "on";
+                break;
+            case "select":
+                Find(words[1]).GetComponent<Dropdown>().value = int.Parse(words[2]);
+                break;
+            case "key":
+                Input.PressKeys(rest.Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k)).ToArray());
+                break;
+            case "send":
+                MessageDispatcher.SendMessageData(words[1], words.Length > 2 ? ParseData(words[2]) : null, 0);
+                break;
+            case "msg":
+                if (words.Length > 2)
+                {
+                    OneParamMsg.AutoAllocate(int.Parse(words[1]), ParseData(words[2]));
+                }
+                else
+                {
+                    SingleMsg.AutoAllocate(int.Parse(words[1]));
+                }
+                break;
+            case "wait":
+                return DateTime.Now.AddSeconds(double.Parse(rest));
+            case "quit":
+                Application.Quit();
+                break;
+            default:
+                Console.WriteLine("! unknown command " + words[0]);
+                break;
+        }
+        return DateTime.MinValue;
+    }
+
+    // true/false, a number, "text", or TypeName{json} (JsonData{json} for a LitJson object).
+    public static object ParseData(string text)
+    {
+        double number;
+        if (text == "true" || text == "false")
+        {
+            return text == "true";
+        }
+        if (text.StartsWith("\"") && text.EndsWith("\"") && text.Length > 1)
+        {
+            return text.Substring(1, text.Length - 2);
+        }
+        if (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number))
+        {
+            return number == Math.Floor(number) && !text.Contains('.') ? (object)(int)number : (float)number;
+        }
+        int brace = text.IndexOf('{');
+        if (brace > 0)
+        {
+            string typeName = text.Substring(0, brace);
+            string json = text.Substring(brace);
+            if (typeName == "JsonData")
+            {
+                return JsonMapper.ToObject(json);
+            }
+            Type type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).First(t => t.Name == typeName);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject(json, type);
+        }
+        return text;
+    }
+
+    // The tree under t (all roots when null) with active flags, texts, input fields, toggles and dropdowns.
+    public static string Show(Transform t, int depth)
+    {
+        StringBuilder sb = new StringBuilder();
+        if (t == null)
+        {
+            foreach (GameObject go in SceneManager.GetActiveScene().GetRootGameObjects())
+            {
+                sb.Append(Show(go.transform, 0));
+            }
+            return sb.ToString();
+        }
+        sb.Append(new string(' ', depth * 2)).Append(t.gameObject.activeSelf ? "+ " : "- ").Append(t.name);
+        Text text = t.GetComponent<Text>();
+        InputField field = t.GetComponent<InputField>();
+        Toggle toggle = t.GetComponent<Toggle>();
+        Dropdown dropdown = t.GetComponent<Dropdown>();
+        Button button = t.GetComponent<Button>();
+        if (text != null) sb.Append(" \"").Append(text.text).Append('"');
+        if (field != null) sb.Append(" [").Append(field.text).Append(']');
+        if (toggle != null) sb.Append(toggle.isOn ? " (on)" : " (off)");
+        if (dropdown != null) sb.Append(" <").Append(dropdown.value).Append(": ").Append(string.Join(" | ", dropdown.options.Select(o => o.text))).Append('>');
+        if (button != null && !button.interactable) sb.Append(" (disabled)");
+        sb.Append('\n');
+        for (int i = 0; i < t.childCount; i++)
+        {
+            sb.Append(Show(t.GetChild(i), depth + 1));
+        }
+        return sb.ToString();
+    }
+}

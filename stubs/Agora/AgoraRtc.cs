@@ -1,0 +1,999 @@
+// Stand-in for the Agora RTC SDK (agora_gaming_rtc): engine, channels, devices and their callbacks, fired on the frame runner.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using UnityEngine;
+
+namespace agora_gaming_rtc
+{
+    public enum ERROR_CODE_TYPE
+    {
+        ERR_OK = 0,
+        ERR_NOT_READY = 3,
+        ERR_JOIN_CHANNEL_REJECTED = 17
+    }
+
+    public enum CLIENT_ROLE_TYPE
+    {
+        CLIENT_ROLE_BROADCASTER = 1,
+        CLIENT_ROLE_AUDIENCE = 2
+    }
+
+    public enum CHANNEL_PROFILE
+    {
+        CHANNEL_PROFILE_COMMUNICATION = 0,
+        CHANNEL_PROFILE_LIVE_BROADCASTING = 1
+    }
+
+    public enum USER_OFFLINE_REASON
+    {
+        USER_OFFLINE_QUIT = 0,
+        USER_OFFLINE_DROPPED = 1
+    }
+
+    public enum AUDIO_ROUTE
+    {
+        ROUTE_EARPIECE = 1,
+        ROUTE_SPEAKERPHONE = 3
+    }
+
+    public enum AUDIO_PROFILE_TYPE
+    {
+        AUDIO_PROFILE_DEFAULT = 0
+    }
+
+    public enum AUDIO_SCENARIO_TYPE
+    {
+        AUDIO_SCENARIO_CHATROOM_ENTERTAINMENT = 1,
+        AUDIO_SCENARIO_GAME_STREAMING = 3
+    }
+
+    [Flags]
+    public enum LOG_FILTER
+    {
+        OFF = 0,
+        DEBUG = 0x080f,
+        INFO = 0x000f,
+        WARNING = 0x000e,
+        ERROR = 0x000c,
+        CRITICAL = 0x0008
+    }
+
+    public enum AUDIO_MIXING_DUAL_MONO_MODE
+    {
+        AUDIO_MIXING_DUAL_MONO_AUTO = 0,
+        AUDIO_MIXING_DUAL_MONO_L = 1,
+        AUDIO_MIXING_DUAL_MONO_R = 2,
+        AUDIO_MIXING_DUAL_MONO_MIX = 3
+    }
+
+    public enum AUDIO_REVERB_TYPE
+    {
+        AUDIO_REVERB_ROOM_SIZE = 2
+    }
+
+    public enum AUDIO_EFFECT_PRESET
+    {
+        AUDIO_EFFECT_OFF = 0,
+        ROOM_ACOUSTICS_KTV = 0x02010100
+    }
+
+    public enum DEGRADATION_PREFERENCE
+    {
+        MAINTAIN_BALANCED = 2
+    }
+
+    public enum FRAME_RATE
+    {
+        FRAME_RATE_FPS_30 = 30
+    }
+
+    public enum ORIENTATION_MODE
+    {
+        ORIENTATION_MODE_ADAPTIVE = 0
+    }
+
+    public enum VIDEO_MIRROR_MODE_TYPE
+    {
+        VIDEO_MIRROR_MODE_ENABLED = 1,
+        VIDEO_MIRROR_MODE_DISABLED = 2
+    }
+
+    public enum AudioDeviceTestVolumeType
+    {
+        AudioTestRecordingVolume = 0,
+        AudioTestPlaybackVolume = 1
+    }
+
+    public enum VideoContentHint
+    {
+        ContentHintMotion = 1
+    }
+
+    public enum AgoraVideoSurfaceType
+    {
+        Renderer = 0,
+        RawImage = 1
+    }
+
+    public struct RtcStats
+    {
+        public uint duration;
+    }
+
+    public struct AudioVolumeInfo
+    {
+        public uint uid;
+        public uint volume;
+        public uint vad;
+        public string channelId;
+    }
+
+    public struct ChannelMediaOptions
+    {
+        public bool autoSubscribeAudio;
+        public bool autoSubscribeVideo;
+        public bool publishLocalAudio;
+        public bool publishLocalVideo;
+
+        public ChannelMediaOptions(bool autoSubscribeAudio, bool autoSubscribeVideo, bool publishLocalAudio, bool publishLocalVideo)
+        {
+            this.autoSubscribeAudio = autoSubscribeAudio;
+            this.autoSubscribeVideo = autoSubscribeVideo;
+            this.publishLocalAudio = publishLocalAudio;
+            this.publishLocalVideo = publishLocalVideo;
+        }
+    }
+
+    public struct VideoDimensions
+    {
+        public int width;
+        public int height;
+    }
+
+    public struct VideoEncoderConfiguration
+    {
+        public VideoDimensions dimensions;
+        public FRAME_RATE frameRate;
+        public int minFrameRate;
+        public int minBitrate;
+        public ORIENTATION_MODE orientationMode;
+        public DEGRADATION_PREFERENCE degradationPreference;
+        public VIDEO_MIRROR_MODE_TYPE mirrorMode;
+    }
+
+    public class ExternalVideoFrame
+    {
+        public enum VIDEO_BUFFER_TYPE
+        {
+            VIDEO_BUFFER_RAW_DATA = 1
+        }
+
+        public enum VIDEO_PIXEL_FORMAT
+        {
+            VIDEO_PIXEL_RGBA = 4
+        }
+
+        public VIDEO_BUFFER_TYPE type;
+        public VIDEO_PIXEL_FORMAT format;
+        public byte[] buffer;
+        public int stride;
+        public int height;
+        public int cropLeft;
+        public int cropTop;
+        public int cropRight;
+        public int cropBottom;
+        public int rotation;
+        public long timestamp;
+    }
+
+    public delegate void OnJoinChannelSuccessHandler(string channelName, uint uid, int elapsed);
+    public delegate void OnReJoinChannelSuccessHandler(string channelName, uint uid, int elapsed);
+    public delegate void OnLeaveChannelHandler(RtcStats stats);
+    public delegate void OnUserJoinedHandler(uint uid, int elapsed);
+    public delegate void OnUserOfflineHandler(uint uid, USER_OFFLINE_REASON reason);
+    public delegate void OnAudioRouteChangedHandler(AUDIO_ROUTE route);
+    public delegate void OnVolumeIndicationHandler(AudioVolumeInfo[] speakers, int speakerNumber, int totalVolume);
+    public delegate void OnSDKErrorHandler(int error, string msg);
+    public delegate void OnSDKWarningHandler(int warn, string msg);
+    public delegate void OnTokenPrivilegeWillExpireHandler(string token);
+    public delegate void OnAudioDeviceTestVolumeIndicationHandler(AudioDeviceTestVolumeType volumeType, int volume);
+    public delegate void OnAudioDeviceStateChangedHandler(string deviceId, int deviceType, int deviceState);
+    public delegate void ChannelOnJoinChannelSuccessHandler(string channelId, uint uid, int elapsed);
+    public delegate void ChannelOnReJoinChannelSuccessHandler(string channelId, uint uid, int elapsed);
+    public delegate void ChannelOnUserJoinedHandler(string channelId, uint uid, int elapsed);
+    public delegate void ChannelOnUserOffLineHandler(string channelId, uint uid, USER_OFFLINE_REASON reason);
+    public delegate void ChannelOnLeaveChannelHandler(string channelId, RtcStats rtcStats);
+    public delegate void ChannelOnTokenPrivilegeWillExpireHandler(string channelId, string token);
+
+    // What a joined channel (the engine's own or an AgoraChannel) shares: id, own uid, timing, stale-callback guard.
+    internal class ChannelState
+    {
+        public string channelId;
+        public uint uid;
+        public string token;
+        public int generation;
+        public bool joined;
+        public Stopwatch since;
+
+        public bool InChannel { get { return since != null; } }
+
+        public int Begin(string channelId, string token, uint uid)
+        {
+            this.channelId = channelId;
+            this.token = token;
+            this.uid = uid == 0 ? (uint)new System.Random().Next(1, int.MaxValue) : uid;
+            since = Stopwatch.StartNew();
+            joined = false;
+            return ++generation;
+        }
+
+        public RtcStats End()
+        {
+            RtcStats stats = new RtcStats { duration = (uint)since.Elapsed.TotalSeconds };
+            since = null;
+            joined = false;
+            generation++;
+            return stats;
+        }
+    }
+
+    public sealed class IRtcEngine
+    {
+        private static IRtcEngine instance;
+        private static readonly Dictionary<string, HashSet<uint>> remoteUsers = new Dictionary<string, HashSet<uint>>();
+
+        public OnJoinChannelSuccessHandler OnJoinChannelSuccess;
+        public OnReJoinChannelSuccessHandler OnReJoinChannelSuccess;
+        public OnLeaveChannelHandler OnLeaveChannel;
+        public OnUserJoinedHandler OnUserJoined;
+        public OnUserOfflineHandler OnUserOffline;
+        public OnAudioRouteChangedHandler OnAudioRouteChanged;
+        public OnVolumeIndicationHandler OnVolumeIndication;
+        public OnSDKErrorHandler OnError;
+        public OnSDKWarningHandler OnWarning;
+        public OnTokenPrivilegeWillExpireHandler OnTokenPrivilegeWillExpire;
+        public OnAudioDeviceTestVolumeIndicationHandler OnAudioDeviceTestVolumeIndication;
+        public OnAudioDeviceStateChangedHandler OnAudioDeviceStateChanged;
+
+        private readonly string appId;
+        private readonly ChannelState state = new ChannelState();
+        private readonly List<AgoraChannel> channels = new List<AgoraChannel>();
+        private readonly AudioEffectManager audioEffectManager = new AudioEffectManager();
+        private readonly AudioRecordingDeviceManager recordingDeviceManager = new AudioRecordingDeviceManager();
+        private readonly AudioPlaybackDeviceManager playbackDeviceManager = new AudioPlaybackDeviceManager();
+        private bool destroyed;
+        private CHANNEL_PROFILE channelProfile;
+        private CLIENT_ROLE_TYPE clientRole = CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER;
+        private bool speakerphone;
+        private bool localAudioEnabled = true;
+        private bool localVideoEnabled = true;
+        private bool videoEnabled;
+        private bool videoObserverEnabled;
+        private bool externalVideoSource;
+        private VideoContentHint screenContentHint;
+        private bool loopbackRecording;
+        private string loopbackDevice;
+        private bool muteLocalAudio;
+        private bool muteLocalVideo;
+        private bool muteAllRemoteAudio;
+        private bool muteAllRemoteVideo;
+        private readonly HashSet<uint> mutedRemoteAudio = new HashSet<uint>();
+        private readonly HashSet<uint> mutedRemoteVideo = new HashSet<uint>();
+        private int playbackVolume = 100;
+        private int recordingVolume = 100;
+        private string mixingFile;
+        private bool mixingPaused;
+        private int mixingVolume = 100;
+        private int mixingPosition;
+        private AUDIO_MIXING_DUAL_MONO_MODE mixingDualMonoMode;
+        private int volumeInterval;
+        private Stopwatch volumeClock;
+
+        private IRtcEngine(string appId)
+        {
+            this.appId = appId;
+            FrameRunner.OnFrame += Tick;
+        }
+
+        public static IRtcEngine GetEngine(string appId)
+        {
+            if (instance == null)
+            {
+                instance = new IRtcEngine(appId);
+            }
+            return instance;
+        }
+
+        public static void Destroy()
+        {
+            if (instance != null)
+            {
+                instance.destroyed = true;
+                FrameRunner.OnFrame -= instance.Tick;
+                instance = null;
+            }
+        }
+
+        // Hook for the start program: a remote user joins (joined true) or leaves the channel channelId.
+        public static void SetRemoteUser(string channelId, uint uid, bool joined)
+        {
+            if (!remoteUsers.TryGetValue(channelId, out HashSet<uint> users))
+            {
+                users = new HashSet<uint>();
+                remoteUsers[channelId] = users;
+            }
+            if (joined ? !users.Add(uid) : !users.Remove(uid))
+            {
+                return;
+            }
+            if (instance == null)
+            {
+                return;
+            }
+            if (instance.state.joined && instance.state.channelId == channelId)
+            {
+                if (joined)
+                {
+                    instance.OnUserJoined?.Invoke(uid, 0);
+                }
+                else
+                {
+                    instance.OnUserOffline?.Invoke(uid, USER_OFFLINE_REASON.USER_OFFLINE_QUIT);
+                }
+            }
+            foreach (AgoraChannel channel in instance.channels.ToArray())
+            {
+                channel.RemoteUserChanged(channelId, uid, joined);
+            }
+        }
+
+        internal static uint[] RemoteUsersOf(string channelId, uint self)
+        {
+            List<uint> result = new List<uint>();
+            if (remoteUsers.TryGetValue(channelId, out HashSet<uint> users))
+            {
+                foreach (uint uid in users)
+                {
+                    if (uid != self)
+                    {
+                        result.Add(uid);
+                    }
+                }
+            }
+            return result.ToArray();
+        }
+
+        internal bool Alive { get { return !destroyed; } }
+
+        public int JoinChannel(string channelName, string info = "", uint uid = 0)
+        {
+            return JoinChannel("", channelName, info, uid, new ChannelMediaOptions(true, true, true, true));
+        }
+
+        public int JoinChannel(string token, string channelId, string info, uint uid, ChannelMediaOptions options)
+        {
+            if (state.InChannel)
+            {
+                return -(int)ERROR_CODE_TYPE.ERR_JOIN_CHANNEL_REJECTED;
+            }
+            int generation = state.Begin(channelId, token, uid);
+            muteAllRemoteAudio = !options.autoSubscribeAudio;
+            muteAllRemoteVideo = !options.autoSubscribeVideo;
+            FrameRunner.Post(() =>
+            {
+                if (destroyed || generation != state.generation)
+                {
+                    return;
+                }
+                state.joined = true;
+                OnJoinChannelSuccess?.Invoke(state.channelId, state.uid, (int)state.since.ElapsedMilliseconds);
+                foreach (uint remote in RemoteUsersOf(state.channelId, state.uid))
+                {
+                    OnUserJoined?.Invoke(remote, 0);
+                }
+            });
+            return 0;
+        }
+
+        public int LeaveChannel()
+        {
+            if (!state.InChannel)
+            {
+                return 0;
+            }
+            RtcStats stats = state.End();
+            FrameRunner.Post(() =>
+            {
+                if (!destroyed)
+                {
+                    OnLeaveChannel?.Invoke(stats);
+                }
+            });
+            return 0;
+        }
+
+        public int RenewToken(string token)
+        {
+            if (!state.InChannel)
+            {
+                return -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
+            }
+            state.token = token;
+            return 0;
+        }
+
+        public AgoraChannel CreateChannel(string channelId)
+        {
+            AgoraChannel channel = new AgoraChannel(this, channelId);
+            channels.Add(channel);
+            return channel;
+        }
+
+        internal void Release(AgoraChannel channel)
+        {
+            channels.Remove(channel);
+        }
+
+        public int SetChannelProfile(CHANNEL_PROFILE profile)
+        {
+            channelProfile = profile;
+            return 0;
+        }
+
+        public int SetClientRole(CLIENT_ROLE_TYPE role)
+        {
+            clientRole = role;
+            return 0;
+        }
+
+        public int SetAudioProfile(AUDIO_PROFILE_TYPE profile, AUDIO_SCENARIO_TYPE scenario)
+        {
+            return 0;
+        }
+
+        public int SetLogFilter(LOG_FILTER filter)
+        {
+            return 0;
+        }
+
+        public int SetParameters(string parameters)
+        {
+            return 0;
+        }
+
+        public int EnableAudioVolumeIndication(int interval, int smooth, bool report_vad)
+        {
+            volumeInterval = interval;
+            volumeClock = Stopwatch.StartNew();
+            return 0;
+        }
+
+        public int EnableSoundPositionIndication(bool enabled)
+        {
+            return 0;
+        }
+
+        public bool IsSpeakerphoneEnabled()
+        {
+            return speakerphone;
+        }
+
+        public int SetEnableSpeakerphone(bool enabled)
+        {
+            if (speakerphone != enabled)
+            {
+                speakerphone = enabled;
+                AUDIO_ROUTE route = enabled ? AUDIO_ROUTE.ROUTE_SPEAKERPHONE : AUDIO_ROUTE.ROUTE_EARPIECE;
+                FrameRunner.Post(() =>
+                {
+                    if (!destroyed)
+                    {
+                        OnAudioRouteChanged?.Invoke(route);
+                    }
+                });
+            }
+            return 0;
+        }
+
+        public int SetDefaultAudioRouteToSpeakerphone(bool defaultToSpeaker)
+        {
+            return 0;
+        }
+
+        public int EnableLocalAudio(bool enabled)
+        {
+            localAudioEnabled = enabled;
+            return 0;
+        }
+
+        public int EnableLocalVideo(bool enabled)
+        {
+            localVideoEnabled = enabled;
+            return 0;
+        }
+
+        public int EnableVideo()
+        {
+            videoEnabled = true;
+            return 0;
+        }
+
+        public int DisableVideo()
+        {
+            videoEnabled = false;
+            return 0;
+        }
+
+        public int EnableVideoObserver()
+        {
+            videoObserverEnabled = true;
+            return 0;
+        }
+
+        public int DisableVideoObserver()
+        {
+            videoObserverEnabled = false;
+            return 0;
+        }
+
+        public int MuteLocalAudioStream(bool mute)
+        {
+            muteLocalAudio = mute;
+            return 0;
+        }
+
+        public int MuteLocalVideoStream(bool mute)
+        {
+            muteLocalVideo = mute;
+            return 0;
+        }
+
+        public int MuteAllRemoteAudioStreams(bool mute)
+        {
+            muteAllRemoteAudio = mute;
+            return 0;
+        }
+
+        public int MuteAllRemoteVideoStreams(bool mute)
+        {
+            muteAllRemoteVideo = mute;
+            return 0;
+        }
+
+        public int MuteRemoteAudioStream(uint uid, bool mute)
+        {
+            if (mute)
+            {
+                mutedRemoteAudio.Add(uid);
+            }
+            else
+            {
+                mutedRemoteAudio.Remove(uid);
+            }
+            return 0;
+        }
+
+        public int MuteRemoteVideoStream(uint uid, bool mute)
+        {
+            if (mute)
+            {
+                mutedRemoteVideo.Add(uid);
+            }
+            else
+            {
+                mutedRemoteVideo.Remove(uid);
+            }
+            return 0;
+        }
+
+        public int AdjustPlaybackSignalVolume(int volume)
+        {
+            playbackVolume = volume;
+            return 0;
+        }
+
+        public int AdjustRecordingSignalVolume(int volume)
+        {
+            recordingVolume = volume;
+            return 0;
+        }
+
+        public int SetAudioEffectPreset(AUDIO_EFFECT_PRESET preset)
+        {
+            return 0;
+        }
+
+        public int SetLocalVoiceReverb(AUDIO_REVERB_TYPE reverbKey, int value)
+        {
+            return 0;
+        }
+
+        public int StartAudioMixing(string filePath, bool loopback, bool replace, int cycle, int startPos = 0)
+        {
+            mixingFile = filePath;
+            mixingPaused = false;
+            mixingPosition = startPos;
+            return 0;
+        }
+
+        public int StopAudioMixing()
+        {
+            mixingFile = null;
+            mixingPaused = false;
+            return 0;
+        }
+
+        public int PauseAudioMixing()
+        {
+            if (mixingFile == null)
+            {
+                return -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
+            }
+            mixingPaused = true;
+            return 0;
+        }
+
+        public int ResumeAudioMixing()
+        {
+            if (mixingFile == null)
+            {
+                return -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
+            }
+            mixingPaused = false;
+            return 0;
+        }
+
+        public int AdjustAudioMixingVolume(int volume)
+        {
+            mixingVolume = volume;
+            return 0;
+        }
+
+        public int GetAudioMixingPlayoutVolume()
+        {
+            return mixingVolume;
+        }
+
+        public int SetAudioMixingPosition(int pos)
+        {
+            if (mixingFile == null)
+            {
+                return -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
+            }
+            mixingPosition = pos;
+            return 0;
+        }
+
+        public int SetAudioMixingDualMonoMode(AUDIO_MIXING_DUAL_MONO_MODE mode)
+        {
+            mixingDualMonoMode = mode;
+            return 0;
+        }
+
+        public int SetExternalVideoSource(bool enable, bool useTexture)
+        {
+            externalVideoSource = enable;
+            return 0;
+        }
+
+        public int PushVideoFrame(ExternalVideoFrame frame)
+        {
+            return externalVideoSource ? 0 : -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
+        }
+
+        public int StopScreenCapture()
+        {
+            return 0;
+        }
+
+        public int SetScreenCaptureContentHint(VideoContentHint videoContentHint)
+        {
+            screenContentHint = videoContentHint;
+            return 0;
+        }
+
+        public int EnableLoopbackRecording(bool enabled, string deviceName)
+        {
+            loopbackRecording = enabled;
+            loopbackDevice = deviceName;
+            return 0;
+        }
+
+        public int SetVideoEncoderConfiguration(VideoEncoderConfiguration configuration)
+        {
+            return 0;
+        }
+
+        public int SwitchCamera()
+        {
+            return 0;
+        }
+
+        public AudioEffectManager GetAudioEffectManager()
+        {
+            return audioEffectManager;
+        }
+
+        public AudioRecordingDeviceManager GetAudioRecordingDeviceManager()
+        {
+            return recordingDeviceManager;
+        }
+
+        public AudioPlaybackDeviceManager GetAudioPlaybackDeviceManager()
+        {
+            return playbackDeviceManager;
+        }
+
+        private void Tick()
+        {
+            if (volumeInterval <= 0 || !state.joined || volumeClock.ElapsedMilliseconds < volumeInterval)
+            {
+                return;
+            }
+            volumeClock.Restart();
+            AudioVolumeInfo[] speakers = { new AudioVolumeInfo { uid = 0, volume = 0, vad = 0, channelId = state.channelId } };
+            OnVolumeIndication?.Invoke(speakers, speakers.Length, 0);
+        }
+    }
+
+    public class AgoraChannel
+    {
+        public ChannelOnJoinChannelSuccessHandler ChannelOnJoinChannelSuccess;
+        public ChannelOnReJoinChannelSuccessHandler ChannelOnReJoinChannelSuccess;
+        public ChannelOnUserJoinedHandler ChannelOnUserJoined;
+        public ChannelOnUserOffLineHandler ChannelOnUserOffLine;
+        public ChannelOnLeaveChannelHandler ChannelOnLeaveChannel;
+        public ChannelOnTokenPrivilegeWillExpireHandler ChannelOnTokenPrivilegeWillExpire;
+
+        private readonly IRtcEngine engine;
+        private readonly string channelId;
+        private readonly ChannelState state = new ChannelState();
+        private CLIENT_ROLE_TYPE clientRole = CLIENT_ROLE_TYPE.CLIENT_ROLE_AUDIENCE;
+        private bool muteLocalAudio;
+        private bool muteAllRemoteAudio;
+
+        internal AgoraChannel(IRtcEngine engine, string channelId)
+        {
+            this.engine = engine;
+            this.channelId = channelId;
+        }
+
+        public int JoinChannel(string token, string info, uint uid, ChannelMediaOptions channelMediaOptions)
+        {
+            if (state.InChannel)
+            {
+                return -(int)ERROR_CODE_TYPE.ERR_JOIN_CHANNEL_REJECTED;
+            }
+            int generation = state.Begin(channelId, token, uid);
+            muteAllRemoteAudio = !channelMediaOptions.autoSubscribeAudio;
+            muteLocalAudio = !channelMediaOptions.publishLocalAudio;
+            FrameRunner.Post(() =>
+            {
+                if (!engine.Alive || generation != state.generation)
+                {
+                    return;
+                }
+                state.joined = true;
+                ChannelOnJoinChannelSuccess?.Invoke(channelId, state.uid, (int)state.since.ElapsedMilliseconds);
+                foreach (uint remote in IRtcEngine.RemoteUsersOf(channelId, state.uid))
+                {
+                    ChannelOnUserJoined?.Invoke(channelId, remote, 0);
+                }
+            });
+            return 0;
+        }
+
+        public int LeaveChannel()
+        {
+            if (!state.InChannel)
+            {
+                return 0;
+            }
+            RtcStats stats = state.End();
+            FrameRunner.Post(() =>
+            {
+                if (engine.Alive)
+                {
+                    ChannelOnLeaveChannel?.Invoke(channelId, stats);
+                }
+            });
+            return 0;
+        }
+
+        public string ChannelId()
+        {
+            return channelId;
+        }
+
+        public int ReleaseChannel()
+        {
+            if (state.InChannel)
+            {
+                state.End();
+            }
+            engine.Release(this);
+            return 0;
+        }
+
+        public int RenewToken(string token)
+        {
+            if (!state.InChannel)
+            {
+                return -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
+            }
+            state.token = token;
+            return 0;
+        }
+
+        public int SetClientRole(CLIENT_ROLE_TYPE role)
+        {
+            clientRole = role;
+            return 0;
+        }
+
+        public int MuteLocalAudioStream(bool mute)
+        {
+            muteLocalAudio = mute;
+            return 0;
+        }
+
+        public int MuteAllRemoteAudioStreams(bool mute)
+        {
+            muteAllRemoteAudio = mute;
+            return 0;
+        }
+
+        internal void RemoteUserChanged(string changedChannel, uint uid, bool joined)
+        {
+            if (!state.joined || changedChannel != channelId)
+            {
+                return;
+            }
+            if (joined)
+            {
+                ChannelOnUserJoined?.Invoke(channelId, uid, 0);
+            }
+            else
+            {
+                ChannelOnUserOffLine?.Invoke(channelId, uid, USER_OFFLINE_REASON.USER_OFFLINE_QUIT);
+            }
+        }
+    }
+
+    public class AudioEffectManager
+    {
+        private readonly Dictionary<uint, KeyValuePair<double, double>> positions = new Dictionary<uint, KeyValuePair<double, double>>();
+
+        public int SetRemoteVoicePosition(uint uid, double pan, double gain)
+        {
+            positions[uid] = new KeyValuePair<double, double>(pan, gain);
+            return 0;
+        }
+    }
+
+    // The machine's audio devices: a single default device.
+    public class AudioRecordingDeviceManager
+    {
+        private bool created;
+        private bool followSystem;
+        private string deviceId = "default";
+        private int volume = 255;
+
+        public bool CreateAAudioRecordingDeviceManager()
+        {
+            created = true;
+            return true;
+        }
+
+        public bool ReleaseAAudioRecordingDeviceManager()
+        {
+            created = false;
+            return true;
+        }
+
+        public int GetAudioRecordingDeviceCount()
+        {
+            return created ? 1 : 0;
+        }
+
+        public int GetAudioRecordingDevice(int index, ref string deviceName, ref string deviceId)
+        {
+            if (!created || index != 0)
+            {
+                return -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
+            }
+            deviceName = "Default";
+            deviceId = "default";
+            return 0;
+        }
+
+        public int SetAudioRecordingDevice(string deviceId)
+        {
+            this.deviceId = deviceId;
+            return 0;
+        }
+
+        public int FollowSystemRecordingDevice(bool enable)
+        {
+            followSystem = enable;
+            return 0;
+        }
+
+        public int GetCurrentRecordingDeviceInfo(ref string deviceName, ref string deviceId)
+        {
+            deviceName = "Default";
+            deviceId = this.deviceId;
+            return 0;
+        }
+
+        public int GetAudioRecordingDeviceVolume()
+        {
+            return volume;
+        }
+
+        public bool IsAudioRecordingDeviceMute()
+        {
+            return false;
+        }
+    }
+
+    public class AudioPlaybackDeviceManager
+    {
+        private bool created;
+        private string deviceId = "default";
+        private int volume = 255;
+
+        public bool CreateAAudioPlaybackDeviceManager()
+        {
+            created = true;
+            return true;
+        }
+
+        public bool ReleaseAAudioPlaybackDeviceManager()
+        {
+            created = false;
+            return true;
+        }
+
+        public int SetAudioPlaybackDevice(string deviceId)
+        {
+            this.deviceId = deviceId;
+            return 0;
+        }
+
+        public int SetAudioPlaybackDeviceVolume(int volume)
+        {
+            this.volume = volume;
+            return 0;
+        }
+    }
+
+    public class VideoSurface : MonoBehaviour
+    {
+        private uint uid;
+        private bool enable;
+        private AgoraVideoSurfaceType surfaceType;
+        private uint gameFps;
+
+        public void SetForUser(uint uid)
+        {
+            this.uid = uid;
+        }
+
+        public void SetEnable(bool enable)
+        {
+            this.enable = enable;
+        }
+
+        public void SetVideoSurfaceType(AgoraVideoSurfaceType type)
+        {
+            surfaceType = type;
+        }
+
+        public void SetGameFps(uint fps)
+        {
+            gameFps = fps;
+        }
+    }
+}
