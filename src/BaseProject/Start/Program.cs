@@ -21,6 +21,7 @@ public static class Program
     public static int Main(string[] args)
     {
         StartApp();
+        FrameRunner.Tick();
         BlockingCollection<string> lines = new BlockingCollection<string>();
         Thread reader = new Thread(() =>
         {

@@ -44,7 +44,7 @@ public static class StartScene
         Transform langPage = N(stage, "LanguagePanel");
         Transform phone = Field(loginPage, "Phone");
         Transform pass = Field(loginPage, "Password");
-        N(langPage, "Language", typeof(Dropdown));
+        N(langPage, "Language", typeof(Dropdown)).GetComponent<Dropdown>().AddOptions(new System.Collections.Generic.List<string> { "English", "中文" });
         Host<Main_UI.LoginPanel>(login, "Login", D(phone, pass, Btn(loginPage, "LoginBtn", "Login"), Btn(loginPage, "RegisterBtn", "Register"),
             Btn(loginPage, "ForgetBtn", "Forgot password"), loginPage, langPage, U(7), Btn(langPage, "EnterBtn", "Enter"), U(9),
             Txt(loginPage, "Version").transform, Btn(loginPage, "GuestLoginBtn", "Guest login")));
