@@ -7,7 +7,7 @@ using System.Threading;
 
 public static class AppRun
 {
-    public const int Port = 5091;
+    public static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("VR_TEST_PORT") ?? "5091");
     static Process server;
     static readonly string root = FindRoot();
 
@@ -21,9 +21,11 @@ public static class AppRun
         return dir.FullName;
     }
 
+    // The program beside the tests in an artifacts build (--artifacts-path), else in the project's own bin folder.
     static string Dll(string project, string name)
     {
-        return Path.Combine(root, project, "bin", "Debug", "net10.0", name);
+        string artifacts = Path.Combine(AppContext.BaseDirectory, "..", "..", Path.GetFileNameWithoutExtension(name), "debug", name);
+        return File.Exists(artifacts) ? artifacts : Path.Combine(root, project, "bin", "Debug", "net10.0", name);
     }
 
     static void EnsureServer()

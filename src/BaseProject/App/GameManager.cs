@@ -59,6 +59,7 @@ public class GameManager : MonoBehaviour
         if (selectorController == null) selectorController = Add<SelectorController>();
         if (selector == null) selector = selectorController.GetComponent<VRSelector>();
         if (playceporterController == null) playceporterController = Add<PlayceporterController>();
+        Add<RoomClient>();
         MessageDispatcher.AddListener(VrDispMessageType.SpeakStatusChange.ToString(), delegate (IMessage msg)
         {
             GameDataManager.avatarData.AvatarMicStatusDic[(string)msg.Sender] = (bool)msg.Data ? 1f : 0f;
