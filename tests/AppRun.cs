@@ -14,7 +14,7 @@ public static class AppRun
     static string FindRoot()
     {
         DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "VRInteractive.slnx")))
+        while (dir.Parent != null && !File.Exists(Path.Combine(dir.FullName, "VRInteractive.slnx")))
         {
             dir = dir.Parent;
         }
@@ -30,7 +30,7 @@ public static class AppRun
 
     static void EnsureServer()
     {
-        lock (root)
+        lock (typeof(AppRun))
         {
             if (server != null)
             {
