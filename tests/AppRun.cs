@@ -9,6 +9,8 @@ public static class AppRun
 {
     public static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("VR_TEST_PORT") ?? "5091");
     static Process server;
+    // the servers' stand-in's console lines (register image and SMS codes)
+    public static readonly System.Collections.Concurrent.ConcurrentQueue<string> ServerLines = new System.Collections.Concurrent.ConcurrentQueue<string>();
     static readonly string root = FindRoot();
 
     static string FindRoot()
@@ -39,7 +41,7 @@ public static class AppRun
             ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + Dll("stubs/Server", "Server.dll") + "\"") { RedirectStandardOutput = true, RedirectStandardError = true };
             psi.Environment["VR_SERVER_PORT"] = Port.ToString();
             server = Process.Start(psi);
-            server.OutputDataReceived += (s, e) => { };
+            server.OutputDataReceived += (s, e) => { if (e.Data != null) ServerLines.Enqueue(e.Data); };
             server.BeginOutputReadLine();
             AppDomain.CurrentDomain.ProcessExit += (s, e) => server.Kill();
             using (HttpClient client = new HttpClient())
@@ -71,6 +73,19 @@ public static class AppRun
     // Runs the program with the commands (one per line) and settings overrides ("name=value"); returns its console output.
     public static string Run(string dataDir, string commands, params string[] settings)
     {
+        using (Process p = Start(dataDir, settings))
+        {
+            p.StandardInput.Write(commands.Replace("\r", "") + "\nquit\n");
+            p.StandardInput.Close();
+            string output = p.StandardOutput.ReadToEndAsync().Result;
+            p.WaitForExit(60000);
+            return output;
+        }
+    }
+
+    // Starts the program with the settings overrides; commands can then be written to its input one by one.
+    public static Process Start(string dataDir, params string[] settings)
+    {
         EnsureServer();
         ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + Dll("src", "VRInteractive.dll") + "\"")
         {
@@ -86,13 +101,6 @@ public static class AppRun
             int eq = s.IndexOf('=');
             psi.Environment["VR_" + s.Substring(0, eq).ToUpperInvariant()] = s.Substring(eq + 1);
         }
-        using (Process p = Process.Start(psi))
-        {
-            p.StandardInput.Write(commands.Replace("\r", "") + "\nquit\n");
-            p.StandardInput.Close();
-            string output = p.StandardOutput.ReadToEndAsync().Result;
-            p.WaitForExit(60000);
-            return output;
-        }
+        return Process.Start(psi);
     }
 }

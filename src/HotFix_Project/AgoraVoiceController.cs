@@ -589,7 +589,7 @@ namespace HotFix_Project
         {
             Debug.Log("Token Will Expire");
 
-            AppStartConfig.I.GetRoomToken(mStaticThings.I.nowRoomGMEroomExID, (ctk) =>
+            AppStartConfig.I.GetRoomToken(mStaticThings.I.nowRoomGMEroomID + mStaticThings.I.nowRoomGMEroomExID, (ctk) =>
             {
                 mStaticThings.I.nowRoomGMEappKey = ctk;
                 string roomid = mStaticThings.I.nowRoomGMEroomID + mStaticThings.I.nowRoomGMEroomExID;

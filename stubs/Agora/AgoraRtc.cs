@@ -9,6 +9,7 @@ namespace agora_gaming_rtc
     public enum ERROR_CODE_TYPE
     {
         ERR_OK = 0,
+        ERR_INVALID_ARGUMENT = 2,
         ERR_NOT_READY = 3,
         ERR_JOIN_CHANNEL_REJECTED = 17
     }
@@ -346,6 +347,29 @@ namespace agora_gaming_rtc
             {
                 channel.RemoteUserChanged(channelId, uid, joined);
             }
+        }
+
+        // Hook for the start program: the service warns that the tokens of the joined channels are about to expire.
+        public static void TokenWillExpire()
+        {
+            if (instance == null)
+            {
+                return;
+            }
+            if (instance.state.joined)
+            {
+                instance.OnTokenPrivilegeWillExpire?.Invoke(instance.state.token);
+            }
+            foreach (AgoraChannel channel in instance.channels.ToArray())
+            {
+                channel.TokenWillExpire();
+            }
+        }
+
+        // Hook for the start program: the SDK reports an error code.
+        public static void RaiseError(int code)
+        {
+            instance?.OnError?.Invoke(code, "error " + code);
         }
 
         internal static uint[] RemoteUsersOf(string channelId, uint self)
@@ -687,6 +711,17 @@ namespace agora_gaming_rtc
             return 0;
         }
 
+        // This machine has one display (0); any window can be captured.
+        public int StartScreenCaptureByDisplay(uint displayId)
+        {
+            return displayId == 0 ? 0 : -(int)ERROR_CODE_TYPE.ERR_INVALID_ARGUMENT;
+        }
+
+        public int StartScreenCaptureByWindowId(int windowId)
+        {
+            return 0;
+        }
+
         public int SetScreenCaptureContentHint(VideoContentHint videoContentHint)
         {
             screenContentHint = videoContentHint;
@@ -842,6 +877,14 @@ namespace agora_gaming_rtc
         {
             muteAllRemoteAudio = mute;
             return 0;
+        }
+
+        internal void TokenWillExpire()
+        {
+            if (state.joined)
+            {
+                ChannelOnTokenPrivilegeWillExpire?.Invoke(channelId, state.token);
+            }
         }
 
         internal void RemoteUserChanged(string changedChannel, uint uid, bool joined)

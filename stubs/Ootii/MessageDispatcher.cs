@@ -63,6 +63,12 @@ namespace com.ootii.Messages
             SendMessage(new Message { Type = rType, Sender = "", Recipient = "", Delay = rDelay });
         }
 
+        // ootii's filter form (UserLoginTools' RunLogin); the stand-in keeps no filters: the type's listeners get it
+        public static void SendMessage(string rType, string rFilter, float rDelay = 0f)
+        {
+            SendMessage(rType, rDelay);
+        }
+
         public static void SendMessage(object rSender, string rType, object rData, float rDelay = 0f)
         {
             SendMessage(new Message { Type = rType, Sender = rSender, Recipient = "", Data = rData, Delay = rDelay });

@@ -188,6 +188,17 @@ static class Api
         return Info("ok");
     }
 
+    // The group file server's (KOD) login with the user's group account: an access token, or code false.
+    public static JsonObject KodLogin(string name, string pass)
+    {
+        lock (Sync)
+        {
+            if (name == "" || !List("usergroups").Any(ug => S(ug, "user_group_name") == name && S(ug, "user_group_pass") == pass)) return new JsonObject { ["code"] = false, ["data"] = "password error" };
+            Console.WriteLine("[kod] " + name + " logged in");
+            return new JsonObject { ["code"] = true, ["data"] = Random("0123456789abcdef", 32) };
+        }
+    }
+
     // The register image: a new 4-character code for this regcode, printed on the console.
     public static void NewImageCode(string regcode)
     {

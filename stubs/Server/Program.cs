@@ -52,6 +52,10 @@ async Task Handle(HttpContext ctx)
         }
         await Json(ctx, RoomServer.Avatars(p("room")));
     }
+    else if (path == "/index.php" && req.Query.ContainsKey("user/loginSubmit"))
+    {
+        await Json(ctx, Api.KodLogin(p("name"), p("password")));
+    }
     else if (path == "/index.php" && req.Query.ContainsKey("user/publicLink"))
     {
         await SendFile(ctx, p("file_name"));

@@ -25,7 +25,7 @@ namespace UnityEngine
     public static class Application
     {
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-        public static bool isEditor { get; set; }
+        public static bool isEditor { get { return platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.LinuxEditor; } }
         public static string productName { get; set; } = "";
         public static string version { get; set; } = "";
         public static string persistentDataPath { get; set; } = Path.Combine(Environment.CurrentDirectory, "userdata");

@@ -167,6 +167,11 @@ namespace UnityEngine
             parameters[name] = value;
         }
 
+        public int GetInteger(string name)
+        {
+            return parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
+        }
+
         public void SetTrigger(string name)
         {
             parameters[name] = true;

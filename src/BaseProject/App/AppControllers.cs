@@ -164,7 +164,7 @@ public class VRStreamPlayerInstanceController : AppSingleton<VRStreamPlayerInsta
     }
 }
 
-// Shares a PC screen through Agora: on Agora_StartShareScreen asks the hot-fix (onStartShareScreen), then reports the capture's start (StartShareScreenSuccess).
+// Shares a PC screen or window through Agora: on Agora_StartShareScreen the default screen or the window chosen; asks the hot-fix (onStartShareScreen), then reports the capture's start (StartShareScreenSuccess).
 public class AgoraScreenShareControllerForPC : MonoBehaviour
 {
     static AgoraScreenShareControllerForPC instance;
@@ -190,6 +190,7 @@ public class AgoraScreenShareControllerForPC : MonoBehaviour
     public Func<string, bool> onStartShareScreen;
     public Action<int> StartShareScreenSuccess;
     public Func<string, bool> checkWindowCanShare;
+    public GameObject chooseScreenPanel;
 
     void Awake()
     {
@@ -202,20 +203,39 @@ public class AgoraScreenShareControllerForPC : MonoBehaviour
         MessageDispatcher.RemoveListener("Agora_StartShareScreen", StartShareScreen);
     }
 
+    // the default screen, else the choose panel with the windows the hot-fix lets share
     void StartShareScreen(IMessage msg)
     {
         if (!HotFix_Project.AgoraSharePCScreenController.IsApplicationRunInPC() || AgoraEngine == null || onStartShareScreen == null)
         {
             return;
         }
-        string title = "Screen " + Math.Max(DefaultShareScreenIndex, 0);
-        if (onStartShareScreen(title))
+        if (DefaultShareScreenIndex >= 0)
         {
+            Share("Screen " + DefaultShareScreenIndex, () => AgoraEngine.StartScreenCaptureByDisplay((uint)DefaultShareScreenIndex));
             return;
         }
-        if (StartShareScreenSuccess != null)
+        foreach (Button window in chooseScreenPanel.transform.Find("Windows").GetComponentsInChildren<Button>(true))
         {
-            StartShareScreenSuccess(0);
+            window.gameObject.SetActive(checkWindowCanShare(window.name));
+        }
+        chooseScreenPanel.SetActive(true);
+    }
+
+    // a window of the choose panel clicked (named "<in the share list 0|1>,<window id>", captioned with its title)
+    public void ShareWindow(Button window)
+    {
+        string title = window.GetComponentInChildren<Text>().text;
+        chooseScreenPanel.SetActive(false);
+        Share(title, () => AgoraEngine.StartScreenCaptureByWindowId(int.Parse(window.name.Split(',')[1])));
+    }
+
+    // the hot-fix prepares (true: it shares the game screen itself), then the capture starts and its result is reported
+    void Share(string title, Func<int> capture)
+    {
+        if (!onStartShareScreen(title))
+        {
+            StartShareScreenSuccess(capture());
         }
     }
 }

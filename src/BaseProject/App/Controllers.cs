@@ -226,6 +226,7 @@ public class OvrAvatarWSSender : MonoBehaviour
         {
             framecount -= every;
             FrameWork.OneParamMsg.AutoAllocate(807, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
+            GameManager.Instance.avatarManager.RecieveWsAvatar(GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
         }
     }
 }

@@ -47,17 +47,42 @@ public class GME : MonoBehaviour
         }
         MessageDispatcher.AddListener(VrDispMessageType.VrRoomVoiceStatus.ToString(), VoiceConnected);
         MessageDispatcher.AddListener(VrDispMessageType.SocketInit.ToString(), VoiceConnected);
+        MessageDispatcher.AddListener(VrDispMessageType.SocketConnect.ToString(), VoiceDisconnected);
+        MessageDispatcher.AddListener(VoiceDispMessageType.V_SWITCH_ROOM.ToString(), SwitchRoom);
+        MessageDispatcher.AddListener(VoiceDispMessageType.Voice_VoiceModel_MSG_ConnectVoice.ToString(), SwitchRoom);
     }
 
     void OnDestroy()
     {
         MessageDispatcher.RemoveListener(VrDispMessageType.VrRoomVoiceStatus.ToString(), VoiceConnected);
         MessageDispatcher.RemoveListener(VrDispMessageType.SocketInit.ToString(), VoiceConnected);
+        MessageDispatcher.RemoveListener(VrDispMessageType.SocketConnect.ToString(), VoiceDisconnected);
+        MessageDispatcher.RemoveListener(VoiceDispMessageType.V_SWITCH_ROOM.ToString(), SwitchRoom);
+        MessageDispatcher.RemoveListener(VoiceDispMessageType.Voice_VoiceModel_MSG_ConnectVoice.ToString(), SwitchRoom);
+    }
+
+    // the voice (re)joins the sub-room given (a share's reconnect, a broadcaster back from the broadcast channel)
+    void SwitchRoom(IMessage msg)
+    {
+        ReEnterRoom((string)msg.Data);
     }
 
     void VoiceConnected(IMessage msg)
     {
+        if (mStaticThings.I.nowRoomVoiceType == "4")
+        {
+            // GMESecondController entered with the speaker on, sending as the user's mic switch says
+            MicEnabled = isMicon;
+            SpeakEnabled = true;
+            SetMarks();
+        }
         MessageDispatcher.SendMessage(this, VrDispMessageType.VrGMEconnected.ToString(), mStaticThings.I.nowRoomVoiceType, 0f);
+    }
+
+    // GMESecondController left the room (or could not enter): the marks follow the state it set
+    void VoiceDisconnected(IMessage msg)
+    {
+        SetMarks();
     }
 
     void Update()

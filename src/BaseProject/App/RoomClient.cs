@@ -156,9 +156,10 @@ public class RoomClient : MsgHandler
         return new WsAvatarFrame() { id = mStaticThings.I.mAvatarID, aid = mStaticThings.I.aid, name = mStaticThings.I.mNickName, vr = mStaticThings.I.isVRApp };
     }
 
+    // also while the connection is made (it goes after the join, as a socket.io client buffers it)
     void Relay(IMessage msg)
     {
-        if (joined)
+        if (joined || ws != null || local)
         {
             Write(new JsonObject { ["op"] = "send", ["to"] = "all", ["type"] = relays[msg.Type].Key, ["data"] = JsonSerializer.SerializeToNode(msg.Data, msg.Data.GetType(), options) });
         }
@@ -282,6 +283,7 @@ public class RoomClient : MsgHandler
                 {
                     MessageDispatcher.SendMessage(this, VrDispMessageType.VrScenePrefabLoadEnd.ToString(), saved, 0f);
                 }
+                MessageDispatcher.SendMessage(this, "SendNewAvatarSelfToServer", mStaticThings.I.mAvatarID, 0f);
                 break;
             case "enter":
                 WsAvatarFrame frame = msg["member"].Deserialize<WsAvatarFrame>(options);
@@ -334,6 +336,7 @@ public class RoomClient : MsgHandler
         }
         Drop();
         MessageDispatcher.SendMessage(this, VrDispMessageType.MainDisConnet.ToString(), mStaticThings.I.nowRoomServerUrl, 0f);
+        MessageDispatcher.SendMessage(this, VrDispMessageType.DisConncetNode.ToString(), mStaticThings.I.nowRoomServerUrl, 0f);
         MessageDispatcher.SendMessage(this, VrDispMessageType.VrConnectWSRoomException.ToString(), mStaticThings.I.nowRoomServerUrl, 0f);
     }
 

@@ -11,6 +11,19 @@ public class SceneLoader : MonoBehaviour
     public bool isLinkedSceneCheckFirst;
     public bool isSceneLoading;
 
+    // joining a room whose linked scene is not the loaded one loads it (a stand-alone room's is loaded by the room choice)
+    void Awake()
+    {
+        MessageDispatcher.AddListener(VrDispMessageType.ConnectAvatars.ToString(), delegate (IMessage msg)
+        {
+            WsSceneInfo link = mStaticThings.I.nowRoomLinkScene;
+            if (!isSceneLoading && !string.IsNullOrEmpty(link.scene) && link.scene != mStaticThings.I.mScene.scene)
+            {
+                LoadNextScene(link, true);
+            }
+        });
+    }
+
     public void LoadStartScene()
     {
         GameManager.Instance.sceneAssetManager.StopLoading();

@@ -1,6 +1,7 @@
 // The main app's avatar action hooks (set by the hot-fix agents, called by the move controls and the avatar drivers), the animation state maths and the third-person view.
 using System;
 using UnityEngine;
+using com.ootii.Messages;
 
 public class AvatarActionController : MonoBehaviour
 {
@@ -50,6 +51,14 @@ public class AvatarActionController : MonoBehaviour
     void Awake()
     {
         instance = this;
+        if (DefaultAnimator == null)
+        {
+            DefaultAnimator = gameObject.AddComponent<Animator>();
+            DefaultAnimator.runtimeAnimatorController = new RuntimeAnimatorController() { name = "Default" };
+        }
+        // an emoji or speaking gets the own avatar up from its chair
+        MessageDispatcher.AddListener(VrDispMessageType.UserMouseDwonEmoji.ToString(), msg => MessageDispatcher.SendMessage("SelfStandUpFromChair", 0));
+        MessageDispatcher.AddListener(VrDispMessageType.SendVoiceToHFMessage.ToString(), msg => MessageDispatcher.SendMessage("SelfStandUpFromChair", 0));
     }
 
     public void SetPreCheckFun(Func<int, int> fun)
@@ -112,8 +121,8 @@ public class AvatarActionController : MonoBehaviour
 // Works out which walk or turn state a remote avatar plays from its new frame and where its transform is now.
 public static class AvatarAnimationCalulate
 {
-    const float WalkDistance = 0.05f;
-    const float TurnAngle = 5f;
+    const float WalkDistance = 0.01f;
+    const float TurnAngle = 1f;
 
     public static bool CheckCurPlayState(ref Animator animator, string aniname)
     {

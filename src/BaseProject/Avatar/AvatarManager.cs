@@ -29,6 +29,8 @@ public class AvatarManager : MonoBehaviour
     public int initavatarframe = 5;
     public int checkavatarcountframe = 60;
 
+    // each avatar's gender ("0" female) by its aid, from the avatar list
+    public Dictionary<string, string> avatargenders = new Dictionary<string, string>();
     GameObject avatarroot;
     Dictionary<string, CustomAvatarDriver> drivers = new Dictionary<string, CustomAvatarDriver>();
 
@@ -41,12 +43,23 @@ public class AvatarManager : MonoBehaviour
     {
         MessageDispatcher.AddListener(VrDispMessageType.EnterRoom.ToString(), OnEnterRoom, true);
         MessageDispatcher.AddListener(VrDispMessageType.AvatarListChange.ToString(), OnAvatarListChange, true);
+        MessageDispatcher.AddListener(VrDispMessageType.OnLoadAvatar.ToString(), OnLoadAvatar, true);
     }
 
     void OnDisable()
     {
         MessageDispatcher.RemoveListener(VrDispMessageType.EnterRoom.ToString(), OnEnterRoom, true);
         MessageDispatcher.RemoveListener(VrDispMessageType.AvatarListChange.ToString(), OnAvatarListChange, true);
+        MessageDispatcher.RemoveListener(VrDispMessageType.OnLoadAvatar.ToString(), OnLoadAvatar, true);
+    }
+
+    void OnLoadAvatar(IMessage msg)
+    {
+        LitJson.JsonData list = (LitJson.JsonData)msg.Data;
+        for (int i = 0; i < list.Count; i++)
+        {
+            avatargenders[list[i]["vr_avatars_id"].ToString()] = list[i]["vr_avatars_gender"].ToString();
+        }
     }
 
     public GameObject GetAvatarRoot()
@@ -145,6 +158,20 @@ public class AvatarManager : MonoBehaviour
     public Dictionary<string, CustomAvatarDriver> GetAllAvatarDrivers()
     {
         return drivers;
+    }
+
+    // the avatars whose mesh is loaded: at most MaxAvatarMeshNumber load
+    public int GetMeshCount()
+    {
+        int n = 0;
+        foreach (CustomAvatarDriver driver in drivers.Values)
+        {
+            if (driver != null && driver.GetAvatarModel() != null)
+            {
+                n++;
+            }
+        }
+        return n;
     }
 
     public WsAvatarFrameJian GetCurrentAvatarFrameJian()

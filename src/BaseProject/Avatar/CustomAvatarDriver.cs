@@ -15,8 +15,6 @@ public enum LocalForceShowAvatar
 
 public class CustomAvatarDriver : MonoBehaviour
 {
-    public float VoiceMaxDistance = 20f;
-
     WsAvatarFrame avatarframe;
     WsAvatarFrameJian lastframe;
     Transform model;
@@ -43,7 +41,7 @@ public class CustomAvatarDriver : MonoBehaviour
 
     void Update()
     {
-        if (model == null && !meshdestroyed && avatarframe != null && Time.frameCount - startframe >= AvatarManager.Instance.initavatarframe)
+        if (model == null && !meshdestroyed && avatarframe != null && Time.frameCount - startframe >= AvatarManager.Instance.initavatarframe && AvatarManager.Instance.GetMeshCount() < mStaticThings.I.MaxAvatarMeshNumber)
         {
             LoadModel();
         }
@@ -131,14 +129,15 @@ public class CustomAvatarDriver : MonoBehaviour
         UpdateShow();
     }
 
+    // the member's voice gain (0..100, Agora's range) by distance within the room's voice range; 0 is out of reach
     public float Get3DMicVol()
     {
         Transform self = mStaticThings.I.MainVRROOT;
         if (self == null || GetAvatarId() == mStaticThings.I.mAvatarID)
         {
-            return 1f;
+            return 100f;
         }
-        return Mathf.Clamp01(1f - Vector3.Distance(self.position, transform.position) / VoiceMaxDistance);
+        return Mathf.Clamp01(1f - Vector3.Distance(self.position, transform.position) / mStaticThings.I.nowRoomVoiceRange) * 100f;
     }
 
     public WsAvatarFrame GetAvatarFrame()
@@ -158,11 +157,8 @@ public class CustomAvatarDriver : MonoBehaviour
 
     public string GetAvatarGender()
     {
-        if (GetAvatarId() == mStaticThings.I.mAvatarID && PlayerPrefs.GetString("ChooseGlbGender") == "0")
-        {
-            return "0";
-        }
-        return "1";
+        string gender;
+        return AvatarManager.Instance.avatargenders.TryGetValue(GetAvatarAid() ?? "", out gender) ? gender : "1";
     }
 
     public Transform GetAvatarModel()

@@ -43,6 +43,28 @@ public class VRSelector : MonoBehaviour
     {
         display = show;
     }
+
+    // the laser: while shown, it points at the nearest collider within half a metre of the eye's forward ray
+    void Update()
+    {
+        LastPointObj = null;
+        Transform eye = mStaticThings.I.Maincamera;
+        if (!display || eye == null)
+        {
+            return;
+        }
+        float best = float.MaxValue;
+        foreach (Collider c in FindObjectsOfType<Collider>())
+        {
+            Vector3 d = c.transform.position - eye.position;
+            float along = Vector3.Dot(d, eye.forward);
+            if (along > 0 && along < best && (d - eye.forward * along).magnitude <= 0.5f)
+            {
+                best = along;
+                LastPointObj = c.gameObject;
+            }
+        }
+    }
 }
 
 public class PlayceporterController : MonoBehaviour

@@ -121,6 +121,13 @@ public class SelfEyeCameraController : MonoBehaviour
     void Awake()
     {
         instance = this;
+        // the camera rig: <rig>/Eyes/<this> beside <rig>/PC/FullScreenController
+        if (transform.parent == null)
+        {
+            Transform rig = GameManager.Child(mStaticThings.I.MainVRROOT, "CameraRig").transform;
+            transform.SetParent(GameManager.Child(rig, "Eyes").transform);
+            GameManager.Child(GameManager.Child(rig, "PC").transform, "FullScreenController").AddComponent<PCFullScreenController>();
+        }
         if (jumpmanager == null)
         {
             jumpmanager = new GameObject("JumpManager");
@@ -138,7 +145,7 @@ public class SelfEyeCameraController : MonoBehaviour
     }
 }
 
-// The first-person move control: W/A/S/D (or arrows) step, Q/E turn, Space jumps; each action passes the avatar action hooks as the touch controls do.
+// The first-person move control: a press of W/A/S/D (or arrows) walks, Q/E turns, for HoldTime as a held stick would; Space jumps; each action passes the avatar action hooks as the touch controls do.
 public class VRFirstPersonGroundDetectController : MonoBehaviour
 {
     static VRFirstPersonGroundDetectController instance;
@@ -155,8 +162,12 @@ public class VRFirstPersonGroundDetectController : MonoBehaviour
     }
 
     public bool SetETCSpeed;
-    public float MoveStep = 0.5f;
-    public float RotateStep = 15f;
+    public float MoveSpeed = 1f;
+    public float RotateSpeed = 90f;
+    public float HoldTime = 1f;
+    Vector3 movekeys;
+    float turnkeys;
+    float holdleft;
 
     void Awake()
     {
@@ -173,36 +184,52 @@ public class VRFirstPersonGroundDetectController : MonoBehaviour
         Vector3 move = Vector3.zero;
         if (Input.GetKeyDown(KeyCode.W) || Input.GetKeyDown(KeyCode.UpArrow))
         {
-            move += root.forward;
+            move += Vector3.forward;
         }
         if (Input.GetKeyDown(KeyCode.S) || Input.GetKeyDown(KeyCode.DownArrow))
         {
-            move -= root.forward;
+            move -= Vector3.forward;
         }
         if (Input.GetKeyDown(KeyCode.D) || Input.GetKeyDown(KeyCode.RightArrow))
         {
-            move += root.right;
+            move += Vector3.right;
         }
         if (Input.GetKeyDown(KeyCode.A) || Input.GetKeyDown(KeyCode.LeftArrow))
         {
-            move -= root.right;
-        }
-        if (move != Vector3.zero && DoAction(ETCAxis.DirectAction.Translate, move))
-        {
-            root.position += move.normalized * MoveStep;
+            move -= Vector3.right;
         }
         float turn = 0;
         if (Input.GetKeyDown(KeyCode.E))
         {
-            turn += RotateStep;
+            turn += 1;
         }
         if (Input.GetKeyDown(KeyCode.Q))
         {
-            turn -= RotateStep;
+            turn -= 1;
         }
-        if (turn != 0 && DoAction(ETCAxis.DirectAction.Rotate, new Vector3(0, turn, 0)))
+        if (move != Vector3.zero || turn != 0)
         {
-            root.rotation = root.rotation * Quaternion.Euler(0, turn, 0);
+            movekeys = move;
+            turnkeys = turn;
+            holdleft = HoldTime;
+        }
+        if (holdleft > 0)
+        {
+            holdleft -= Time.deltaTime;
+            Vector3 direct = root.forward * movekeys.z + root.right * movekeys.x;
+            if (direct != Vector3.zero && DoAction(ETCAxis.DirectAction.Translate, direct))
+            {
+                root.position += direct.normalized * MoveSpeed * Time.deltaTime;
+            }
+            if (turnkeys != 0 && DoAction(ETCAxis.DirectAction.Rotate, new Vector3(0, turnkeys, 0)))
+            {
+                root.rotation = root.rotation * Quaternion.Euler(0, turnkeys * RotateSpeed * Time.deltaTime, 0);
+            }
+            // the stick let go after a walk
+            if (holdleft <= 0 && movekeys != Vector3.zero)
+            {
+                DoAction(ETCAxis.DirectAction.Force, Vector3.zero);
+            }
         }
         if (Input.GetKeyDown(KeyCode.Space))
         {

@@ -41,7 +41,13 @@ public class GUIManager : MsgHandler
         {
             case 100:
                 LoginPage.SetActive(show);
-                if (show) RegisterPage.SetActive(false);
+                if (show)
+                {
+                    // the register page closes at the end of the frame, after it has cleared its fields on a registration
+                    StartCoroutine(CloseRegisterPage());
+                    // showing the login page while logged in (sign-out, closing the group page) logs out
+                    if (mStaticThings.I.islogedin) OneParamMsg.AutoAllocate((int)MsgEnum_LoginUI.logout, "");
+                }
                 break;
             case 103:
                 RoomSelectPage.SetActive(show);
@@ -58,6 +64,12 @@ public class GUIManager : MsgHandler
                 RoomSelectPage.SetActive(false);
                 break;
         }
+    }
+
+    System.Collections.IEnumerator CloseRegisterPage()
+    {
+        yield return new WaitForEndOfFrame();
+        RegisterPage.SetActive(false);
     }
 
     public void SetUIEnable()
@@ -82,6 +94,7 @@ public class GUIManager : MsgHandler
     // Leaves the room: the room layer disconnects (810) and, with exitvoice, the voice room is left too.
     public void ExitRoom(bool exitvoice)
     {
+        MessageDispatcher.SendMessage(this, VrDispMessageType.QuitRoom.ToString(), mStaticThings.I.nowRoomID, 0f);
         SingleMsg.AutoAllocate(810);
         mStaticThings.I.WsAvatarIsReady = false;
         if (exitvoice)

@@ -13,6 +13,7 @@ public class GroupSelectButtonMark : MonoBehaviour
     public void Init()
     {
         GroupName.text = GroupJsd["vr_group_name"].ToString();
+        name = GroupJsd["vr_group_id"].ToString();
     }
 }
 
@@ -104,6 +105,7 @@ public class VRAvatarButtonMark : MonoBehaviour
     public void Init()
     {
         avatarname.text = lavatar["vr_avatars_name"].ToString();
+        name = aid;
     }
 }
 

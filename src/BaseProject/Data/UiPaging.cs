@@ -71,6 +71,7 @@ public class UiAvatarButtonClick : MonoBehaviour
 
     public void Start()
     {
+        name = avatar.id;
         avatarname.text = avatar.name;
     }
 

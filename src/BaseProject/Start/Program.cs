@@ -17,6 +17,7 @@ using UnityEngine.UI;
 public static class Program
 {
     public static Dictionary<string, string> Settings = new Dictionary<string, string>();
+    static bool paused;
 
     public static int Main(string[] args)
     {
@@ -53,7 +54,11 @@ public static class Program
             {
                 break;
             }
-            FrameRunner.Tick();
+            // a paused app runs no frames until it is resumed
+            if (!paused)
+            {
+                FrameRunner.Tick();
+            }
             Thread.Sleep(10);
         }
         FrameRunner.SendApplicationQuit();
@@ -107,6 +112,7 @@ public static class Program
         st.VRCameras = new Camera[] { st.Maincamera.GetComponent<Camera>(), st.PCCamra.GetComponent<Camera>() };
         VRSetVersionController.I.appnameset = Settings["appname"];
         VRPublishSettingController.I.PublishDeviceType = (PublishVRDevice)Enum.Parse(typeof(PublishVRDevice), Settings["devicetype"]);
+        VRPublishSettingController.I.publishNetworkState = (NetworkState)Enum.Parse(typeof(NetworkState), Settings["networkstate"]);
 
         GameManager gm = GameManager.Instance;
         gm.transform.SetParent(app);
@@ -116,7 +122,7 @@ public static class Program
         {
             new ExtralData { Target = SceneBuilder.Node(bigScreen, "Unused0") },
             new ExtralData { Target = SceneBuilder.Node(bigScreen, "Unused1") },
-            new ExtralData { Target = SceneBuilder.Node(bigScreen, "Screen", typeof(RawImage)) },
+            new ExtralData { Target = gm.bigScreenController.screenimg.transform },
             new ExtralData { Target = SceneBuilder.Node(bigScreen, "VideoProgress", typeof(Scrollbar)) }
         };
 
@@ -131,6 +137,26 @@ public static class Program
         gui.RegisterPage = Find("LoginUICanvas/RegisterPanel").gameObject;
         gui.RoomSelectPage = Find("LoginUICanvas/ChannelPanel").gameObject;
         SceneBuilder.ActivateHosts();
+        MessageDispatcher.AddListener("AgoraEvent", AgoraEvent, true);
+    }
+
+    // what the Agora service or the device does on its own (the stand-in's hooks): send AgoraEvent
+    // "user,<channel>,<uid>,true|false" (another device joins or leaves), "expire" (tokens about to expire) or "error,<code>"
+    static void AgoraEvent(IMessage m)
+    {
+        string[] a = ((string)m.Data).Split(',');
+        switch (a[0])
+        {
+            case "user":
+                agora_gaming_rtc.IRtcEngine.SetRemoteUser(a[1], uint.Parse(a[2]), a[3] == "true");
+                break;
+            case "expire":
+                agora_gaming_rtc.IRtcEngine.TokenWillExpire();
+                break;
+            case "error":
+                agora_gaming_rtc.IRtcEngine.RaiseError(int.Parse(a[1]));
+                break;
+        }
     }
 
     // The object whose path ends with the given path ("a/b/c"), inactive ones included.
@@ -176,7 +202,7 @@ public static class Program
                 break;
             case "click":
                 Button button = Find(words[1]).GetComponent<Button>();
-                if (!button.gameObject.activeInHierarchy || !button.interactable)
+                if (!button.IsActive() || !button.interactable)
                 {
                     Console.WriteLine("! " + words[1] + " is not clickable");
                     break;
@@ -205,6 +231,10 @@ public static class Program
                     SingleMsg.AutoAllocate(int.Parse(words[1]));
                 }
                 break;
+            case "pause":
+                paused = rest == "true";
+                FrameRunner.SendApplicationPause(paused);
+                break;
             case "wait":
                 return DateTime.Now.AddSeconds(double.Parse(rest));
             case "quit":
@@ -217,7 +247,7 @@ public static class Program
         return DateTime.MinValue;
     }
 
-    // true/false, a number, "text", or TypeName{json} (JsonData{json} for a LitJson object).
+    // true/false, a number, "text", ["a","b"] (a list of strings), or TypeName{json} (JsonData{json} for a LitJson object).
     public static object ParseData(string text)
     {
         double number;
@@ -232,6 +262,10 @@ public static class Program
         if (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number))
         {
             return number == Math.Floor(number) && !text.Contains('.') ? (object)(int)number : (float)number;
+        }
+        if (text.StartsWith("["))
+        {
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(text);
         }
         int brace = text.IndexOf('{');
         if (brace > 0)
@@ -270,7 +304,12 @@ public static class Program
         if (field != null) sb.Append(" [").Append(field.text).Append(']');
         if (toggle != null) sb.Append(toggle.isOn ? " (on)" : " (off)");
         if (dropdown != null) sb.Append(" <").Append(dropdown.value).Append(": ").Append(string.Join(" | ", dropdown.options.Select(o => o.text))).Append('>');
-        if (button != null && !button.interactable) sb.Append(" (disabled)");
+        if (button != null && (!button.enabled || !button.interactable)) sb.Append(" (disabled)");
+        if (t.localPosition != Vector3.zero) sb.Append(" @").Append(t.localPosition);
+        Animator animator = t.GetComponent<Animator>();
+        RawImage image = t.GetComponent<RawImage>();
+        if (image != null && image.texture != null) sb.Append(" <").Append(image.texture.width).Append('x').Append(image.texture.height).Append('>');
+        if (animator != null) sb.Append(" {").Append(animator.runtimeAnimatorController?.name).Append(' ').Append((AvatarActionController.AvatarActionState)animator.GetInteger("PlayParam")).Append('}');
         sb.Append('\n');
         for (int i = 0; i < t.childCount; i++)
         {

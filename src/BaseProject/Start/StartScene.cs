@@ -24,17 +24,29 @@ public static class StartScene
         Transform moveControl = N(room, "MoveControl");
         Transform switchCamera = Btn(room, "SwitchCameraBtn", "Switch camera");
         Transform chooseScreen = Off(N(room, "ChooseScreenPanel"));
+        AgoraScreenShareControllerForPC.Instance.chooseScreenPanel = chooseScreen.gameObject;
+        // this machine's windows, the app's own first
+        Transform windows = N(chooseScreen, "Windows");
+        foreach (string[] w in new[] { new[] { "1,1", Application.productName }, new[] { "1,2", "Slides" }, new[] { "0,3", "Password manager" } })
+        {
+            Button window = B(windows, w[0], w[1]);
+            window.onClick.AddListener(() => AgoraScreenShareControllerForPC.Instance.ShareWindow(window));
+        }
+
+        // the room's chairs: one within reach of the start point, one 3 m to its right
+        Chair(root, "ChairNear", new Vector3(0, 0, 1f));
+        Chair(root, "ChairFar", new Vector3(3f, 0, 0));
 
         // hosts without UI of their own
-        Host<HotFix_Project.AppStartConfig>(hotfix, "AppStart", D(U(0), U(1), U(2), U(3), U(4), U(5), quit, Off(N(stage, "WhiteBoard", typeof(RawImage)))));
+        Host<HotFix_Project.AppStartConfig>(hotfix, "AppStart", D(U(0), U(1), U(2), U(3), U(4), U(5), quit, Off(N(GameManager.Instance.bigScreenController.BigscreenCanvas.transform, "WhiteBoard", typeof(RawImage)))));
         Host<HotFix_Project.SceneLoadingController>(hotfix, "SceneLoading", D());
         Host<HotFix_Project.AgoraShareController>(hotfix, "AgoraShare", D());
         Host<HotFix_Project.AgoraShareGameScreenController>(hotfix, "AgoraShareGameScreen", D());
         Host<HotFix_Project.AgoraSharePCScreenController>(hotfix, "AgoraSharePCScreen", D(chooseScreen, Btn(chooseScreen, "ReturnBtn", "Return")));
         Host<HotFix_Project.AgoraShareCameraController>(hotfix, "AgoraShareCamera", D(switchCamera));
         Host<HotFix_Project.AvatarActionAgent>(hotfix, "AvatarActionAgent", D(moveControl));
-        Host<HotFix_Project.AvatarAnimationController>(hotfix, "AvatarAnimation", D(), new AnimatorOverrideController(), new AnimatorOverrideController());
-        Host<HotFix_Project.AvatarDanceActionController>(hotfix, "AvatarDance", D(), new AnimationClip(), new AnimationClip(), new AnimationClip());
+        Host<HotFix_Project.AvatarAnimationController>(hotfix, "AvatarAnimation", D(), new AnimatorOverrideController() { name = "Female" }, new AnimatorOverrideController() { name = "Male" });
+        Host<HotFix_Project.AvatarDanceActionController>(hotfix, "AvatarDance", D(), new AnimationClip() { name = "Dance1" }, new AnimationClip() { name = "Dance2" }, new AnimationClip() { name = "Dance3" });
         Host<HotFix_Project.AvatarManagerConfigController>(hotfix, "AvatarManagerConfig", D());
         Host<HotFix_Project.AvatarSitChairController>(hotfix, "AvatarSitChair", D());
         Host<HotFix_Project.GameButtonActionController>(hotfix, "GameButtonAction", D(underMenu));
@@ -96,7 +108,7 @@ public static class StartScene
         sm.MemberRoot = N(roomInfo, "Members");
         sm.memberprefab = member.gameObject;
         sm.btn_up = B(roomInfo, "Up", "Previous");
-        sm.btn_next = B(roomInfo, "Next", "Next");
+        sm.btn_next = Off(Btn(roomInfo, "Next", "Next")).GetComponent<Button>();
         sm.btn_back = B(roomInfo, "Back", "Back");
         sm.btn_Refresh = B(roomInfo, "Refresh", "Refresh");
         sm.btn_enter = B(roomInfo, "Enter", "Enter");
@@ -199,6 +211,13 @@ public static class StartScene
             }
         }
         return host;
+    }
+
+    static void Chair(Transform parent, string name, Vector3 position)
+    {
+        Transform chair = N(parent, name, typeof(BoxCollider), typeof(AvatarChairMark));
+        chair.GetComponent<AvatarChairMark>().ForwardTransform = N(chair, "Seat");
+        chair.localPosition = position;
     }
 
     static Transform[] D(params Transform[] datas)

@@ -319,7 +319,7 @@ namespace Main_UI
                 UiAvatarButtonClick buttonclick = avatarspanel.transform.GetChild(i).GetComponent<UiAvatarButtonClick>();
                 for (int n = 0; n < GameManager.Instance.avatarManager.SelectwsAvatarFrames.Count; n++)
                 {
-                    if (GameManager.Instance.avatarManager.SelectwsAvatarFrames[n].aid == buttonclick.avatar.aid)
+                    if (GameManager.Instance.avatarManager.SelectwsAvatarFrames[n].id == buttonclick.avatar.id)
                     {
                         avatarspanel.transform.GetChild(i).transform.GetChild(1).gameObject.SetActive(true);
 
@@ -813,9 +813,9 @@ namespace Main_UI
                 {
                     GameObject go = UnityEngine.Object.Instantiate(UIAvatorButton, avatarspanel.transform);
                     go.GetComponent<UiAvatarButtonClick>().avatar = SameAvatarList[ii];
-                    if (GameDataManager.avatarData.AvatarMicStatusDic.ContainsKey(SameAvatarList[ii].aid))
+                    if (GameDataManager.avatarData.AvatarMicStatusDic.ContainsKey(SameAvatarList[ii].id))
                     {
-                        go.GetComponent<UiAvatarButtonClick>().avatar.vol = GameDataManager.avatarData.AvatarMicStatusDic[SameAvatarList[ii].aid];
+                        go.GetComponent<UiAvatarButtonClick>().avatar.vol = GameDataManager.avatarData.AvatarMicStatusDic[SameAvatarList[ii].id];
                     }
 
                 }
@@ -827,7 +827,7 @@ namespace Main_UI
                 UiAvatarButtonClick buttonclick = avatarspanel.transform.GetChild(i).GetComponent<UiAvatarButtonClick>();
                 for (int n = 0; n < GameManager.Instance.avatarManager.SelectwsAvatarFrames.Count; n++)
                 {
-                    if (GameManager.Instance.avatarManager.SelectwsAvatarFrames[n].aid == buttonclick.avatar.aid)
+                    if (GameManager.Instance.avatarManager.SelectwsAvatarFrames[n].id == buttonclick.avatar.id)
                     {
                         avatarspanel.transform.GetChild(i).transform.GetChild(1).gameObject.SetActive(true);
 
