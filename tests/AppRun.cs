@@ -5,6 +5,9 @@ using System.IO;
 using System.Net.Http;
 using System.Threading;
 
+// The tests share one server stand-in and its rooms: they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 public static class AppRun
 {
     public static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("VR_TEST_PORT") ?? "5091");

@@ -1,5 +1,4 @@
 // J28–J33: screen, game, PC window and camera shares on the big screen and the whiteboard, in rooms reached as a user reaches them.
-using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -67,12 +66,12 @@ public class SharingTests
     }
 
     [Fact]
-    public void RejoiningVoiceGetsTheSavedShareBack()
+    public async Task RejoiningVoiceGetsTheSavedShareBack()
     {
         Task<string> sharer = Task.Run(() => Run(Enter("2102", "13800000003 pico123", "") + "send BroadcastAgoraVideoShare \"1,1,\"\nwait 18"));
-        Thread.Sleep(6000);
+        await Task.Delay(6000);
         string output = Run(Enter("2102") + "send AgoraEvent \"user,2102,1003,true\"\nwait 1\n" + Screen + "send VRResetVoice\n" + Screen + "wait 1.5\n" + Screen);
-        Assert.Contains("[INFO white] Connect Screen", sharer.Result);
+        Assert.Contains("[INFO white] Connect Screen", await sharer);
         Assert.Contains("ShareScreen RecieveGetData key = vr_screenshare_ value = ,,vsvr,1003,90,1,", output);
         Assert.Equal("+-+", States(output));
     }

@@ -41,8 +41,12 @@ public class UserLoginController : MonoBehaviour
         }
         MessageDispatcher.AddListener(VrDispMessageType.ConnectAvatars.ToString(), HideLoadingPanel);
         MessageDispatcher.AddListener(VrDispMessageType.VrScenePrefabLoadEnd.ToString(), HideLoadingPanel);
-        // the logged-in user's admin flag (vr_user_admin "1"), cleared on logout
-        MessageDispatcher.AddListener(VrDispMessageType.VrUserLogin.ToString(), delegate (IMessage msg) { mStaticThings.I.isAdmin = (msg.Data as JsonData)["vr_user_admin"].ToString() == "1"; });
+        // the logged-in user's admin flag (vr_user_admin "1"), cleared on logout; then the user's properties are set (HFAsyncPhotonSetRoomProperty)
+        MessageDispatcher.AddListener(VrDispMessageType.VrUserLogin.ToString(), delegate (IMessage msg)
+        {
+            mStaticThings.I.isAdmin = (msg.Data as JsonData)["vr_user_admin"].ToString() == "1";
+            MessageDispatcher.SendMessage(this, VrDispMessageType.HFAsyncPhotonSetRoomProperty.ToString(), msg.Data, 0f);
+        });
         MessageDispatcher.AddListener(VrDispMessageType.VrUserLogout.ToString(), delegate (IMessage msg) { mStaticThings.I.isAdmin = false; });
     }
 

@@ -219,7 +219,9 @@ public static class Program
                 Input.PressKeys(rest.Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k)).ToArray());
                 break;
             case "send":
-                MessageDispatcher.SendMessageData(words[1], words.Length > 2 ? ParseData(words[2]) : null, 0);
+                // Type@sender gives the message a sender (true/false, a number or "text"), as some senders in the app do
+                string[] typeAndSender = words[1].Split('@');
+                MessageDispatcher.SendMessage(typeAndSender.Length > 1 ? ParseData(typeAndSender[1]) : "", typeAndSender[0], words.Length > 2 ? ParseData(words[2]) : null, 0);
                 break;
             case "msg":
                 if (words.Length > 2)
