@@ -153,7 +153,7 @@ public class RoomClient : MsgHandler
 
     WsAvatarFrame Self()
     {
-        return new WsAvatarFrame() { id = mStaticThings.I.mAvatarID, aid = mStaticThings.I.aid, name = mStaticThings.I.mNickName, vr = mStaticThings.I.isVRApp };
+        return new WsAvatarFrame() { id = mStaticThings.I.mAvatarID, aid = mStaticThings.I.aid, name = mStaticThings.I.mNickName, vr = mStaticThings.I.isVRApp, ae = mStaticThings.I.SendAvatar };
     }
 
     // also while the connection is made (it goes after the join, as a socket.io client buffers it)

@@ -8,6 +8,7 @@ public class WsAvatarFrame
     public string aid;
     public string name;
     public bool vr;
+    public bool ae;
     public float vol;
 }
 
