@@ -54,7 +54,7 @@ public class AvatarTests
     [Fact]
     public void MemberAvatarLoadsAndPlaysItsFramesThenGoes()
     {
-        string b = "wait 2\nsend SelectorTrigger\nsend SelectorPointClick\nwait 4\nsend UserMouseDwonEmoji\nwait 3\nsend AvatarDancingReq 2\nwait 4\n" +
+        string b = "wait 2\nsend SelectorTrigger\nsend SelectorPointClick\nwait 3.5\nsend UserMouseDwonEmoji\nwait 3.5\nsend AvatarDancingReq 2\nwait 4\n" +
             "send AvatarDancingReq 0\nwait 1\n" + string.Concat(System.Linq.Enumerable.Repeat("key W\nwait 0.5\n", 9)) + "wait 1\n" +
             string.Concat(System.Linq.Enumerable.Repeat("key E\nwait 0.5\n", 9)) + "wait 1";
         string output = WithMember("wait 4\nshow AvatarRoot\nwait 7\nshow AvatarRoot\nwait 5.3\nshow AvatarRoot\nwait 5.5\nshow AvatarRoot\nwait 9\nshow AvatarRoot", b);
@@ -94,6 +94,15 @@ public class AvatarTests
         Assert.Contains("{Male Sitting}", shows[0]);
         Assert.Contains("{Male " + soon + "}", shows[1]);
         Assert.Contains("{Male Stand}", shows[2]);
+    }
+
+    [Fact]
+    public void LeavingTheRoomGetsTheAvatarUpFromItsChair()
+    {
+        string[] shows = Shows(Alone("send SelectorTrigger\nwait 0.2\nsend SelectorPointClick\nwait 0.5\nshow AvatarRoot\nsend VrSerialOrder \"logout\"\nwait 2\n" +
+            "click SelectAvatarPanel/EnterBtn\nwait 3\nshow AvatarRoot"));
+        Assert.Contains("{Male Sitting}", shows[0]);
+        Assert.Contains("{Male Stand}", shows[1]);
     }
 
     [Fact]

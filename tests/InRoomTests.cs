@@ -88,6 +88,13 @@ public class InRoomTests
     }
 
     [Fact]
+    public void MutedMemberStaysMutedWhenItsPageIsShownAgain()
+    {
+        string output = Run(Enter("2101", group: "2") + "click AvatorPanel/AllBtn\nwait 1\nsend SpeakStatusChange@\"9101\" false\nclick Pages/P2\nwait 1\nclick Pages/P1\nwait 1\nshow Avatars/9101");
+        Assert.Contains("+ 9101\n  + Name \"Member 01\"\n  - Selected\n  - MicOn\n  + MicOff", output);
+    }
+
+    [Fact]
     public async Task AdminOrderReachesTheSelectedMember()
     {
         Task<string> other = Task.Run(() => Run(Enter("3004", "13800000002", "abc123", list: "PublicRooms") + string.Concat(Enumerable.Repeat("wait 2\nshow AvatarRoot\n", 8))));
@@ -155,6 +162,15 @@ public class InRoomTests
     {
         string output = Run(Enter("2004") + "send UpdateSceneNetwork@false " + Scene + "\nwait 3\nsend UpdateSceneNetwork@false " + Scene + "\nwait 2");
         Assert.Contains("[INFO cyan] Downloading Classroom: ", output);
+        Assert.Single(Regex.Matches(output, "SceneAssetLoadEnd, "));
+    }
+
+    [Fact]
+    public void AnotherSceneOfTheSameVersionIsNotTakenFromTheCache()
+    {
+        string gallery = Scene.Replace("\"1\",\"vr_scenes_name\":\"Classroom\"", "\"2\",\"vr_scenes_name\":\"Gallery\"").Replace("wclassroom", "wgallery");
+        string output = Run(Enter("2004") + "send UpdateSceneNetwork@false " + Scene + "\nwait 3\nsend UpdateSceneNetwork@false " + gallery + "\nwait 3");
+        Assert.Contains("[INFO cyan] Downloading Gallery: ", output);
         Assert.Single(Regex.Matches(output, "SceneAssetLoadEnd, "));
     }
 

@@ -176,4 +176,23 @@ public class RoomsTests
         Assert.DoesNotContain("The room is full", byCode);
         Assert.Matches(Inside, byCode);
     }
+
+    [Fact]
+    public void LoggingOutFromTheAvatarPageLeavesNoSubPageForTheNextLogin()
+    {
+        string output = Run(RoomInfo("1", "2004") + "click SetAvatar/SelectAvatarBtn\nwait 1\nmsg 201 \"\"\nwait 0.5\n" + Teacher + "click Groups/2\nwait 2.5\nshow ChannelPanel");
+        Assert.Contains("  + SelectRoomPanel\n", output);
+        Assert.Contains("  - RoomInfoPanel\n", output);
+        Assert.Contains("  - SelectAvatarPanel\n", output);
+    }
+
+    [Fact]
+    public void BackFromARoomListAndFromTheCodePageReturnsToTheRoomPage()
+    {
+        string output = Run(InGroup("1") + "click Buttons/GroupRooms\nwait 1.5\nclick RoomListPanel/Back\nclick Buttons/PublicRooms\nwait 1.5\nshow RoomListPanel/Title\n" +
+            "click RoomListPanel/Back\nclick Buttons/0\nclick JoinRoomPanel/Back\nclick SelectRoomPanel/SignOutBtn\nwait 1\nshow Login");
+        Assert.Contains("Title \"Public rooms\"", output);
+        Assert.Contains("+ Login\n  + LoginPanel\n", output);
+        Assert.DoesNotContain("! ", output);
+    }
 }

@@ -77,6 +77,16 @@ public class SharingTests
     }
 
     [Fact]
+    public void LoggingOutStopsTheOwnShareForMembersWhoJoinLater()
+    {
+        string sharer = Run(Enter("2102", "13800000003 pico123", "") + "send BroadcastAgoraVideoShare \"1,1,\"\nwait 1\nsend VrSerialOrder \"logout\"\nwait 1");
+        string output = Run(Enter("2102") + Screen);
+        Assert.Contains("[INFO white] Connect Screen", sharer);
+        Assert.Contains("ShareScreen RecieveGetData key = vr_screenshare_ value = \n", output);
+        Assert.Equal("-", States(output));
+    }
+
+    [Fact]
     public void OwnShareSurvivesLeavingWhileAnotherPausesSharing()
     {
         string output = Run(Enter("2102") + "send Agora_StartShareCamera\nwait 1\n"

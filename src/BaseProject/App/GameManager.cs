@@ -62,7 +62,7 @@ public class GameManager : MonoBehaviour
         Add<RoomClient>();
         MessageDispatcher.AddListener(VrDispMessageType.SpeakStatusChange.ToString(), delegate (IMessage msg)
         {
-            GameDataManager.avatarData.AvatarMicStatusDic[(string)msg.Sender] = (bool)msg.Data ? 1f : 0f;
+            GameDataManager.avatarData.AvatarMicStatusDic[(string)msg.Sender] = (bool)msg.Data ? 1f : -1f;
         });
     }
 

@@ -94,6 +94,9 @@ public class RoomClient : MsgHandler
         }
         else if (msgId == 810)
         {
+            // while still joined: the own share stops and the own avatar leaves its seat, and their cleared values are saved
+            MessageDispatcher.SendMessage(this, VrDispMessageType.UserLeaveChannel.ToString(), mStaticThings.I.mAvatarID, 0f);
+            MessageDispatcher.SendMessage(this, VrDispMessageType.vrLeaveChannel.ToString(), mStaticThings.I.mAvatarID, 0f);
             Leave();
         }
         else if (joined)
@@ -275,6 +278,7 @@ public class RoomClient : MsgHandler
                     MessageDispatcher.SendMessage(this, VrDispMessageType.EnterRoom.ToString(), m, 0f);
                 }
                 SendMembers();
+                MessageDispatcher.SendMessage(this, VrDispMessageType.LoginToRoom.ToString(), room, 0f);
                 ConnectAvatars saved = new ConnectAvatars() { chdata = ToDict(msg["data"]) };
                 MessageDispatcher.SendMessage(this, VrDispMessageType.ConnectAvatars.ToString(), saved, 0f);
                 MessageDispatcher.SendMessage(this, VrDispMessageType.Setnoderoomdata.ToString(), saved, 0f);
@@ -301,7 +305,10 @@ public class RoomClient : MsgHandler
                 {
                     if (relay.Key == (string)msg["type"])
                     {
-                        MessageDispatcher.SendMessage(this, relay.Key, msg["data"].Deserialize(relay.Value, options), 0f);
+                        object data = msg["data"].Deserialize(relay.Value, options);
+                        MessageDispatcher.SendMessage(this, relay.Key, data, 0f);
+                        // a member's change info is also heard under its own name
+                        if (data is WsChangeInfo) MessageDispatcher.SendMessage(this, WsMessageType.WsChangeInfo.ToString(), data, 0f);
                     }
                 }
                 break;

@@ -63,6 +63,8 @@ public class CustomAvatarDriver : MonoBehaviour
         model = go.transform;
         UpdateShow();
         MessageDispatcher.SendMessageData(VrDispMessageType.AvatarLoaded.ToString(), transform);
+        // the own avatar's gender sets the seat action times
+        if (GetAvatarId() == mStaticThings.I.mAvatarID) MessageDispatcher.SendMessageData(VrDispMessageType.CheckAavatarSex.ToString(), transform);
     }
 
     void OnDestroyAvatarMesh(IMessage msg)

@@ -61,6 +61,10 @@ public class GUIManager : MsgHandler
                 RegisterPage.SetActive(true);
                 break;
             case (int)MsgEnum_RoomSelectUI.Exit:
+                // the next login starts on the room page, with no sub-page of the last one open
+                Main_UI.ChannelPanel channel = RoomSelectPage.GetILComponent<Main_UI.ChannelPanel>();
+                channel.OpenPanel("SelectRoomPanel");
+                channel.SetEnablePanelJoinRoomPanel(false);
                 RoomSelectPage.SetActive(false);
                 break;
         }

@@ -176,12 +176,12 @@ namespace MELTAVIA.Caches
             get { return Path.Combine(Application.persistentDataPath, "cache"); }
         }
 
-        // The local path of url's file in version sign, kept as "<name>_<sign hash><ext>": downloaded once, then answered from the cache.
+        // The local path of url's file in version sign, kept as "<name>_<url and sign hash><ext>": downloaded once, then answered from the cache.
         // Avatar files are cached with name = the avatar id (DeleteAvatar finds them so).
         public static MELTAVIA.Net.WebRequest GetLocalPath(string url, string sign, string name, Action<MELTAVIA.Net.WebResponse> done, Action<MELTAVIA.Net.WebResponse> progress = null, bool isbundle = false, bool isimg = false, bool forceupdate = false, bool isscene = false, int timeout = 0)
         {
             string ext = Path.GetExtension(url.Split('?')[0]);
-            string localpath = Path.Combine(CacheFolder, name + "_" + VRUtils.GetMD5(sign ?? "").Substring(0, 8) + ext);
+            string localpath = Path.Combine(CacheFolder, name + "_" + VRUtils.GetMD5(url + sign).Substring(0, 8) + ext);
             if (!forceupdate && File.Exists(localpath))
             {
                 url = localpath;

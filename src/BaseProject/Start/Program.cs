@@ -234,8 +234,11 @@ public static class Program
                 }
                 break;
             case "pause":
+                // as on a device: focus is lost before the pause and comes back after the resume
                 paused = rest == "true";
+                if (paused) FrameRunner.SendApplicationFocus(false);
                 FrameRunner.SendApplicationPause(paused);
+                if (!paused) FrameRunner.SendApplicationFocus(true);
                 break;
             case "wait":
                 return DateTime.Now.AddSeconds(double.Parse(rest));

@@ -145,6 +145,13 @@ public static class StartScene
         SceneBuilder.Caption(mask, "Loading...");
         Transform channel = Host<Main_UI.ChannelPanel>(login, "ChannelPanel", D(selectRoom, joinRoom, roomList, roomInfo, mask, selectAvatar, selectGroup));
         channel.GetComponent<BaseMono>().ExtralDatas[0].Info = new ExtralData[] { new ExtralData { Target = btnRoot } };
+        // back to the room page from a room list and from the join-by-code page
+        B(roomList, "Back", "Back").onClick.AddListener(() => channel.GetILComponent<Main_UI.ChannelPanel>().OpenPanel("SelectRoomPanel"));
+        B(joinRoom, "Back", "Back").onClick.AddListener(() =>
+        {
+            channel.GetILComponent<Main_UI.ChannelPanel>().SetEnablePanelJoinRoomPanel(false);
+            channel.GetILComponent<Main_UI.ChannelPanel>().SetEnableSelectRoomPanel(true);
+        });
         resource.SetParent(selectRoom);
 
         // in-room panels: the big-screen control panels (ControlPanel reaches each through its shown part's parent) and the admin avatar panel
