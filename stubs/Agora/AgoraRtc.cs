@@ -787,6 +787,7 @@ namespace agora_gaming_rtc
         private CLIENT_ROLE_TYPE clientRole = CLIENT_ROLE_TYPE.CLIENT_ROLE_AUDIENCE;
         private bool muteLocalAudio;
         private bool muteAllRemoteAudio;
+        private bool released;
 
         internal AgoraChannel(IRtcEngine engine, string channelId)
         {
@@ -828,7 +829,7 @@ namespace agora_gaming_rtc
             RtcStats stats = state.End();
             FrameRunner.Post(() =>
             {
-                if (engine.Alive)
+                if (engine.Alive && !released)
                 {
                     ChannelOnLeaveChannel?.Invoke(channelId, stats);
                 }
@@ -847,6 +848,7 @@ namespace agora_gaming_rtc
             {
                 state.End();
             }
+            released = true;
             engine.Release(this);
             return 0;
         }
