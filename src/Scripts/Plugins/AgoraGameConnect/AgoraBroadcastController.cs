@@ -170,6 +170,10 @@ namespace HotFix_Project
                     BroadcatToken = tokendic[mStaticThings.I.nowRoomGMEappID + newchannelid];
                     int ret = tmchannel.JoinChannel(BroadcatToken, "", uid, option);
                     Debug.Log("广播 CacheToken 加入 channelid = " + newchannelid + " ret = " + ret);
+                    if (ret == (int)ERROR_CODE_TYPE.ERR_OK)
+                    {
+                        broadcastChannel = new ChannelParam { channel = tmchannel, uid = uid, options = option, bleavechannel = false, token = BroadcatToken };
+                    }
                 }
                 else
                 {
@@ -188,6 +192,7 @@ namespace HotFix_Project
                                 bleavechannel = false,
                                 token = BroadcatToken
                             };
+                            SaveBroadcastChannelToServer(newchannelid);
                             if(tokendic.ContainsKey(mStaticThings.I.nowRoomGMEappID + newchannelid))
                             {
                                 tokendic[mStaticThings.I.nowRoomGMEappID + newchannelid] = BroadcatToken;
