@@ -372,6 +372,16 @@ namespace agora_gaming_rtc
             instance?.OnError?.Invoke(code, "error " + code);
         }
 
+        // Hook for the start program: the device moves the sound to another route (1 earpiece, 3 speakerphone).
+        public static void RouteChanged(AUDIO_ROUTE route)
+        {
+            if (instance != null)
+            {
+                instance.speakerphone = route == AUDIO_ROUTE.ROUTE_SPEAKERPHONE;
+                instance.OnAudioRouteChanged?.Invoke(route);
+            }
+        }
+
         internal static uint[] RemoteUsersOf(string channelId, uint self)
         {
             List<uint> result = new List<uint>();

@@ -141,7 +141,8 @@ public static class Program
     }
 
     // what the Agora service or the device does on its own (the stand-in's hooks): send AgoraEvent
-    // "user,<channel>,<uid>,true|false" (another device joins or leaves), "expire" (tokens about to expire) or "error,<code>"
+    // "user,<channel>,<uid>,true|false" (another device joins or leaves), "expire" (tokens about to expire), "error,<code>"
+    // or "route,<n>" (the device moves the sound to route n: 1 earpiece, 3 speakerphone)
     static void AgoraEvent(IMessage m)
     {
         string[] a = ((string)m.Data).Split(',');
@@ -155,6 +156,9 @@ public static class Program
                 break;
             case "error":
                 agora_gaming_rtc.IRtcEngine.RaiseError(int.Parse(a[1]));
+                break;
+            case "route":
+                agora_gaming_rtc.IRtcEngine.RouteChanged((agora_gaming_rtc.AUDIO_ROUTE)int.Parse(a[1]));
                 break;
         }
     }
