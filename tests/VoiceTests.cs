@@ -79,6 +79,30 @@ public class VoiceTests
         Assert.Equal(new[] { "mic- speak+ 50 50", "mic+ speak+ 50 50", "mic- speak+ 50 50" }, Marks(output));
     }
 
+    // moving to another channel and back within 10 s (the cached token); the speaker's channel is saved once its token came
+    // (asking for it joins it as a listener); ending it rejoins the main voice
+    [Fact]
+    public void BroadcastChannelMovesAndBackThenEnds()
+    {
+        string output = Run(Enter(Agora) + "send StartBroadcastVoice \"RADIO_1_1_1_1\"\nwait 1\nsend StartBroadcastVoice \"MUSIC_1_1_1_1\"\nwait 1\n"
+            + "send EditObjectDialog_OnClickSaveButton\nwait 1\nsend StartBroadcastVoice \"RADIO_1_1_1_1\"\nwait 1\nsend EndBroadcastVoice\nwait 1.5");
+        Assert.Contains("广播 CacheToken 加入 channelid = 2002_MUSIC ret = 0", output);
+        Assert.Contains("广播 CacheToken 加入 channelid = 2002_RADIO ret = 0", output);
+        Assert.Equal(4, Count(output, "加入广播频道成功"));
+        Assert.Contains("广播者退出广播 重新连接主语音频道", output);
+        Assert.Equal(2, Count(output, "Agora JoinRoom Success + user = 1001"));
+        Assert.DoesNotContain("Exception", output);
+    }
+
+    // a stand-alone room (voice type "1") enters its Tencent GME room
+    [Fact]
+    public void StandAloneRoomEntersGmeVoice()
+    {
+        string output = Run(Enter("1 GroupRooms 2004") + "show GME");
+        Assert.Contains("[INFO blue] 3D voice connected", output);
+        Assert.Equal(new[] { "mic- speak+ 50 50" }, Marks(output));
+    }
+
     // the volumes move by the step and stop at 10..200 (shown halved)
     [Theory]
     [InlineData(Agora, "VRVoiceModifyVolEvent", "VRVoiceModifySpekVolEvent", "mic- speak+ 100 50", "mic- speak+ 100 5")]
