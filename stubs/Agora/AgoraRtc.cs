@@ -372,6 +372,16 @@ namespace agora_gaming_rtc
             instance?.OnError?.Invoke(code, "error " + code);
         }
 
+        // Hook for the start program: the device moves the sound to another route (1 earpiece, 3 speakerphone).
+        public static void RouteChanged(AUDIO_ROUTE route)
+        {
+            if (instance != null)
+            {
+                instance.speakerphone = route == AUDIO_ROUTE.ROUTE_SPEAKERPHONE;
+                instance.OnAudioRouteChanged?.Invoke(route);
+            }
+        }
+
         internal static uint[] RemoteUsersOf(string channelId, uint self)
         {
             List<uint> result = new List<uint>();
@@ -787,6 +797,7 @@ namespace agora_gaming_rtc
         private CLIENT_ROLE_TYPE clientRole = CLIENT_ROLE_TYPE.CLIENT_ROLE_AUDIENCE;
         private bool muteLocalAudio;
         private bool muteAllRemoteAudio;
+        private bool released;
 
         internal AgoraChannel(IRtcEngine engine, string channelId)
         {
@@ -828,7 +839,7 @@ namespace agora_gaming_rtc
             RtcStats stats = state.End();
             FrameRunner.Post(() =>
             {
-                if (engine.Alive)
+                if (engine.Alive && !released)
                 {
                     ChannelOnLeaveChannel?.Invoke(channelId, stats);
                 }
@@ -847,6 +858,7 @@ namespace agora_gaming_rtc
             {
                 state.End();
             }
+            released = true;
             engine.Release(this);
             return 0;
         }
