@@ -119,15 +119,12 @@ namespace agora_gaming_rtc
 
     public struct RtcStats
     {
-        public uint duration;
     }
 
     public struct AudioVolumeInfo
     {
         public uint uid;
         public uint volume;
-        public uint vad;
-        public string channelId;
     }
 
     public struct ChannelMediaOptions
@@ -231,7 +228,7 @@ namespace agora_gaming_rtc
 
         public RtcStats End()
         {
-            RtcStats stats = new RtcStats { duration = (uint)since.Elapsed.TotalSeconds };
+            RtcStats stats = new RtcStats();
             since = null;
             joined = false;
             generation++;
@@ -257,43 +254,21 @@ namespace agora_gaming_rtc
         public OnAudioDeviceTestVolumeIndicationHandler OnAudioDeviceTestVolumeIndication;
         public OnAudioDeviceStateChangedHandler OnAudioDeviceStateChanged;
 
-        private readonly string appId;
         private readonly ChannelState state = new ChannelState();
         private readonly List<AgoraChannel> channels = new List<AgoraChannel>();
         private readonly AudioEffectManager audioEffectManager = new AudioEffectManager();
         private readonly AudioRecordingDeviceManager recordingDeviceManager = new AudioRecordingDeviceManager();
         private readonly AudioPlaybackDeviceManager playbackDeviceManager = new AudioPlaybackDeviceManager();
         private bool destroyed;
-        private CHANNEL_PROFILE channelProfile;
-        private CLIENT_ROLE_TYPE clientRole = CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER;
         private bool speakerphone;
-        private bool localAudioEnabled = true;
-        private bool localVideoEnabled = true;
-        private bool videoEnabled;
-        private bool videoObserverEnabled;
         private bool externalVideoSource;
-        private VideoContentHint screenContentHint;
-        private bool loopbackRecording;
-        private string loopbackDevice;
-        private bool muteLocalAudio;
-        private bool muteLocalVideo;
-        private bool muteAllRemoteAudio;
-        private bool muteAllRemoteVideo;
-        private readonly HashSet<uint> mutedRemoteAudio = new HashSet<uint>();
-        private readonly HashSet<uint> mutedRemoteVideo = new HashSet<uint>();
-        private int playbackVolume = 100;
-        private int recordingVolume = 100;
         private string mixingFile;
-        private bool mixingPaused;
         private int mixingVolume = 100;
-        private int mixingPosition;
-        private AUDIO_MIXING_DUAL_MONO_MODE mixingDualMonoMode;
         private int volumeInterval;
         private Stopwatch volumeClock;
 
-        private IRtcEngine(string appId)
+        private IRtcEngine()
         {
-            this.appId = appId;
             FrameRunner.OnFrame += Tick;
         }
 
@@ -301,7 +276,7 @@ namespace agora_gaming_rtc
         {
             if (instance == null)
             {
-                instance = new IRtcEngine(appId);
+                instance = new IRtcEngine();
             }
             return instance;
         }
@@ -402,8 +377,6 @@ namespace agora_gaming_rtc
                 return -(int)ERROR_CODE_TYPE.ERR_JOIN_CHANNEL_REJECTED;
             }
             int generation = state.Begin(channelId, token, uid);
-            muteAllRemoteAudio = !options.autoSubscribeAudio;
-            muteAllRemoteVideo = !options.autoSubscribeVideo;
             FrameRunner.Post(() =>
             {
                 if (destroyed || generation != state.generation)
@@ -461,13 +434,11 @@ namespace agora_gaming_rtc
 
         public int SetChannelProfile(CHANNEL_PROFILE profile)
         {
-            channelProfile = profile;
             return 0;
         }
 
         public int SetClientRole(CLIENT_ROLE_TYPE role)
         {
-            clientRole = role;
             return 0;
         }
 
@@ -527,99 +498,71 @@ namespace agora_gaming_rtc
 
         public int EnableLocalAudio(bool enabled)
         {
-            localAudioEnabled = enabled;
             return 0;
         }
 
         public int EnableLocalVideo(bool enabled)
         {
-            localVideoEnabled = enabled;
             return 0;
         }
 
         public int EnableVideo()
         {
-            videoEnabled = true;
             return 0;
         }
 
         public int DisableVideo()
         {
-            videoEnabled = false;
             return 0;
         }
 
         public int EnableVideoObserver()
         {
-            videoObserverEnabled = true;
             return 0;
         }
 
         public int DisableVideoObserver()
         {
-            videoObserverEnabled = false;
             return 0;
         }
 
         public int MuteLocalAudioStream(bool mute)
         {
-            muteLocalAudio = mute;
             return 0;
         }
 
         public int MuteLocalVideoStream(bool mute)
         {
-            muteLocalVideo = mute;
             return 0;
         }
 
         public int MuteAllRemoteAudioStreams(bool mute)
         {
-            muteAllRemoteAudio = mute;
             return 0;
         }
 
         public int MuteAllRemoteVideoStreams(bool mute)
         {
-            muteAllRemoteVideo = mute;
             return 0;
         }
 
         public int MuteRemoteAudioStream(uint uid, bool mute)
         {
-            if (mute)
-            {
-                mutedRemoteAudio.Add(uid);
-            }
-            else
-            {
-                mutedRemoteAudio.Remove(uid);
-            }
             return 0;
         }
 
         public int MuteRemoteVideoStream(uint uid, bool mute)
         {
-            if (mute)
-            {
-                mutedRemoteVideo.Add(uid);
-            }
-            else
-            {
-                mutedRemoteVideo.Remove(uid);
-            }
             return 0;
         }
 
         public int AdjustPlaybackSignalVolume(int volume)
         {
-            playbackVolume = volume;
             return 0;
         }
 
         public int AdjustRecordingSignalVolume(int volume)
         {
-            recordingVolume = volume;
             return 0;
         }
 
@@ -636,15 +579,12 @@ namespace agora_gaming_rtc
         public int StartAudioMixing(string filePath, bool loopback, bool replace, int cycle, int startPos = 0)
         {
             mixingFile = filePath;
-            mixingPaused = false;
-            mixingPosition = startPos;
             return 0;
         }
 
         public int StopAudioMixing()
         {
             mixingFile = null;
-            mixingPaused = false;
             return 0;
         }
 
@@ -654,7 +594,6 @@ namespace agora_gaming_rtc
             {
                 return -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
             }
-            mixingPaused = true;
             return 0;
         }
 
@@ -664,7 +603,6 @@ namespace agora_gaming_rtc
             {
                 return -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
             }
-            mixingPaused = false;
             return 0;
         }
 
@@ -685,13 +623,11 @@ namespace agora_gaming_rtc
             {
                 return -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
             }
-            mixingPosition = pos;
             return 0;
         }
 
         public int SetAudioMixingDualMonoMode(AUDIO_MIXING_DUAL_MONO_MODE mode)
         {
-            mixingDualMonoMode = mode;
             return 0;
         }
 
@@ -724,14 +660,11 @@ namespace agora_gaming_rtc
 
         public int SetScreenCaptureContentHint(VideoContentHint videoContentHint)
         {
-            screenContentHint = videoContentHint;
             return 0;
         }
 
         public int EnableLoopbackRecording(bool enabled, string deviceName)
         {
-            loopbackRecording = enabled;
-            loopbackDevice = deviceName;
             return 0;
         }
 
@@ -767,7 +700,7 @@ namespace agora_gaming_rtc
                 return;
             }
             volumeClock.Restart();
-            AudioVolumeInfo[] speakers = { new AudioVolumeInfo { uid = 0, volume = 0, vad = 0, channelId = state.channelId } };
+            AudioVolumeInfo[] speakers = { new AudioVolumeInfo { uid = 0, volume = 0 } };
             OnVolumeIndication?.Invoke(speakers, speakers.Length, 0);
         }
     }
@@ -784,9 +717,6 @@ namespace agora_gaming_rtc
         private readonly IRtcEngine engine;
         private readonly string channelId;
         private readonly ChannelState state = new ChannelState();
-        private CLIENT_ROLE_TYPE clientRole = CLIENT_ROLE_TYPE.CLIENT_ROLE_AUDIENCE;
-        private bool muteLocalAudio;
-        private bool muteAllRemoteAudio;
 
         internal AgoraChannel(IRtcEngine engine, string channelId)
         {
@@ -801,8 +731,6 @@ namespace agora_gaming_rtc
                 return -(int)ERROR_CODE_TYPE.ERR_JOIN_CHANNEL_REJECTED;
             }
             int generation = state.Begin(channelId, token, uid);
-            muteAllRemoteAudio = !channelMediaOptions.autoSubscribeAudio;
-            muteLocalAudio = !channelMediaOptions.publishLocalAudio;
             FrameRunner.Post(() =>
             {
                 if (!engine.Alive || generation != state.generation)
@@ -863,19 +791,16 @@ namespace agora_gaming_rtc
 
         public int SetClientRole(CLIENT_ROLE_TYPE role)
         {
-            clientRole = role;
             return 0;
         }
 
         public int MuteLocalAudioStream(bool mute)
         {
-            muteLocalAudio = mute;
             return 0;
         }
 
         public int MuteAllRemoteAudioStreams(bool mute)
         {
-            muteAllRemoteAudio = mute;
             return 0;
         }
 
@@ -906,11 +831,8 @@ namespace agora_gaming_rtc
 
     public class AudioEffectManager
     {
-        private readonly Dictionary<uint, KeyValuePair<double, double>> positions = new Dictionary<uint, KeyValuePair<double, double>>();
-
         public int SetRemoteVoicePosition(uint uid, double pan, double gain)
         {
-            positions[uid] = new KeyValuePair<double, double>(pan, gain);
             return 0;
         }
     }
@@ -919,7 +841,6 @@ namespace agora_gaming_rtc
     public class AudioRecordingDeviceManager
     {
         private bool created;
-        private bool followSystem;
         private string deviceId = "default";
         private int volume = 255;
 
@@ -959,7 +880,6 @@ namespace agora_gaming_rtc
 
         public int FollowSystemRecordingDevice(bool enable)
         {
-            followSystem = enable;
             return 0;
         }
 
@@ -983,60 +903,43 @@ namespace agora_gaming_rtc
 
     public class AudioPlaybackDeviceManager
     {
-        private bool created;
-        private string deviceId = "default";
-        private int volume = 255;
-
         public bool CreateAAudioPlaybackDeviceManager()
         {
-            created = true;
             return true;
         }
 
         public bool ReleaseAAudioPlaybackDeviceManager()
         {
-            created = false;
             return true;
         }
 
         public int SetAudioPlaybackDevice(string deviceId)
         {
-            this.deviceId = deviceId;
             return 0;
         }
 
         public int SetAudioPlaybackDeviceVolume(int volume)
         {
-            this.volume = volume;
             return 0;
         }
     }
 
     public class VideoSurface : MonoBehaviour
     {
-        private uint uid;
-        private bool enable;
-        private AgoraVideoSurfaceType surfaceType;
-        private uint gameFps;
-
         public void SetForUser(uint uid)
         {
-            this.uid = uid;
         }
 
         public void SetEnable(bool enable)
         {
-            this.enable = enable;
         }
 
         public void SetVideoSurfaceType(AgoraVideoSurfaceType type)
         {
-            surfaceType = type;
         }
 
         public void SetGameFps(uint fps)
         {
-            gameFps = fps;
         }
     }
 }

@@ -35,11 +35,6 @@ namespace TencentMobileGaming
         private readonly ITMGAudioCtrl audioCtrl = new ITMGAudioCtrl();
         private readonly Queue<Action> pending = new Queue<Action>();
         private string appId;
-        private string openId;
-        private string roomId;
-        private bool roomEntered;
-        private int teamId;
-        private ITMGRangeAudioMode rangeAudioMode;
 
         public static ITMGContext GetInstance()
         {
@@ -57,16 +52,12 @@ namespace TencentMobileGaming
                 return QAVError.ERR_INVALID_ARGUMENT;
             }
             appId = sdkAppId;
-            this.openId = openId;
             return QAVError.OK;
         }
 
         public int Uninit()
         {
             appId = null;
-            openId = null;
-            roomId = null;
-            roomEntered = false;
             pending.Clear();
             audioCtrl.Reset();
             return QAVError.OK;
@@ -74,13 +65,11 @@ namespace TencentMobileGaming
 
         public int SetRangeAudioTeamID(int teamId)
         {
-            this.teamId = teamId;
             return QAVError.OK;
         }
 
         public int SetRangeAudioMode(ITMGRangeAudioMode mode)
         {
-            rangeAudioMode = mode;
             return QAVError.OK;
         }
 
@@ -94,10 +83,8 @@ namespace TencentMobileGaming
             {
                 return QAVError.ERR_INVALID_ARGUMENT;
             }
-            roomId = roomID;
             pending.Enqueue(() =>
             {
-                roomEntered = true;
                 OnEnterRoomCompleteEvent?.Invoke(QAVError.OK, "");
             });
             return QAVError.OK;
@@ -106,8 +93,6 @@ namespace TencentMobileGaming
         public int ExitRoom()
         {
             pending.Clear();
-            roomId = null;
-            roomEntered = false;
             audioCtrl.Reset();
             return QAVError.OK;
         }
@@ -133,8 +118,6 @@ namespace TencentMobileGaming
         private bool playDevice;
         private bool audioSend;
         private bool audioRecv;
-        private bool loopBack;
-        private int micVolume = 100;
 
         internal void Reset()
         {
@@ -142,7 +125,6 @@ namespace TencentMobileGaming
             playDevice = false;
             audioSend = false;
             audioRecv = false;
-            loopBack = false;
         }
 
         public int EnableMic(bool enabled)
@@ -199,13 +181,11 @@ namespace TencentMobileGaming
 
         public int EnableLoopBack(bool enabled)
         {
-            loopBack = enabled;
             return QAVError.OK;
         }
 
         public int SetMicVolume(int volume)
         {
-            micVolume = volume;
             return QAVError.OK;
         }
 

@@ -37,42 +37,7 @@ namespace LitJson
             this.value = value;
         }
 
-        public JsonData(int value)
-        {
-            type = JsonType.Int;
-            this.value = value;
-        }
-
-        public JsonData(long value)
-        {
-            type = JsonType.Long;
-            this.value = value;
-        }
-
-        public JsonData(double value)
-        {
-            type = JsonType.Double;
-            this.value = value;
-        }
-
-        public JsonData(bool value)
-        {
-            type = JsonType.Boolean;
-            this.value = value;
-        }
-
         public bool IsObject { get { return type == JsonType.Object; } }
-        public bool IsArray { get { return type == JsonType.Array; } }
-        public bool IsString { get { return type == JsonType.String; } }
-        public bool IsInt { get { return type == JsonType.Int; } }
-        public bool IsLong { get { return type == JsonType.Long; } }
-        public bool IsDouble { get { return type == JsonType.Double; } }
-        public bool IsBoolean { get { return type == JsonType.Boolean; } }
-
-        public JsonType GetJsonType()
-        {
-            return type;
-        }
 
         public int Count
         {
@@ -93,11 +58,6 @@ namespace LitJson
         public ICollection<string> Keys
         {
             get { return AsObject().Keys; }
-        }
-
-        public bool ContainsKey(string key)
-        {
-            return AsObject().ContainsKey(key);
         }
 
         public JsonData this[string key]
@@ -170,16 +130,6 @@ namespace LitJson
         }
 
         public static implicit operator JsonData(string data) { return new JsonData(data); }
-        public static implicit operator JsonData(int data) { return new JsonData(data); }
-        public static implicit operator JsonData(long data) { return new JsonData(data); }
-        public static implicit operator JsonData(double data) { return new JsonData(data); }
-        public static implicit operator JsonData(bool data) { return new JsonData(data); }
-
-        public static explicit operator string(JsonData data) { return data.type == JsonType.String ? (string)data.value : throw new InvalidCastException("Instance of JsonData doesn't hold a string"); }
-        public static explicit operator int(JsonData data) { return data.type == JsonType.Int ? (int)data.value : throw new InvalidCastException("Instance of JsonData doesn't hold an int"); }
-        public static explicit operator long(JsonData data) { return data.type == JsonType.Int || data.type == JsonType.Long ? Convert.ToInt64(data.value) : throw new InvalidCastException("Instance of JsonData doesn't hold a long"); }
-        public static explicit operator double(JsonData data) { return data.type == JsonType.Double ? (double)data.value : throw new InvalidCastException("Instance of JsonData doesn't hold a double"); }
-        public static explicit operator bool(JsonData data) { return data.type == JsonType.Boolean ? (bool)data.value : throw new InvalidCastException("Instance of JsonData doesn't hold a boolean"); }
 
         private OrderedDictionary<string, JsonData> AsObject()
         {

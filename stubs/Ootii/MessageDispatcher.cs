@@ -12,7 +12,6 @@ namespace com.ootii.Messages
     {
         string Type { get; set; }
         object Sender { get; set; }
-        object Recipient { get; set; }
         object Data { get; set; }
         float Delay { get; set; }
     }
@@ -21,7 +20,6 @@ namespace com.ootii.Messages
     {
         public string Type { get; set; }
         public object Sender { get; set; }
-        public object Recipient { get; set; }
         public object Data { get; set; }
         public float Delay { get; set; }
     }
@@ -60,7 +58,7 @@ namespace com.ootii.Messages
 
         public static void SendMessage(string rType, float rDelay = 0f)
         {
-            SendMessage(new Message { Type = rType, Sender = "", Recipient = "", Delay = rDelay });
+            SendMessage(new Message { Type = rType, Sender = "", Delay = rDelay });
         }
 
         // ootii's filter form (UserLoginTools' RunLogin); the stand-in keeps no filters: the type's listeners get it
@@ -71,12 +69,12 @@ namespace com.ootii.Messages
 
         public static void SendMessage(object rSender, string rType, object rData, float rDelay = 0f)
         {
-            SendMessage(new Message { Type = rType, Sender = rSender, Recipient = "", Data = rData, Delay = rDelay });
+            SendMessage(new Message { Type = rType, Sender = rSender, Data = rData, Delay = rDelay });
         }
 
         public static void SendMessageData(string rType, object rData, float rDelay = 0f)
         {
-            SendMessage(new Message { Type = rType, Sender = "", Recipient = "", Data = rData, Delay = rDelay });
+            SendMessage(new Message { Type = rType, Sender = "", Data = rData, Delay = rDelay });
         }
 
         public static void SendMessage(IMessage rMessage)

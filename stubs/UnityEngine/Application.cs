@@ -1,11 +1,7 @@
 // Stand-in for the Unity engine: Application, Screen, Resources, Debug (to the console), PlayerPrefs (kept in a JSON file) and Random.
 using System;
 using System.Collections.Generic;
-using System.Buffers.Binary;
 using System.IO;
-using System.IO.Compression;
-using System.Linq;
-using System.Text;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -27,7 +23,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static bool isEditor { get { return platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.LinuxEditor; } }
         public static string productName { get; set; } = "";
-        public static string version { get; set; } = "";
         public static string persistentDataPath { get; set; } = Path.Combine(Environment.CurrentDirectory, "userdata");
         public static bool runInBackground { get; set; }
 
@@ -51,90 +46,28 @@ namespace UnityEngine
         public static bool fullScreen { get; set; }
     }
 
+    // Nothing is drawn on this engine: a quality level changes nothing.
     public static class QualitySettings
     {
-        internal static int level;
-
         public static void SetQualityLevel(int index)
         {
-            level = index;
         }
     }
 
-    // Nothing is drawn on this engine: the shot is a blank PNG of the screen's size.
+    // Nothing is drawn on this engine: the shot is a blank 1x1 PNG.
     public static class ScreenCapture
     {
+        static readonly byte[] blank = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR4nGNgYGBgAAAABQABpfZFQAAAAABJRU5ErkJggg==");
+
         public static void CaptureScreenshot(string filename)
         {
-            int w = Screen.width, h = Screen.height;
-            var raw = new MemoryStream();
-            using (var z = new ZLibStream(raw, CompressionLevel.Fastest, true))
-            {
-                var row = new byte[1 + w * 4];
-                for (int y = 0; y < h; y++) z.Write(row, 0, row.Length);
-            }
-            var png = new MemoryStream();
-            png.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 });
-            var ihdr = new byte[13];
-            BinaryPrimitives.WriteInt32BigEndian(ihdr, w);
-            BinaryPrimitives.WriteInt32BigEndian(ihdr.AsSpan(4), h);
-            ihdr[8] = 8;
-            ihdr[9] = 6;
-            Chunk(png, "IHDR", ihdr);
-            Chunk(png, "IDAT", raw.ToArray());
-            Chunk(png, "IEND", new byte[0]);
-            string dir = Path.GetDirectoryName(Path.GetFullPath(filename));
-            Directory.CreateDirectory(dir);
-            File.WriteAllBytes(filename, png.ToArray());
-        }
-
-        static void Chunk(Stream s, string type, byte[] data)
-        {
-            var head = new byte[8];
-            BinaryPrimitives.WriteInt32BigEndian(head, data.Length);
-            Encoding.ASCII.GetBytes(type, 0, 4, head, 4);
-            s.Write(head);
-            s.Write(data);
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in head.AsSpan(4).ToArray().Concat(data))
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-            }
-            var tail = new byte[4];
-            BinaryPrimitives.WriteUInt32BigEndian(tail, ~crc);
-            s.Write(tail);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filename)));
+            File.WriteAllBytes(filename, blank);
         }
     }
 
     public static class Resources
     {
-        static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
-
-        // Parent of loaded prefabs: inactive and outside the scene, so their scripts do not run until instantiated.
-        internal static readonly GameObject holder = new GameObject("Resources", false) { activeFlag = false };
-
-        // A blank placeholder of the asked type, the same one for the same path.
-        public static T Load<T>(string path) where T : Object
-        {
-            if (loaded.TryGetValue((path, typeof(T)), out Object o) && o) return (T)o;
-            string n = Path.GetFileName(path);
-            Object asset;
-            if (typeof(T) == typeof(GameObject) || typeof(Component).IsAssignableFrom(typeof(T)))
-            {
-                var go = new GameObject(n, false);
-                go.tf.SetParentInternal(holder.tf, false, false);
-                asset = typeof(T) == typeof(GameObject) ? go : go.AddComponent(typeof(T));
-            }
-            else
-            {
-                asset = typeof(T) == typeof(Texture2D) ? new Texture2D(1, 1) : (Object)Activator.CreateInstance(typeof(T), true);
-                asset.name = n;
-            }
-            loaded[(path, typeof(T))] = asset;
-            return (T)asset;
-        }
-
         public static AsyncOperation UnloadUnusedAssets()
         {
             return new AsyncOperation { done = true };
@@ -199,11 +132,6 @@ namespace UnityEngine
             Send(LogType.Error, message);
         }
 
-        public static void LogFormat(string format, params object[] args)
-        {
-            unityLogger.logHandler.LogFormat(LogType.Log, null, format, args);
-        }
-
         public static void LogException(Exception exception)
         {
             unityLogger.logHandler.LogException(exception, null);
@@ -216,7 +144,6 @@ namespace UnityEngine
         {
             public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
             public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
-            public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
         }
 
         static Store store;
@@ -245,7 +172,6 @@ namespace UnityEngine
         {
             Data.strings.Remove(key);
             Data.ints.Remove(key);
-            Data.floats.Remove(key);
         }
 
         public static void SetString(string key, string value)
@@ -262,13 +188,6 @@ namespace UnityEngine
             Save();
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            Remove(key);
-            Data.floats[key] = value;
-            Save();
-        }
-
         public static string GetString(string key, string defaultValue = "")
         {
             return Data.strings.TryGetValue(key, out string v) ? v : defaultValue;
@@ -279,14 +198,9 @@ namespace UnityEngine
             return Data.ints.TryGetValue(key, out int v) ? v : defaultValue;
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            return Data.floats.TryGetValue(key, out float v) ? v : defaultValue;
-        }
-
         public static bool HasKey(string key)
         {
-            return Data.strings.ContainsKey(key) || Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key);
+            return Data.strings.ContainsKey(key) || Data.ints.ContainsKey(key);
         }
 
         public static void DeleteKey(string key)
@@ -309,11 +223,6 @@ namespace UnityEngine
         public static int Range(int minInclusive, int maxExclusive)
         {
             return maxExclusive <= minInclusive ? minInclusive : rng.Next(minInclusive, maxExclusive);
-        }
-
-        public static float Range(float minInclusive, float maxInclusive)
-        {
-            return minInclusive + (float)rng.NextDouble() * (maxInclusive - minInclusive);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: textures, sprites, cameras, colliders, animators and animation assets, canvas; UnityEngine.Video.
+// Stand-in for the Unity engine: textures, cameras, colliders, animators and animation assets, canvas; UnityEngine.Video.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -92,11 +92,6 @@ namespace UnityEngine
         {
             return (d[i] << 24) | (d[i + 1] << 16) | (d[i + 2] << 8) | d[i + 3];
         }
-    }
-
-    public class Sprite : Object
-    {
-        public Texture2D texture { get; set; }
     }
 
     public class Camera : Behaviour

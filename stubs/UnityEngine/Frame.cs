@@ -141,13 +141,6 @@ namespace UnityEngine
         {
             get { return done; }
         }
-
-        public float progress
-        {
-            get { return done ? 1f : 0f; }
-        }
-
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -242,8 +235,6 @@ namespace UnityEngine
             get { return (float)Now; }
         }
 
-        public static float time { get; private set; }
-
         public static float deltaTime { get; private set; }
 
         public static int frameCount { get; private set; }
@@ -253,7 +244,6 @@ namespace UnityEngine
             double now = Now;
             deltaTime = frameCount == 0 ? 0f : (float)Math.Min(now - frameStart, 1.0 / 3.0);
             frameStart = now;
-            time = (float)now;
             frameCount++;
         }
     }

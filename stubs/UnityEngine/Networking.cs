@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityWebRequest doing real HTTP (System.Net.Http), with a host map to this machine; WWWForm.
+// Stand-in for the Unity engine: UnityWebRequest doing real HTTP (System.Net.Http), with a host map to this machine.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,30 +7,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-
-namespace UnityEngine
-{
-    public class WWWForm
-    {
-        readonly StringBuilder body = new StringBuilder();
-
-        public void AddField(string fieldName, string value)
-        {
-            if (body.Length > 0) body.Append('&');
-            body.Append(Uri.EscapeDataString(fieldName)).Append('=').Append(Uri.EscapeDataString(value ?? ""));
-        }
-
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString());
-        }
-
-        public byte[] data
-        {
-            get { return Encoding.UTF8.GetBytes(body.ToString()); }
-        }
-    }
-}
 
 namespace UnityEngine.Networking
 {
@@ -66,8 +42,6 @@ namespace UnityEngine.Networking
             get { return payload; }
         }
 
-        public string contentType { get; set; }
-
         public void Dispose()
         {
         }
@@ -83,7 +57,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class UnityWebRequest : IDisposable
@@ -97,14 +70,6 @@ namespace UnityEngine.Networking
         CancellationTokenSource cancel;
         volatile bool disposed;
         long received, expected = -1;
-
-        public UnityWebRequest()
-        {
-        }
-
-        public UnityWebRequest(string url) : this(url, "GET")
-        {
-        }
 
         public UnityWebRequest(string url, string method)
         {
@@ -143,28 +108,6 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer(), null);
         }
 
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            var upload = new UploadHandlerRaw(string.IsNullOrEmpty(postData) ? null : Encoding.UTF8.GetBytes(postData)) { contentType = "application/x-www-form-urlencoded" };
-            return new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), upload);
-        }
-
-        public static UnityWebRequest Post(string uri, WWWForm formData)
-        {
-            var upload = new UploadHandlerRaw(formData.data) { contentType = "application/x-www-form-urlencoded" };
-            return new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), upload);
-        }
-
-        public static UnityWebRequest Put(string uri, byte[] bodyData)
-        {
-            return new UnityWebRequest(uri, "PUT", new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-        }
-
-        public static UnityWebRequest Put(string uri, string bodyData)
-        {
-            return Put(uri, Encoding.UTF8.GetBytes(bodyData));
-        }
-
         public void SetRequestHeader(string name, string value)
         {
             headers[name] = value;
@@ -173,7 +116,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (op is not null) throw new InvalidOperationException("UnityWebRequest has already been sent; cannot begin another request");
-            op = new UnityWebRequestAsyncOperation { webRequest = this };
+            op = new UnityWebRequestAsyncOperation();
             cancel = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
             string target = MapUrl(url);
             Task.Run(() => Run(target));
@@ -198,7 +141,7 @@ namespace UnityEngine.Networking
                 if (body is not null)
                 {
                     msg.Content = new ByteArrayContent(body);
-                    string type = headers.TryGetValue("Content-Type", out string t) ? t : uploadHandler.contentType ?? "application/octet-stream";
+                    string type = headers.TryGetValue("Content-Type", out string t) ? t : "application/octet-stream";
                     msg.Content.Headers.TryAddWithoutValidation("Content-Type", type);
                 }
                 foreach (KeyValuePair<string, string> h in headers)

@@ -195,10 +195,6 @@ namespace UnityEngine
         internal Transform tf;
         internal bool activeFlag = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, true)
         {
         }
@@ -234,7 +230,7 @@ namespace UnityEngine
 
         public bool activeInHierarchy
         {
-            get { return activeFlag && (tf.parentTf is null ? !ReferenceEquals(this, Resources.holder) : tf.parentTf.go.activeInHierarchy); }
+            get { return activeFlag && (tf.parentTf is null || tf.parentTf.go.activeInHierarchy); }
         }
 
         public void SetActive(bool value)
@@ -335,15 +331,6 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in components)
-            {
-                if (type.IsInstanceOfType(c)) return c;
-            }
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             var result = new List<T>();
@@ -419,16 +406,6 @@ namespace UnityEngine
             return go.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return go.GetComponent(type);
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return go.GetComponents<T>();
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             return go.GetComponentInChildren<T>(includeInactive);
@@ -469,11 +446,6 @@ namespace UnityEngine
             return children[index];
         }
 
-        public int GetSiblingIndex()
-        {
-            return parentTf is null ? GameObject.roots.IndexOf(go) : parentTf.children.IndexOf(this);
-        }
-
         public void SetSiblingIndex(int index)
         {
             if (parentTf is null)
@@ -484,16 +456,6 @@ namespace UnityEngine
             }
             parentTf.children.Remove(this);
             parentTf.children.Insert(Math.Clamp(index, 0, parentTf.children.Count), this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
         }
 
         // Finds a child by name or by a path "a/b/c" below this transform, active or not.
@@ -595,11 +557,6 @@ namespace UnityEngine
             get { return rotation * Vector3.right; }
         }
 
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-        }
-
         public Vector3 TransformPoint(Vector3 p)
         {
             return position + rotation * Vector3.Scale(lossyScale, p);
@@ -616,7 +573,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta;
-        public Vector2 anchoredPosition;
     }
 
     public class Behaviour : Component

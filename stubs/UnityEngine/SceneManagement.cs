@@ -17,11 +17,6 @@ namespace UnityEngine.SceneManagement
 
         public string name { get; internal set; }
 
-        public bool isLoaded
-        {
-            get { return SceneManager.loaded.Contains(this); }
-        }
-
         public bool IsValid()
         {
             return handle != 0;

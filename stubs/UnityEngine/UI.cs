@@ -23,11 +23,6 @@ namespace UnityEngine.Events
             listeners.Add(call);
         }
 
-        public void RemoveListener(TAction call)
-        {
-            listeners.Remove(call);
-        }
-
         public void RemoveAllListeners()
         {
             listeners.Clear();
@@ -151,12 +146,6 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public Sprite sprite { get; set; }
-
-        public override Texture mainTexture
-        {
-            get { return sprite?.texture; }
-        }
     }
 
     public class RawImage : MaskableGraphic
@@ -219,11 +208,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            on = value;
-        }
-
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (IsActive() && IsInteractable()) isOn = !isOn;
@@ -236,14 +220,9 @@ namespace UnityEngine.UI
         {
         }
 
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
         string value = "";
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
         public string text
         {
@@ -262,17 +241,12 @@ namespace UnityEngine.UI
     {
         public class OptionData
         {
-            public OptionData()
-            {
-            }
-
             public OptionData(string text)
             {
                 this.text = text;
             }
 
             public string text { get; set; }
-            public Sprite image { get; set; }
         }
 
         public class DropdownEvent : UnityEvent<int>
@@ -311,19 +285,6 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
-        public void AddOptions(List<OptionData> list)
-        {
-            options.AddRange(list);
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            selected = 0;
-            RefreshShownValue();
-        }
-
         public void RefreshShownValue()
         {
             if (captionText) captionText.text = selected < options.Count ? options[selected].text : "";
@@ -332,32 +293,11 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        public class ScrollEvent : UnityEvent<float>
-        {
-        }
-
-        float current;
-
-        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
         public float size { get; set; } = 0.2f;
-
-        public float value
-        {
-            get { return current; }
-            set
-            {
-                float v = Mathf.Clamp01(value);
-                if (v == current) return;
-                current = v;
-                onValueChanged.Invoke(v);
-            }
-        }
     }
 
     public class ScrollRect : UIBehaviour
     {
-        public RectTransform content { get; set; }
         public float verticalNormalizedPosition { get; set; }
-        public float horizontalNormalizedPosition { get; set; }
     }
 }

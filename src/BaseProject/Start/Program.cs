@@ -83,7 +83,6 @@ public static class Program
         Application.persistentDataPath = Path.GetFullPath(Settings["datadir"]);
         Application.platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), Settings["platform"]);
         Application.productName = Settings["appname"];
-        Application.version = Settings["appversion"];
         foreach (string pair in Settings["hostmap"].Split(',', StringSplitOptions.RemoveEmptyEntries))
         {
             string[] kv = pair.Split('=');
