@@ -80,51 +80,23 @@ public class ChckAppUpdateController : AppSingleton<ChckAppUpdateController>
     }
 }
 
-// The Loading scene's progress bar: follows SceneLoadingProgress.
+// The Loading scene's progress bar: this app's Loading scene has none, so SceneLoadingController finds none to reset.
 public class VRSceneLoadingProgressController : MonoBehaviour
 {
-    public float progress;
-    public Text progresstext;
-
-    void OnEnable()
-    {
-        MessageDispatcher.AddListener(VrDispMessageType.SceneLoadingProgress.ToString(), OnProgress);
-    }
-
-    void OnDisable()
-    {
-        MessageDispatcher.RemoveListener(VrDispMessageType.SceneLoadingProgress.ToString(), OnProgress);
-    }
-
-    void OnProgress(IMessage msg)
-    {
-        progress = (msg.Data as WsProgressInfo).progress;
-        if (progresstext != null)
-        {
-            progresstext.text = (progress * 100f).ToString("F0") + "%";
-        }
-    }
-
     public void Reinit()
     {
-        progress = 0;
-        if (progresstext != null)
-        {
-            progresstext.text = "0%";
-        }
     }
 }
 
+// The program has no window: full screen or not changes nothing.
 public class PCFullScreenController : MonoBehaviour
 {
     public void ToFullScreen()
     {
-        Screen.fullScreen = true;
     }
 
     public void ToWindowScreen()
     {
-        Screen.fullScreen = false;
     }
 }
 

@@ -90,10 +90,6 @@ public class OrderController : MonoBehaviour
             case VROrderName.VrRoomLaserPointerOff:
                 gm.selectorController.DubbleClickOpenLaser(order == VROrderName.VrRoomLaserPointerOn);
                 break;
-            case VROrderName.VrRoompenOn:
-            case VROrderName.VrRoomPenOff:
-                gm.SelfDrawLineController.isPenEnabled = order == VROrderName.VrRoompenOn;
-                break;
             case VROrderName.setHeightOn:
             case VROrderName.setHeightOff:
                 Transform root = CommonVRActorController.I.nowDevice.actor.MainVRROOT;
@@ -250,5 +246,4 @@ public class TakePhoeoController : MonoBehaviour
 public class SelfDrawLineController : MonoBehaviour
 {
     public bool isLaserOnSystemMenu;
-    public bool isPenEnabled = true;
 }

@@ -131,7 +131,6 @@ public class KodExplorerVRController : MonoBehaviour
     }
 
     public int trytime;
-    public string accessToken = "";
     Coroutine login;
 
     void Awake()
@@ -153,7 +152,6 @@ public class KodExplorerVRController : MonoBehaviour
             StopCoroutine(login);
             login = null;
         }
-        accessToken = "";
     }
 
     IEnumerator IE_KODLogin(string server, string name, string pass)
@@ -172,7 +170,6 @@ public class KodExplorerVRController : MonoBehaviour
                 JsonData res = JsonMapper.ToObject(request.downloadHandler.text);
                 if (res["code"] != null && res["code"].ToString() == "True")
                 {
-                    accessToken = res["data"].ToString();
                     request.Dispose();
                     break;
                 }

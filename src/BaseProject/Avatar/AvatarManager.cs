@@ -16,18 +16,8 @@ public class AvatarManager : MonoBehaviour
     public List<WsAvatarFrame> SelectwsAvatarFrames = new List<WsAvatarFrame>();
     public bool CancelAllSelect;
 
-    public bool loadansys;
-    public int retrycount;
-    public int downloadtimeout;
-    public string maledefaultaid = "";
-    public string femaledefaultaid = "";
-    public float interval = 1f;
-    public int maxshowavatarcount;
-    public int maxpersionalcount;
-    public bool modelloadansys;
     public bool loadanimaton = true;
     public int initavatarframe = 5;
-    public int checkavatarcountframe = 60;
 
     // each avatar's gender ("0" female) by its aid, from the avatar list
     public Dictionary<string, string> avatargenders = new Dictionary<string, string>();
@@ -212,27 +202,20 @@ public class AvatarManager : MonoBehaviour
         }
     }
 
+    // avatars download from the file host as they are: of the download settings nothing is kept
     public void SetDownloadDefaultConfig(bool loadansys, int retrycount, int downloadtimeout, string maledefaultaid, string femaledefaultaid)
     {
-        this.loadansys = loadansys;
-        this.retrycount = retrycount;
-        this.downloadtimeout = downloadtimeout;
-        this.maledefaultaid = maledefaultaid;
-        this.femaledefaultaid = femaledefaultaid;
     }
 
+    // of the loader settings, whether loaded avatars animate
     public void SetModelLoaderDefaultConfig(float interval, int maxshowavatarcount, int maxpersionalcount, bool modelloadansys, bool loadanimaton)
     {
-        this.interval = interval;
-        this.maxshowavatarcount = maxshowavatarcount;
-        this.maxpersionalcount = maxpersionalcount;
-        this.modelloadansys = modelloadansys;
         this.loadanimaton = loadanimaton;
     }
 
+    // of the timers, the frames before an avatar's mesh loads
     public void SetAvatarManagerTimer(int initavatarframe, int checkavatarcountframe)
     {
         this.initavatarframe = initavatarframe;
-        this.checkavatarcountframe = checkavatarcountframe;
     }
 }

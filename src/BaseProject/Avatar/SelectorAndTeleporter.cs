@@ -167,11 +167,10 @@ public class VRPlayceporter : MonoBehaviour
 {
     public float LineDistance = 3f;
     public Vector3 TargetPoint;
-    public bool display;
 
+    // the line is not drawn here
     public void ToggleDisplay(bool show)
     {
-        display = show;
     }
 
     // the line's end: the ground LineDistance ahead of the rig

@@ -21,9 +21,6 @@ public class CommonVREventController : MonoBehaviour
     public int lpose = 1;
     public int nowpose = 2002;
     public bool IsmountEnabled;
-    public bool ismounted = true;
-    public Vector3 OriPosition = Vector3.zero;
-    public Quaternion OriRotation = Quaternion.identity;
 
     void Awake()
     {
@@ -36,19 +33,18 @@ public class CommonVREventController : MonoBehaviour
         Transform root = mStaticThings.I.MainVRROOT;
         if (root != null)
         {
-            root.position = OriPosition;
-            root.rotation = OriRotation;
+            root.position = Vector3.zero;
+            root.rotation = Quaternion.identity;
         }
     }
 
+    // no headset here: putting it on or off changes nothing
     public void HMDMounted()
     {
-        ismounted = true;
     }
 
     public void HMDUnmounted()
     {
-        ismounted = false;
     }
 }
 
