@@ -131,22 +131,12 @@ namespace UnityEngine
         }
     }
 
-    // Clips of a base controller replaced by name.
+    // Clips of a base controller replaced by name; nothing plays a clip here, so none is kept.
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
-        Dictionary<string, AnimationClip> overrides = new Dictionary<string, AnimationClip>();
-
         public AnimationClip this[string name]
         {
-            get { return overrides.TryGetValue(name, out AnimationClip c) ? c : null; }
-            set { overrides[name] = value; }
-        }
-
-        internal override Object CloneAsset()
-        {
-            var copy = (AnimatorOverrideController)base.CloneAsset();
-            copy.overrides = new Dictionary<string, AnimationClip>(overrides);
-            return copy;
+            set { }
         }
     }
 

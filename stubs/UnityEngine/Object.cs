@@ -57,7 +57,7 @@ namespace UnityEngine
         }
 
         // A copy of a non-scene object (an asset such as a texture or an animator controller).
-        internal virtual Object CloneAsset()
+        internal Object CloneAsset()
         {
             Object o = (Object)MemberwiseClone();
             o.destroyed = false;
