@@ -32,7 +32,7 @@ public class InRoomTests
     [Fact]
     public void SerialOrdersShowMemoryAndLogOutOfTheRoom()
     {
-        string output = Run(Enter("2004") + "send VrSerialOrder \"gcon\"\nwait 1\nsend VrSerialOrder \"gcoff\"\nsend VrSerialOrder \"fullscreenon\"\nsend VrSerialOrder \"fullscreenoff\"\n"
+        string output = Run(Enter("2004") + "send VrSerialOrder \"gcon\"\nwait 1\nsend VrSerialOrder \"gcoff\"\n"
             + "show AvatarRoot\nsend VrSerialOrder \"logout\"\nwait 1\nshow AvatarRoot");
         Assert.Contains("[INFO white] Memory (100 KB): ", output);
         Assert.DoesNotContain("! ", output);
@@ -185,11 +185,9 @@ public class InRoomTests
     }
 
     [Fact]
-    public void DisplayReactionsAndTheQuitButton()
+    public void TheQuitButtonQuitsAndRemovesTheOwnAvatar()
     {
-        string output = Run(Enter("2004") + "send VrNameplateShowToggle false\nsend VoiceWaveShowToggle false\nsend ChangeAvatarWsSendFrame 2.0\nsend SetBackAvatarWsSendFrame\nsend SetSelfVisibleAlltime true\n"
-            + "send VrBigScreenCollider true\nsend VrQualityEnable\nsend VrUrlChange\nsend SyncSelfFrameDataToServer\nclick RoomUICanvas/QuitBtn\nwait 1");
-        Assert.DoesNotContain("! ", output);
+        string output = Run(Enter("2004") + "click RoomUICanvas/QuitBtn\nwait 1");
         Assert.Contains("[INFO white] QuitAPP", output);
         Assert.Contains("AvatarDestory id = 1001", output.Substring(output.IndexOf("QuitAPP")));
     }

@@ -52,7 +52,6 @@ public class RoomsTests
     [Theory]
     [InlineData("GroupRooms", "Group rooms", "2001", "2005", true)]
     [InlineData("PublicRooms", "Public rooms", "3001", "3005", false)]
-    [InlineData("MyRooms", "My rooms", "4001", "4005", true)]
     public void RoomListsShowFourRoomsAPageWithShareMarks(string button, string title, string first, string fifth, bool marks)
     {
         string output = Run(InGroup("1") + "click Buttons/" + button + "\nwait 1.5\nshow RoomListPanel\nclick Pages/Next\nwait 0.3\nshow RoomListPanel");

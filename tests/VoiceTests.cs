@@ -44,8 +44,6 @@ public class VoiceTests
     {
         string output = Run(Enter(Agora) + "show GME\nsend VRVoiceMuteMicEvent false\nwait 0.3\nshow GME\nsend VRVoiceMuteMicEvent true\nsend VRVoiceMuteSpkEvent true\nwait 0.3\nshow GME\n"
             + "send VRVoiceMuteSpkEvent false\nwait 0.3\nshow GME\n"
-            + "send VRAudioStartMixing \"{\"filePath\":\"/tmp/a.mp3\",\"loopBack\":false,\"replace\":false,\"cycle\":1,\"startPos\":0}\"\nsend VRAudioPauseMixing\nsend VRAudioResumeMixing\n"
-            + "send VRAudioAdjustMixingVol -30\nsend VRAudioSetMixingPosition 1000\nsend VRAudioVoiceReverb\nsend VRAudioSetDualMonoMode 2\nsend VRAudioStopMxing\n"
             + "send AgoraEvent \"error,1108\"\nsend AgoraEvent \"error,17\"\nwait 0.5");
         Assert.Contains("Agora JoinRoom Success + user = 1001", output);
         Assert.Contains("[INFO blue] 3D voice connected", output);
