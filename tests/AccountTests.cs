@@ -1,12 +1,9 @@
 // J9–J12: log in, guest login, log out and register, through the program's own login and register pages.
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 public class AccountTests
@@ -173,12 +170,12 @@ public class AccountTests
     public void RegistrationReturnsToLoginWithFieldsFilledIn()
     {
         string phone = NewPhone();
-        using (Session s = new Session())
+        using (Session s = new Session(AppRun.NewDataDir()))
         {
             s.Send(Enter + "click LoginPanel/RegisterBtn");
-            s.Send(RegisterForm(phone, s.ImageCode(1)) + "click RegisterPanel/GetCodeBtn");
+            s.Send(RegisterForm(phone, ImageCode(s, 1)) + "click RegisterPanel/GetCodeBtn");
             s.WaitFor("[INFO green] Verification code sent to your phone");
-            s.Send("type RegisterPanel/Code " + s.SmsCode(phone) + "\nclick RegisterPanel/SubmitBtn\nwait 1\nshow LoginUICanvas\nclick LoginPanel/LoginBtn\nwait 2\nshow ChannelPanel");
+            s.Send("type RegisterPanel/Code " + SmsCode(phone) + "\nclick RegisterPanel/SubmitBtn\nwait 1\nshow LoginUICanvas\nclick LoginPanel/LoginBtn\nwait 2\nshow ChannelPanel");
             string output = s.WaitFor("Logged in: Newbie");
             Assert.Contains("[INFO green] Registered, please log in", output);
             Assert.Contains("Phone [" + phone + "]", output);
@@ -193,25 +190,25 @@ public class AccountTests
     {
         string phone = NewPhone();
         string other = NewPhone();
-        using (Session s = new Session())
+        using (Session s = new Session(AppRun.NewDataDir()))
         {
             s.Send(Enter + "click LoginPanel/RegisterBtn\nwait 1\n" + RegisterForm("13800000001", "ABCD") + "click RegisterPanel/GetCodeBtn");
             s.WaitFor("[INFO red] This user already exists");
             s.Send("type RegisterPanel/User " + phone + "\nclick RegisterPanel/GetCodeBtn");
             s.WaitFor("[INFO red] Wrong image code");
-            s.Send("type RegisterPanel/ImgCode " + s.ImageCode(2) + "\nclick RegisterPanel/GetCodeBtn");
+            s.Send("type RegisterPanel/ImgCode " + ImageCode(s, 2) + "\nclick RegisterPanel/GetCodeBtn");
             s.WaitFor("[INFO green] Verification code sent to your phone");
             s.Send("click RegisterPanel/GetCodeBtn");
             s.WaitFor("[INFO yellow] Request not accepted, please wait and try again");
             s.Send("wait 1\nclick RegisterPanel/CodeImage");
-            s.Send("type RegisterPanel/ImgCode " + s.ImageCode(3) + "\nclick RegisterPanel/GetCodeBtn");
+            s.Send("type RegisterPanel/ImgCode " + ImageCode(s, 3) + "\nclick RegisterPanel/GetCodeBtn");
             s.WaitFor("[INFO yellow] A code was sent already, please wait");
             s.Send("wait 1\nclick RegisterPanel/CodeImage");
-            s.Send("type RegisterPanel/ImgCode " + s.ImageCode(4) + "\ntype RegisterPanel/User a+b@x.com\nclick RegisterPanel/GetCodeBtn");
+            s.Send("type RegisterPanel/ImgCode " + ImageCode(s, 4) + "\ntype RegisterPanel/User a+b@x.com\nclick RegisterPanel/GetCodeBtn");
             s.WaitFor("[INFO red] Could not send the e-mail code");
             s.Send("type RegisterPanel/User " + other + "\ntype RegisterPanel/Code 123456\nclick RegisterPanel/SubmitBtn");
             s.WaitFor("[INFO yellow] Verification not passed, check your input");
-            string wrong = s.SmsCode(phone) == "000000" ? "111111" : "000000";
+            string wrong = SmsCode(phone) == "000000" ? "111111" : "000000";
             s.Send("type RegisterPanel/User " + phone + "\ntype RegisterPanel/Code " + wrong);
             for (int i = 0; i < 5; i++)
             {
@@ -222,62 +219,15 @@ public class AccountTests
         }
     }
 
-    // A program run typed line by line, reading the codes the server stand-in prints for its register page.
-    sealed class Session : IDisposable
+    // The n-th image code the register page loaded, as the server stand-in prints it.
+    static string ImageCode(Session s, int n)
     {
-        readonly Process p = AppRun.Start(AppRun.NewDataDir());
-        readonly StringBuilder output = new StringBuilder();
+        string regcode = Regex.Match(s.WaitFor("regcode="), "regcode=(\\w+)").Groups[1].Value;
+        return Session.Until(() => AppRun.ServerLines.Select(l => Regex.Match(l, "image code for regcode " + regcode + ": (\\w+)")).Where(m => m.Success).Skip(n - 1).FirstOrDefault()?.Groups[1].Value, "image code " + n);
+    }
 
-        public Session()
-        {
-            p.OutputDataReceived += (o, e) => { lock (output) output.Append(e.Data).Append('\n'); };
-            p.BeginOutputReadLine();
-        }
-
-        public void Send(string commands)
-        {
-            p.StandardInput.Write(commands + "\n");
-            p.StandardInput.Flush();
-        }
-
-        // The output once it holds the text.
-        public string WaitFor(string text)
-        {
-            return Until(() => { lock (output) return output.ToString().Contains(text) ? output.ToString() : null; }, text);
-        }
-
-        // The n-th image code the page loaded.
-        public string ImageCode(int n)
-        {
-            string regcode = Regex.Match(WaitFor("regcode="), "regcode=(\\w+)").Groups[1].Value;
-            return Until(() => AppRun.ServerLines.Select(l => Regex.Match(l, "image code for regcode " + regcode + ": (\\w+)")).Where(m => m.Success).Skip(n - 1).FirstOrDefault()?.Groups[1].Value, "image code " + n);
-        }
-
-        public string SmsCode(string user)
-        {
-            return Until(() => AppRun.ServerLines.Select(l => Regex.Match(l, "code for " + user + ": (\\d+)")).LastOrDefault(m => m.Success)?.Groups[1].Value, "code for " + user);
-        }
-
-        static string Until(Func<string> get, string what)
-        {
-            for (int i = 0; i < 300; i++)
-            {
-                string v = get();
-                if (v != null)
-                {
-                    return v;
-                }
-                Thread.Sleep(50);
-            }
-            throw new TimeoutException("no " + what);
-        }
-
-        public void Dispose()
-        {
-            p.StandardInput.Write("quit\n");
-            p.StandardInput.Close();
-            p.WaitForExit(20000);
-            p.Dispose();
-        }
+    static string SmsCode(string user)
+    {
+        return Session.Until(() => AppRun.ServerLines.Select(l => Regex.Match(l, "code for " + user + ": (\\d+)")).LastOrDefault(m => m.Success)?.Groups[1].Value, "code for " + user);
     }
 }

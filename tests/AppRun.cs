@@ -1,5 +1,6 @@
 // Runs the program as a person would (commands piped in, the console read back) against the servers' stand-in, started once.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
@@ -74,16 +75,25 @@ public static class AppRun
     }
 
     // Runs the program with the commands (one per line) and settings overrides ("name=value"); returns its console output.
+    // "wait click <path>" waits for the page: the button is clicked as soon as it can be (see Session.ClickWhenReady).
     public static string Run(string dataDir, string commands, params string[] settings)
     {
-        using (Process p = Start(dataDir, settings))
+        Session s = new Session(dataDir, settings);
+        using (s)
         {
-            p.StandardInput.Write(commands.Replace("\r", "") + "\nquit\n");
-            p.StandardInput.Close();
-            string output = p.StandardOutput.ReadToEndAsync().Result;
-            p.WaitForExit(60000);
-            return output;
+            foreach (string line in commands.Replace("\r", "").Split('\n'))
+            {
+                if (line.StartsWith("wait click "))
+                {
+                    s.ClickWhenReady(line.Substring("wait click ".Length));
+                }
+                else
+                {
+                    s.Send(line);
+                }
+            }
         }
+        return s.Output;
     }
 
     // Starts the program with the settings overrides; commands can then be written to its input one by one.
@@ -105,5 +115,96 @@ public static class AppRun
             psi.Environment["VR_" + s.Substring(0, eq).ToUpperInvariant()] = s.Substring(eq + 1);
         }
         return Process.Start(psi);
+    }
+}
+
+// A program run typed line by line, its console read as it comes.
+public sealed class Session : IDisposable
+{
+    readonly Process p;
+    readonly List<string> lines = new List<string>();
+
+    public Session(string dataDir, params string[] settings)
+    {
+        p = AppRun.Start(dataDir, settings);
+        p.OutputDataReceived += (o, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
+        p.BeginOutputReadLine();
+    }
+
+    public string Output
+    {
+        get { lock (lines) return string.Join("\n", lines) + "\n"; }
+    }
+
+    // (a program that has quit takes nothing more)
+    public void Send(string commands)
+    {
+        if (!p.HasExited)
+        {
+            p.StandardInput.Write(commands + "\n");
+            p.StandardInput.Flush();
+        }
+    }
+
+    // The output once it holds the text.
+    public string WaitFor(string text)
+    {
+        return Until(() => Output.Contains(text) ? Output : null, text);
+    }
+
+    public static string Until(Func<string> get, string what)
+    {
+        for (int i = 0; i < 300; i++)
+        {
+            string v = get();
+            if (v != null)
+            {
+                return v;
+            }
+            Thread.Sleep(50);
+        }
+        throw new TimeoutException("no " + what);
+    }
+
+    // Clicks the button once it can be clicked, trying every 0.1 s for up to 30 s. A click of a missing object after
+    // each try marks that the try has run; the marks and the tries that could not click are left out of the output.
+    public void ClickWhenReady(string path)
+    {
+        const string mark = "! no object ~clicked~";
+        for (int tries = 0; tries < 300; tries++)
+        {
+            int from, at = -1;
+            lock (lines) from = lines.Count;
+            Send("click " + path + "\nclick ~clicked~");
+            while (at < 0 && !p.HasExited)
+            {
+                Thread.Sleep(10);
+                lock (lines) at = lines.IndexOf(mark, from);
+            }
+            lock (lines)
+            {
+                if (at < 0)
+                {
+                    return;
+                }
+                lines.RemoveAt(at);
+                int failed = lines.FindIndex(from, at - from, l => l == "! " + path + " is not clickable" || l == "! no object " + path);
+                if (failed < 0)
+                {
+                    return;
+                }
+                lines.RemoveAt(failed);
+            }
+            Thread.Sleep(100);
+        }
+    }
+
+    // Quits the program and waits for its end.
+    public void Dispose()
+    {
+        Send("quit");
+        p.StandardInput.Close();
+        p.WaitForExit();
+        p.Dispose();
     }
 }

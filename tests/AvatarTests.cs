@@ -8,8 +8,8 @@ public class AvatarTests
     static string Enter(string phone, string pass, string room, string aid, bool chooseGroup = true)
     {
         return "select LanguagePanel/Language 0\nclick LanguagePanel/EnterBtn\ntype LoginPanel/Phone " + phone + "\ntype LoginPanel/Password " + pass +
-            "\nclick LoginPanel/LoginBtn\nwait 2\n" + (chooseGroup ? "click Groups/1\n" : "") + "wait 2\nclick Buttons/GroupRooms\nwait 2\nclick Rooms/" + room +
-            "\nwait 2\nclick SelectAvatarBtn\nwait 2\nclick Avatars/" + aid + "\nclick SelectAvatarPanel/EnterBtn\nwait 3\n";
+            "\nclick LoginPanel/LoginBtn\n" + (chooseGroup ? "wait click Groups/1\n" : "") + "wait click Buttons/GroupRooms\nwait click Rooms/" + room +
+            "\nwait click SelectAvatarBtn\nwait click Avatars/" + aid + "\nclick SelectAvatarPanel/EnterBtn\nwait 3\n";
     }
 
     static string Alone(string commands, params string[] settings)

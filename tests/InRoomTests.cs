@@ -13,9 +13,9 @@ public class InRoomTests
     // logs in, picks the group (users of one group are taken to it), opens the category's room list (its next page when asked) and enters the room
     static string Enter(string room, string user = "13800000001", string pass = "123456", string group = "1", string list = "GroupRooms", bool next = false)
     {
-        return "click LanguagePanel/EnterBtn\ntype LoginPanel/Phone " + user + "\ntype LoginPanel/Password " + pass + "\nclick LoginPanel/LoginBtn\nwait 2\n"
-            + (user == "13800000001" ? "click Groups/" + group + "\n" : "") + "wait 2\nclick Buttons/" + list + "\nwait 2\n" + (next ? "click RoomListPanel/Pages/Next\nwait 1\n" : "")
-            + "click Rooms/" + room + "\nwait 2\nclick SetAvatar/SelectAvatarBtn\nwait 2\nclick SelectAvatarPanel/EnterBtn\nwait 4\n";
+        return "click LanguagePanel/EnterBtn\ntype LoginPanel/Phone " + user + "\ntype LoginPanel/Password " + pass + "\nclick LoginPanel/LoginBtn\n"
+            + (user == "13800000001" ? "wait click Groups/" + group + "\n" : "") + "wait click Buttons/" + list + "\n" + (next ? "wait click RoomListPanel/Pages/Next\n" : "")
+            + "wait click Rooms/" + room + "\nwait click SetAvatar/SelectAvatarBtn\nwait click SelectAvatarPanel/EnterBtn\nwait 4\n";
     }
 
     static string Run(string commands, params string[] settings)
@@ -92,7 +92,7 @@ public class InRoomTests
     {
         Task<string> other = Task.Run(() => Run(Enter("3004", "13800000002", "abc123", list: "PublicRooms") + string.Concat(Enumerable.Repeat("wait 2\nshow AvatarRoot\n", 8))));
         await Task.Delay(3000);
-        Run(Enter("3004", list: "PublicRooms") + "click AvatorPanel/AllBtn\nwait 1\nclick Avatars/1002\nwait 0.5\nclick Controls/HeightUp\nwait 6\nclick Controls/KickOut\nwait 3");
+        Run(Enter("3004", list: "PublicRooms") + "click AvatorPanel/AllBtn\nwait click Avatars/1002\nwait 0.5\nclick Controls/HeightUp\nwait 6\nclick Controls/KickOut\nwait 3");
         string seen = await other;
         Assert.Contains("[INFO red] You have been kicked out", seen);
         Assert.Contains("+ 1002 @(0.0, 0.1, 0.0)", seen);
@@ -129,7 +129,7 @@ public class InRoomTests
     [Fact]
     public async Task PdfPageReachesEveryMemberAndIsRestoredForOneWhoJoinsLater()
     {
-        Task<string> first = Task.Run(() => Run(Enter("3004", list: "PublicRooms") + Pdf + "click PDFPanel/Controls/Down\nwait 14\nclick PDFPanel/Controls/Down\nwait 3"));
+        Task<string> first = Task.Run(() => Run(Enter("3004", list: "PublicRooms") + Pdf + "wait click PDFPanel/Controls/Down\nwait 14\nclick PDFPanel/Controls/Down\nwait 3"));
         await Task.Delay(12000);
         string output = Run(Enter("3004", "13800000002", "abc123", list: "PublicRooms") + "show PDFPanel/Controls/PageNum\nwait 8\nshow PDFPanel/Controls/PageNum");
         await first;

@@ -5,21 +5,21 @@ using Xunit;
 public class RoomsTests
 {
     const string Language = "select LanguagePanel/Language 0\nclick LanguagePanel/EnterBtn\n";
-    const string Teacher = "type LoginPanel/Phone 13800000001\ntype LoginPanel/Password 123456\nclick LoginPanel/LoginBtn\nwait 3\n";
-    const string Enter = "click RoomInfoPanel/Enter\nwait 0.3\nclick SelectAvatarPanel/EnterBtn\nwait 3\n";
+    const string Teacher = "type LoginPanel/Phone 13800000001\ntype LoginPanel/Password 123456\nclick LoginPanel/LoginBtn\n";
+    const string Enter = "wait click RoomInfoPanel/Enter\nwait click SelectAvatarPanel/EnterBtn\nwait 3\n";
     // the own avatar (1001) is among the room's avatars
     const string Inside = "\\+ AvatarRoot\n(  .*\n)*?  \\+ 1001\n";
-    const string BackToList = "click SelectAvatarPanel/Back\nclick RoomInfoPanel/Back\nwait 0.3\n";
+    const string BackToList = "click SelectAvatarPanel/Back\nwait click RoomInfoPanel/Back\n";
 
     // the teacher (three groups) on group g's room page
     static string InGroup(string g)
     {
-        return Language + Teacher + "click Groups/" + g + "\nwait 2.5\n";
+        return Language + Teacher + "wait click Groups/" + g + "\n";
     }
 
     static string RoomInfo(string g, string room)
     {
-        return InGroup(g) + "click Buttons/GroupRooms\nwait 1.5\nclick Rooms/" + room + "\nwait 1.5\n";
+        return InGroup(g) + "wait click Buttons/GroupRooms\nwait click Rooms/" + room + "\nwait 1.5\n";
     }
 
     static string Run(string commands)
@@ -30,7 +30,7 @@ public class RoomsTests
     [Fact]
     public void SeveralGroupsGiveAButtonEachAndTheClickedOneOpensItsRoomPage()
     {
-        string output = Run(Language + Teacher + "show Groups\nclick Groups/1\nwait 2.5\nshow SelectGroupPanel\nshow SelectRoomPanel");
+        string output = Run(Language + Teacher + "wait 3\nshow Groups\nclick Groups/1\nwait 2.5\nshow SelectGroupPanel\nshow SelectRoomPanel");
         Assert.Matches("Groups\n.*\n.*\"Demo School\"\n.*\n.*\"Meeting Center\"\n.*\n.*\"Auto Hall\"\n", output);
         Assert.Contains("- SelectGroupPanel\n", output);
         foreach (string button in new[] { "0", "GroupRooms", "PublicRooms", "MyRooms", "ResourceBtn" })
@@ -54,7 +54,7 @@ public class RoomsTests
     [InlineData("PublicRooms", "Public rooms", "3001", "3005", false)]
     public void RoomListsShowFourRoomsAPageWithShareMarks(string button, string title, string first, string fifth, bool marks)
     {
-        string output = Run(InGroup("1") + "click Buttons/" + button + "\nwait 1.5\nshow RoomListPanel\nclick Pages/Next\nwait 0.3\nshow RoomListPanel");
+        string output = Run(InGroup("1") + "wait click Buttons/" + button + "\nwait 1.5\nshow RoomListPanel\nclick Pages/Next\nwait 0.3\nshow RoomListPanel");
         string[] pages = output.Split("+ RoomListPanel\n");
         Assert.Contains("Title \"" + title + "\"", pages[1]);
         Assert.Contains("+ " + first + "\n", pages[1]);
@@ -69,7 +69,7 @@ public class RoomsTests
     [Fact]
     public void ARoomWithOnePageHidesThePageButtons()
     {
-        string output = Run(Language + "type LoginPanel/Phone 13800000002\ntype LoginPanel/Password abc123\nclick LoginPanel/LoginBtn\nwait 4\nclick Buttons/MyRooms\nwait 1.5\nshow RoomListPanel");
+        string output = Run(Language + "type LoginPanel/Phone 13800000002\ntype LoginPanel/Password abc123\nclick LoginPanel/LoginBtn\nwait click Buttons/MyRooms\nwait 1.5\nshow RoomListPanel");
         Assert.Contains("Name \"Wang's Study\"", output);
         Assert.Contains("- Pages\n", output);
     }
@@ -100,8 +100,9 @@ public class RoomsTests
     [Fact]
     public void SharingARoomShowsItsCodeAndStoppingClearsIt()
     {
-        string output = Run(RoomInfo("1", "2003") + "click RoomInfoPanel/OpenShare\nclick RoomInfoPanel/OpenShare\nwait 1.5\nshow RoomInfoPanel/ShareBg\n"
-            + "click RoomInfoPanel/CloseShare\nwait 1\nclick RoomInfoPanel/CloseShare\nwait 1.5\nshow RoomInfoPanel/ShareBg\nclick RoomInfoPanel/Back\nwait 0.3\nshow Rooms/2003");
+        // a click within 2 s of the last share or stop is refused with an info: stopping right after sharing, sharing right after stopping
+        string output = Run(RoomInfo("1", "2003") + "wait click RoomInfoPanel/OpenShare\nwait click RoomInfoPanel/CloseShare\nshow RoomInfoPanel/ShareBg\nwait 2.5\n"
+            + "click RoomInfoPanel/CloseShare\nwait click RoomInfoPanel/OpenShare\nshow RoomInfoPanel/ShareBg\nclick RoomInfoPanel/Back\nwait 0.3\nshow Rooms/2003");
         Assert.Contains("[INFO magenta] Sharing the room, please wait", output);
         Assert.Contains("[INFO green] Room shared", output);
         Assert.Matches("\\+ ShareBg\n  \\+ ShareCode \"[1-9a-y]{6}\"", output);
@@ -114,7 +115,7 @@ public class RoomsTests
     [Fact]
     public void JoinByCodeChecksTheCodeAndOpensTheRoom()
     {
-        string output = Run(InGroup("1") + "click Buttons/0\ntype JoinRoomPanel/Code k7m\nclick JoinRoomPanel/JoinBtn\ntype JoinRoomPanel/Code zzzzzz\nclick JoinRoomPanel/JoinBtn\n"
+        string output = Run(InGroup("1") + "wait click Buttons/0\ntype JoinRoomPanel/Code k7m\nclick JoinRoomPanel/JoinBtn\ntype JoinRoomPanel/Code zzzzzz\nclick JoinRoomPanel/JoinBtn\n"
             + "wait 3.5\ntype JoinRoomPanel/Code k7m 2p9\nclick JoinRoomPanel/JoinBtn\nwait 1.5\nshow RoomInfoPanel");
         Assert.Contains("[INFO red] The share code needs 6 characters", output);
         Assert.Contains("[INFO red] No room has this share code", output);
@@ -126,14 +127,14 @@ public class RoomsTests
     public void AChosenAvatarOnTheSecondPageIsRememberedAfterARestart()
     {
         string dir = AppRun.NewDataDir();
-        string choose = "click Buttons/GroupRooms\nwait 1.5\nclick Rooms/2001\nwait 1.5\nclick SetAvatar/SelectAvatarBtn\nwait 0.3\nshow SelectAvatarPanel/Pages\nshow SelectAvatarPanel/Avatars\n";
-        string first = AppRun.Run(dir, InGroup("1") + choose + "click SelectAvatarPanel/Pages/Next\nwait 0.3\nclick Avatars/12\nshow SelectAvatarPanel/Avatars");
+        string choose = "wait click Buttons/GroupRooms\nwait click Rooms/2001\nwait click SetAvatar/SelectAvatarBtn\nwait 0.3\nshow SelectAvatarPanel/Pages\nshow SelectAvatarPanel/Avatars\n";
+        string first = AppRun.Run(dir, InGroup("1") + choose + "click SelectAvatarPanel/Pages/Next\nwait click Avatars/12\nshow SelectAvatarPanel/Avatars");
         Assert.Contains("PageNum \"1/2\"", first);
         Assert.Matches("\\+ 1\n.*\"Business Man\"\n.*\\+ Selected\n", first);
         Assert.Matches("\\+ 12\n.*\"Chef\"\n.*\\+ Selected\n", first);
         Assert.DoesNotContain("Robot", first);
 
-        string second = AppRun.Run(dir, Teacher + "click Groups/1\nwait 2.5\n" + choose + "show SelectAvatarPanel/Avatars");
+        string second = AppRun.Run(dir, Teacher + "wait click Groups/1\n" + choose + "show SelectAvatarPanel/Avatars");
         Assert.Contains("PageNum \"2/2\"", second);
         Assert.Matches("\\+ 11\n.*\"Pilot\"\n.*- Selected\n", second);
         Assert.Matches("\\+ 12\n.*\"Chef\"\n.*\\+ Selected\n", second);
@@ -142,8 +143,8 @@ public class RoomsTests
     [Fact]
     public void EnteringARoomWithRoomJoinsItAndAFullRoomSaysSo()
     {
-        string output = Run(RoomInfo("1", "2002") + Enter + "show AvatarRoot\n" + BackToList + "click Rooms/2002\nwait 1.5\nshow RoomInfoPanel/Members\nclick RoomInfoPanel/Enter\n"
-            + BackToList + "click Rooms/2003\nwait 1.5\n" + Enter);
+        string output = Run(RoomInfo("1", "2002") + Enter + "show AvatarRoot\n" + BackToList + "wait click Rooms/2002\nwait 1.5\nshow RoomInfoPanel/Members\nclick RoomInfoPanel/Enter\n"
+            + BackToList + "wait click Rooms/2003\n" + Enter);
         Assert.Matches(Inside, output);
         Assert.Contains("\"Teacher Li\"", output);
         Assert.Contains("[INFO red] Teacher Li is already in this room", output);
@@ -158,8 +159,8 @@ public class RoomsTests
     public void RoomServerAddressFormsReachTheRoom(string room, string info, bool entered)
     {
         string group = room == "2004" ? "1" : "2";
-        string next = room == "2105" ? "click Pages/Next\nwait 0.3\n" : "";
-        string output = Run(InGroup(group) + "click Buttons/GroupRooms\nwait 1.5\n" + next + "click Rooms/" + room + "\nwait 1.5\n" + Enter + "show AvatarRoot");
+        string next = room == "2105" ? "wait click Pages/Next\n" : "";
+        string output = Run(InGroup(group) + "wait click Buttons/GroupRooms\n" + next + "wait click Rooms/" + room + "\n" + Enter + "show AvatarRoot");
         Assert.Contains(info, output);
         Assert.Equal(entered, Regex.IsMatch(output, Inside));
     }
@@ -171,7 +172,7 @@ public class RoomsTests
         Assert.Contains("[INFO white] The room is full, max members: 2", listed);
         Assert.DoesNotMatch(Inside, listed);
 
-        string byCode = Run(InGroup("2") + "click Buttons/0\ntype JoinRoomPanel/Code vip234\nclick JoinRoomPanel/JoinBtn\nwait 1.5\n" + Enter + "show AvatarRoot");
+        string byCode = Run(InGroup("2") + "wait click Buttons/0\ntype JoinRoomPanel/Code vip234\nclick JoinRoomPanel/JoinBtn\n" + Enter + "show AvatarRoot");
         Assert.DoesNotContain("The room is full", byCode);
         Assert.Matches(Inside, byCode);
     }

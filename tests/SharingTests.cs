@@ -12,9 +12,9 @@ public class SharingTests
     static string Enter(string room, string user = "13800000001 123456", string group = "2")
     {
         string[] u = user.Split(' ');
-        return "click LanguagePanel/EnterBtn\ntype LoginPanel/Phone " + u[0] + "\ntype LoginPanel/Password " + u[1] + "\nclick LoginPanel/LoginBtn\nwait 2.5\n"
-            + (group == "" ? "" : "click Groups/" + group + "\nwait 2\n") + "click Buttons/GroupRooms\nwait 1.5\nclick Rooms/" + room
-            + "\nwait 1.5\nclick SetAvatar/SelectAvatarBtn\nwait 1.5\nclick SelectAvatarPanel/EnterBtn\nwait 2.5\n";
+        return "click LanguagePanel/EnterBtn\ntype LoginPanel/Phone " + u[0] + "\ntype LoginPanel/Password " + u[1] + "\nclick LoginPanel/LoginBtn\n"
+            + (group == "" ? "" : "wait click Groups/" + group + "\n") + "wait click Buttons/GroupRooms\nwait click Rooms/" + room
+            + "\nwait click SetAvatar/SelectAvatarBtn\nwait click SelectAvatarPanel/EnterBtn\nwait 2.5\n";
     }
 
     static string Run(string commands, params string[] settings)
@@ -102,8 +102,8 @@ public class SharingTests
             + "send Agora_StopShareScreen true\nwait 1\n" + Screen
             + "send Agora_ShareDefaultScreen 1\nwait 1\n" + Screen
             + "send Agora_ShareDefaultScreen 0\nwait 1\n" + Screen
-            + "send Agora_StopShareScreen true\nwait 1\nsend Agora_StartShareScreen\nwait 0.5\nclick Windows/1,1\nwait 2\n" + Screen
-            + "send Agora_StartShareScreen\nwait 0.5\nclick ChooseScreenPanel/ReturnBtn\nshow ChooseScreenPanel");
+            + "send Agora_StopShareScreen true\nwait 1\nsend Agora_StartShareScreen\nwait click Windows/1,1\nwait 2\n" + Screen
+            + "send Agora_StartShareScreen\nwait click ChooseScreenPanel/ReturnBtn\nshow ChooseScreenPanel");
         Assert.Contains("+ ChooseScreenPanel\n  + Windows\n    + 1,1\n      + Text \"vrclass\"\n    + 1,2\n      + Text \"Slides\"\n    - 0,3\n", output);
         Assert.Equal("+--+-", States(output));
         Assert.Contains("开始分享游戏画面 1001", output);
@@ -126,7 +126,7 @@ public class SharingTests
     }
 
     [Theory]
-    [InlineData("None", "send Agora_StartShareScreen\nwait 0.5\nclick Windows/1,2\nwait 1\n")]
+    [InlineData("None", "send Agora_StartShareScreen\nwait click Windows/1,2\nwait 1\n")]
     [InlineData("off", "send Agora_StartShareCamera\nwait 1\n")]
     [InlineData("Next2Private", "send Agora_StartShareGameScreen\nwait 2\n")]
     public void NetworkStateRefusesTheShare(string state, string start)

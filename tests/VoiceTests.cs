@@ -5,7 +5,7 @@ using Xunit;
 
 public class VoiceTests
 {
-    const string Login = "select LanguagePanel/Language 0\nclick LanguagePanel/EnterBtn\ntype LoginPanel/Phone 13800000001\ntype LoginPanel/Password 123456\nclick LoginPanel/LoginBtn\nwait 2\n";
+    const string Login = "select LanguagePanel/Language 0\nclick LanguagePanel/EnterBtn\ntype LoginPanel/Phone 13800000001\ntype LoginPanel/Password 123456\nclick LoginPanel/LoginBtn\n";
     const string Agora = "1 GroupRooms 2002";
     const string Gme = "1 GroupRooms 2005";
 
@@ -13,9 +13,9 @@ public class VoiceTests
     static string Enter(string where)
     {
         string[] w = where.Split(' ');
-        string next = w[2] == "2005" ? "click Pages/Next\nwait 0.5\n" : "";
-        return Login + "click Groups/" + w[0] + "\nwait 2\nclick Buttons/" + w[1] + "\nwait 1.5\n" + next + "click Rooms/" + w[2]
-            + "\nwait 1.5\nclick SetAvatar/SelectAvatarBtn\nwait 1.5\nclick SelectAvatarPanel/EnterBtn\nwait 2.5\n";
+        string next = w[2] == "2005" ? "wait click Pages/Next\n" : "";
+        return Login + "wait click Groups/" + w[0] + "\nwait click Buttons/" + w[1] + "\n" + next + "wait click Rooms/" + w[2]
+            + "\nwait click SetAvatar/SelectAvatarBtn\nwait click SelectAvatarPanel/EnterBtn\nwait 2.5\n";
     }
 
     static string Run(string commands, params string[] settings)
