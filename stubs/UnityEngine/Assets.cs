@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: textures, sprites, cameras, colliders, animators and animation assets, canvas; UnityEngine.Video.
+// Stand-in for the Unity engine: textures, cameras, colliders, animators and animation assets, canvas; UnityEngine.Video.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -94,11 +94,6 @@ namespace UnityEngine
         }
     }
 
-    public class Sprite : Object
-    {
-        public Texture2D texture { get; set; }
-    }
-
     public class Camera : Behaviour
     {
         public int cullingMask { get; set; } = -1;
@@ -136,22 +131,12 @@ namespace UnityEngine
         }
     }
 
-    // Clips of a base controller replaced by name.
+    // Clips of a base controller replaced by name; nothing plays a clip here, so none is kept.
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
-        Dictionary<string, AnimationClip> overrides = new Dictionary<string, AnimationClip>();
-
         public AnimationClip this[string name]
         {
-            get { return overrides.TryGetValue(name, out AnimationClip c) ? c : null; }
-            set { overrides[name] = value; }
-        }
-
-        internal override Object CloneAsset()
-        {
-            var copy = (AnimatorOverrideController)base.CloneAsset();
-            copy.overrides = new Dictionary<string, AnimationClip>(overrides);
-            return copy;
+            set { }
         }
     }
 
