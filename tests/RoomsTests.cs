@@ -180,7 +180,7 @@ public class RoomsTests
     [Fact]
     public void LoggingOutFromTheAvatarPageLeavesNoSubPageForTheNextLogin()
     {
-        string output = Run(RoomInfo("1", "2004") + "click SetAvatar/SelectAvatarBtn\nwait 1\nmsg 201 \"\"\nwait 0.5\n" + Teacher + "click Groups/2\nwait 2.5\nshow ChannelPanel");
+        string output = Run(RoomInfo("1", "2004") + "wait click SetAvatar/SelectAvatarBtn\nwait 1\nmsg 201 \"\"\nwait 0.5\n" + Teacher + "wait click Groups/2\nwait 2.5\nshow ChannelPanel");
         Assert.Contains("  + SelectRoomPanel\n", output);
         Assert.Contains("  - RoomInfoPanel\n", output);
         Assert.Contains("  - SelectAvatarPanel\n", output);
@@ -189,7 +189,7 @@ public class RoomsTests
     [Fact]
     public void BackFromARoomListAndFromTheCodePageReturnsToTheRoomPage()
     {
-        string output = Run(InGroup("1") + "click Buttons/GroupRooms\nwait 1.5\nclick RoomListPanel/Back\nclick Buttons/PublicRooms\nwait 1.5\nshow RoomListPanel/Title\n" +
+        string output = Run(InGroup("1") + "wait click Buttons/GroupRooms\nwait 1.5\nclick RoomListPanel/Back\nclick Buttons/PublicRooms\nwait 1.5\nshow RoomListPanel/Title\n" +
             "click RoomListPanel/Back\nclick Buttons/0\nclick JoinRoomPanel/Back\nclick SelectRoomPanel/SignOutBtn\nwait 1\nshow Login");
         Assert.Contains("Title \"Public rooms\"", output);
         Assert.Contains("+ Login\n  + LoginPanel\n", output);
