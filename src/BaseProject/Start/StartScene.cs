@@ -149,8 +149,9 @@ public static class StartScene
         B(roomList, "Back", "Back").onClick.AddListener(() => channel.GetILComponent<Main_UI.ChannelPanel>().OpenPanel("SelectRoomPanel"));
         B(joinRoom, "Back", "Back").onClick.AddListener(() =>
         {
-            channel.GetILComponent<Main_UI.ChannelPanel>().SetEnablePanelJoinRoomPanel(false);
-            channel.GetILComponent<Main_UI.ChannelPanel>().SetEnableSelectRoomPanel(true);
+            Main_UI.ChannelPanel panel = channel.GetILComponent<Main_UI.ChannelPanel>();
+            panel.SetEnablePanelJoinRoomPanel(false);
+            panel.SetEnableSelectRoomPanel(true);
         });
         resource.SetParent(selectRoom);
 
