@@ -116,7 +116,7 @@ public class AvatarTests
         Assert.Contains("{Male(Clone) Dancing}", shows[1]);
         Assert.Contains("GetAvatarDancingAnimation Dancing = 1000 index = 0", output);
         Assert.Contains("{Male(Clone) Stand}", shows[2]);
-        Assert.Matches("{Male\\(Clone\\) (Dancing|1001)}", shows[3]);
+        Assert.Matches("{Male\\(Clone\\) (Dancing|1001|1002)}", shows[3]);
         Assert.Contains("{Male(Clone) Stand}", shows[4]);
     }
 

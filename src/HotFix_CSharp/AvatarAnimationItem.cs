@@ -14,6 +14,7 @@ namespace HotFix_Project
 
         WsAvatarFrameJian lastFrameAvatardata = null;
         Coroutine delayPlayAniCoroutine = null;
+        AnimatorOverrideController danceAnimatorController = null;
 
         bool bFirstFrame = true;
 
@@ -242,7 +243,8 @@ namespace HotFix_Project
 
                 if(aoc != null)
                 {
-                    aoc = GameObject.Instantiate<AnimatorOverrideController>(aoc);
+                    GameObject.Destroy(danceAnimatorController);
+                    aoc = danceAnimatorController = GameObject.Instantiate<AnimatorOverrideController>(aoc);
                     aoc["Dancing"] = AvatarDanceActionController.GetAvatarDancingAnimation(state);
                     avatarAni.runtimeAnimatorController = aoc;
                     avatarAni.Play(AvatarActionController.AvatarActionState.Dancing.ToString(), 0, 0);
@@ -315,6 +317,7 @@ namespace HotFix_Project
         public void Destroy()
         {
             GameObject.DestroyImmediate(avatarAni);
+            GameObject.Destroy(danceAnimatorController);
             avatarAni = null;
             avatardriver = null;
             lastFrameAvatardata = null;

@@ -66,7 +66,7 @@ namespace HotFix_Project
             if(Input.GetKey(KeyCode.LeftAlt) && Input.GetKeyDown(KeyCode.H))
             {
                 Message m = new Message();
-                m.Data = Random.Range(1, 3);
+                m.Data = Random.Range(1, danceclips.Length + 1);
                 DoAvatarDancing(m);
             }
             if (Input.GetKey(KeyCode.LeftAlt) && Input.GetKeyDown(KeyCode.J))

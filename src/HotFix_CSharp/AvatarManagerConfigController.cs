@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Networking;
 using LitJson;
@@ -64,8 +65,11 @@ namespace HotFix_Project
         float GetJsonFloatValue(JsonData jd, string key)
         {
             string svalue = jd[key].ToString();
-            float value = 1f;
-            float.TryParse(svalue, out value);
+            float value;
+            if (!float.TryParse(svalue, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+            {
+                value = 1f;
+            }
             return value;
         }
 
@@ -90,6 +94,7 @@ namespace HotFix_Project
             {
                 Debug.LogError("DownLoad file Error " + configurl);
             }
+            www.Dispose();
         }
     }
 }

@@ -31,6 +31,15 @@ namespace HotFix_Project
 
         }
 
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+            MessageDispatcher.RemoveListener(VRPointObjEventType.VRPointClick.ToString(), VRPointClick);
+            MessageDispatcher.RemoveListener(AvatarActionAgent.SelfStandUpFromChair, OnStandUpFromChair);
+            MessageDispatcher.RemoveListener(VrDispMessageType.SendVoiceToHFMessage.ToString(), OnStandUpFromChair);
+            MessageDispatcher.RemoveListener(VrDispMessageType.UserMouseDwonEmoji.ToString(), OnStandUpFromChair);
+        }
+
         public override void Update()
         {
             base.Update();

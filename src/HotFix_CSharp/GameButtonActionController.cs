@@ -131,8 +131,8 @@ namespace HotFix_Project
 
             MessageDispatcher.AddListener(CommonVREventType.TeleAllportTrigger.ToString(), msg =>
             {
-                if (GameManager.Instance.playceporterController.PlaycePortTrigger != 0 ||
-                GameManager.Instance.playceporterController.teleSingleTrigger != 0 &&
+                if ((GameManager.Instance.playceporterController.PlaycePortTrigger != 0 ||
+                GameManager.Instance.playceporterController.teleSingleTrigger != 0) &&
                  GameManager.Instance.playceporterController.TelCtlEnabled)
                 {
                     if (mStaticThings.I.isAdmin || mStaticThings.I.sadmin)

@@ -125,6 +125,10 @@ namespace UnityEngine
     {
         internal AnimationClip[] clips = new AnimationClip[0];
 
+        protected RuntimeAnimatorController()
+        {
+        }
+
         public AnimationClip[] animationClips
         {
             get { return clips; }

@@ -54,7 +54,7 @@ public class AvatarActionController : MonoBehaviour
         if (DefaultAnimator == null)
         {
             DefaultAnimator = gameObject.AddComponent<Animator>();
-            DefaultAnimator.runtimeAnimatorController = new RuntimeAnimatorController() { name = "Default" };
+            DefaultAnimator.runtimeAnimatorController = new AnimatorOverrideController() { name = "Default" };
         }
         // an emoji or speaking gets the own avatar up from its chair
         MessageDispatcher.AddListener(VrDispMessageType.UserMouseDwonEmoji.ToString(), msg => MessageDispatcher.SendMessage("SelfStandUpFromChair", 0));

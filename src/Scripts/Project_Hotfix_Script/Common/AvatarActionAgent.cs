@@ -27,6 +27,8 @@ namespace HotFix_Project
         {
             base.Awake();
 
+            dicActionTimer.Clear();
+            dicActionSpeed.Clear();
             dicActionTimer.Add(AvatarActionController.AvatarActionState.Jump.ToString(), 8.767f);
             dicActionTimer.Add(AvatarActionController.AvatarActionState.DoubleJump.ToString(), 1.033333f);
             dicActionTimer.Add(AvatarActionController.AvatarActionState.JumpEnd.ToString(), 0.667f);
@@ -111,6 +113,11 @@ namespace HotFix_Project
             {
                 dicActionTimer[AvatarActionController.AvatarActionState.SitDown.ToString()] = 3.133f;
                 dicActionTimer[AvatarActionController.AvatarActionState.StandUp.ToString()] = 3.133f;
+            }
+            else
+            {
+                dicActionTimer[AvatarActionController.AvatarActionState.SitDown.ToString()] = 2.267f;
+                dicActionTimer[AvatarActionController.AvatarActionState.StandUp.ToString()] = 2.267f;
             }
         }
 
