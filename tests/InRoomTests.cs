@@ -1,5 +1,8 @@
 // J4–J8, J21–J24, J40: in the room (app reactions, pause and quit, admin avatar panel, control panel, PDF and stream on the big screen, scene loading), through the program.
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
@@ -169,9 +172,11 @@ public class InRoomTests
     public void AnotherSceneOfTheSameVersionIsNotTakenFromTheCache()
     {
         string gallery = Scene.Replace("\"1\",\"vr_scenes_name\":\"Classroom\"", "\"2\",\"vr_scenes_name\":\"Gallery\"").Replace("wclassroom", "wgallery");
-        string output = Run(Enter("2004") + "send UpdateSceneNetwork@false " + Scene + "\nwait 3\nsend UpdateSceneNetwork@false " + gallery + "\nwait 3");
+        string output = Run(Enter("2004") + "send UpdateSceneNetwork@false " + Scene + "\nwait 3\nsend UpdateSceneNetwork@false " + gallery + "\nwait 3\nshow AvatarRoot");
         Assert.Contains("[INFO cyan] Downloading Gallery: ", output);
         Assert.Single(Regex.Matches(output, "SceneAssetLoadEnd, "));
+        // the gallery's file is not on the file host: the failed load leaves the room
+        Assert.Equal("", Blocks(output, "+ AvatarRoot")[0]);
     }
 
     [Fact]
@@ -189,6 +194,31 @@ public class InRoomTests
         Assert.Contains("[INFO green] Logged in: Pico Seat 1", output);
         Assert.Contains("  + 9101", output);
         Assert.Contains("  + 1003", output);
+    }
+
+    [Fact]
+    public void SnDeviceStartGoesOnWhenTheServerAnswersAnErrorPage()
+    {
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        using (HttpListener web = new HttpListener())
+        {
+            web.Prefixes.Add("http://localhost:" + port + "/");
+            web.Start();
+            Task<HttpListenerContext> asked = web.GetContextAsync();
+            asked.ContinueWith(t =>
+            {
+                byte[] page = Encoding.UTF8.GetBytes("<html>502 Bad Gateway</html>");
+                t.Result.Response.StatusCode = 502;
+                t.Result.Response.OutputStream.Write(page, 0, page.Length);
+                t.Result.Response.Close();
+            });
+            string output = Run("wait 4", "devicetype=PICO", "appname=helloclass", "sn=PA7910MGD1234567", "hostmap=files.example=http://localhost:" + AppRun.Port + ",vr-api.example=http://localhost:" + port);
+            Assert.True(asked.IsCompleted);
+            Assert.DoesNotContain("[Exception]", output);
+        }
     }
 
     [Fact]

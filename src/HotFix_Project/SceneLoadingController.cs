@@ -407,6 +407,10 @@ namespace HotFix_Project
                     GameManager.Instance.infoController.InfoLog(string.Format(LanguageDataBase.GetLanguageString("LoadAssetBundles", "VRLoadAssetsController_6"), mname), InfoColor.cyan, 3f);
                     return;
                 }
+                if (!update)
+                {
+                    MessageDispatcher.SendMessage(this, "VRLoadSceneFaild", rscene, 0);
+                }
             }, delegate (WebResponse pres)
             {
                 MessageDispatcher.SendMessage(this, VrDispMessageType.UpdateLoadingProgressValue.ToString() + rscene.id, pres.DownloadProgress, 0);
@@ -435,7 +439,7 @@ namespace HotFix_Project
 
         void SetUIEnabled(bool en)
         {
-            GUIManager.Instance.SetUIEnable();
+            GUIManager.Instance.SetUIEnable(en);
         }
 
 
@@ -457,13 +461,13 @@ namespace HotFix_Project
             {
                 LoadDefaltStartScene();
                 Debug.LogError(webRequest.error);
+                webRequest.Dispose();
             }
             else
             {
-                SNAllData data = JsonMapper.ToObject<SNAllData>(webRequest.downloadHandler.text);
-
                 try
                 {
+                    SNAllData data = JsonMapper.ToObject<SNAllData>(webRequest.downloadHandler.text);
                     if (data.status == 0)
                     {
                         string remoteurl = data.data.scene.url;
@@ -563,6 +567,10 @@ namespace HotFix_Project
                 catch
                 {
                     LoadDefaltStartScene();
+                }
+                finally
+                {
+                    webRequest.Dispose();
                 }
 
 

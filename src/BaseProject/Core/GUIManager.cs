@@ -76,9 +76,9 @@ public class GUIManager : MsgHandler
         RegisterPage.SetActive(false);
     }
 
-    public void SetUIEnable()
+    public void SetUIEnable(bool en = true)
     {
-        UICanvasMain.enabled = true;
+        UICanvasMain.enabled = en;
     }
 
     public void SystemMemuEnable(bool en, bool mask)
