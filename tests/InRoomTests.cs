@@ -147,10 +147,12 @@ public class InRoomTests
     public void StreamPlaysWithItsNameChangesVolumeWithinBoundsAndStops()
     {
         string output = Run(Enter("2004") + "send BigScreenRecieveRTSP \"rtsp://cam.example/live/hall\"\nwait 1\nshow StreamPanel\nshow BigScreenController\n"
-            + "click StreamPanel/Controls/VolUp\nwait 0.3\nshow StreamPanel/Controls/VolumeText\nclick StreamPanel/Controls/VolUp\nwait 0.3\nclick StreamPanel/Controls/VolUp\nwait 0.3\nshow StreamPanel/Controls/VolumeText\n"
+            + "click StreamPanel/Controls/VolUp\nwait 0.3\nshow StreamPanel/Controls/VolumeText\nshow StreamPanel/Controls/Volume\nshow StreamPanel/Controls/Progress\nclick StreamPanel/Controls/VolUp\nwait 0.3\nclick StreamPanel/Controls/VolUp\nwait 0.3\nshow StreamPanel/Controls/VolumeText\n"
             + string.Concat(Enumerable.Repeat("click StreamPanel/Controls/VolDown\nwait 0.2\n", 19)) + "show StreamPanel/Controls/VolumeText\n"
             + "click StreamPanel/Controls/VolOff\nwait 0.3\nshow StreamPanel/Controls/VolOn\nclick StreamPanel/Controls/Stop\nwait 0.5\nshow StreamPanel/Controls/Name\nshow BigScreen/VideoProgress");
-        Assert.Contains("+ StreamPanel\n  + Controls\n    + Volume\n    + Name \"hall\"", output);
+        Assert.Contains("+ StreamPanel\n  + Controls\n    + Progress =0\n    + Name \"hall\"", output);
+        Assert.Contains("    + VolumeText \"90%\"\n    + Volume =0.9\n", output);
+        Assert.Contains("+ Volume =0.95\n+ Progress =0\n", output);
         Assert.Contains("+ screenimg <1920x1080>", output);
         Assert.Equal(new[] { "90%", "95%", "100%", "10%" }, Regex.Matches(output, "VolumeText \"(.*)\"").Select(m => m.Groups[1].Value).ToArray());
         Assert.Contains("+ VolOn\n", output);

@@ -146,7 +146,7 @@ public class VRVoiceInitConfig
     public string roomid;
 }
 
-// Files already loaded by the asset loader, by the md5 of their url.
+// The local paths of files already loaded by the asset loader, by the md5 of their url.
 public class VRLoadAssetsData
 {
     public static Dictionary<string, string> CachedFileDic = new Dictionary<string, string>();

@@ -290,7 +290,7 @@ public static class Program
         return text;
     }
 
-    // The tree under t (all roots when null) with active flags, texts, input fields, toggles and dropdowns.
+    // The tree under t (all roots when null) with active flags, texts, input fields, toggles, scrollbar sizes and dropdowns.
     public static string Show(Transform t, int depth)
     {
         StringBuilder sb = new StringBuilder();
@@ -308,9 +308,11 @@ public static class Program
         Toggle toggle = t.GetComponent<Toggle>();
         Dropdown dropdown = t.GetComponent<Dropdown>();
         Button button = t.GetComponent<Button>();
+        Scrollbar bar = t.GetComponent<Scrollbar>();
         if (text != null) sb.Append(" \"").Append(text.text).Append('"');
         if (field != null) sb.Append(" [").Append(field.text).Append(']');
         if (toggle != null) sb.Append(toggle.isOn ? " (on)" : " (off)");
+        if (bar != null) sb.Append(" =").Append(bar.size);
         if (dropdown != null) sb.Append(" <").Append(dropdown.value).Append(": ").Append(string.Join(" | ", dropdown.options.Select(o => o.text))).Append('>');
         if (button != null && (!button.enabled || !button.interactable)) sb.Append(" (disabled)");
         if (t.localPosition != Vector3.zero) sb.Append(" @").Append(t.localPosition);

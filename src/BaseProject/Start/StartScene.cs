@@ -162,10 +162,10 @@ public static class StartScene
         Transform web = Off(N(Host<Main_UI.WebControlPanel>(room, "WebPanel", D()), "Controls"));
         Transform native = Off(N(Host<Main_UI.NativeVideoControlPanel>(room, "NativeVideoPanel", D()), "Controls"));
         Transform stream = Off(N(stage, "Controls"));
-        Host<Main_UI.VideoStreamControlPanel>(room, "StreamPanel", D(N(stream, "Volume", typeof(Scrollbar)), Txt(stream, "Name").transform,
+        Host<Main_UI.VideoStreamControlPanel>(room, "StreamPanel", D(N(stream, "Progress", typeof(Scrollbar)), Txt(stream, "Name").transform,
             Off(Btn(stream, "VolOn", "Sound on")), Btn(stream, "VolOff", "Sound off"), Off(Btn(stream, "GmeOn", "Voice on")), Btn(stream, "GmeOff", "Voice off"),
             Btn(stream, "VolDown", "Volume -"), Btn(stream, "VolUp", "Volume +"), Btn(stream, "Stop", "Stop"), Btn(stream, "Play", "Play"),
-            Txt(stream, "VolumeText").transform), new Texture2D(2, 2), new Texture2D(2, 2));
+            Txt(stream, "VolumeText").transform, N(stream, "Volume", typeof(Scrollbar))), new Texture2D(2, 2), new Texture2D(2, 2));
         Transform youtube = Off(N(Host<Main_UI.ILYoutubeController>(room, "YoutubePanel", D()), "Controls"));
         Host<Main_UI.ControlPanel>(room, "ControlPanel", D(pdf, web, native, stream, youtube));
 

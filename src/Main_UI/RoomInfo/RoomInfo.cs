@@ -151,6 +151,11 @@ namespace Main_UI
 					string md = VRUtils.GetMD5(token);
 					if (VRLoadAssetsData.CachedFileDic.ContainsKey(md))
 					{
+						WebRequest.GetImg("File://" + VRLoadAssetsData.CachedFileDic[md], delegate(WebResponse res2)
+						{
+							this.roominfoAsset.roomicon.texture = (res2.Error == null) ? res2.img : this.roominfoAsset.defaltroomicon;
+						}, null, 0);
+						this.RoomInfoPanel.SetActive(true);
 						return;
 					}
 					LocalFileCache.GetLocalPath(token, token, md, delegate(WebResponse res)
@@ -223,10 +228,7 @@ namespace Main_UI
 			if (page == 0)
 			{
 				svrp.btn_up.gameObject.SetActive(false);
-				if (this.AvatarPages.Count > 1)
-				{
-					svrp.btn_next.gameObject.SetActive(true);
-				}
+				svrp.btn_next.gameObject.SetActive(this.AvatarPages.Count > 1);
 			}
 			else
 			{
@@ -359,6 +361,7 @@ namespace Main_UI
 			else
 			{
 				JsonData js = JsonMapper.ToObject(www.downloadHandler.text);
+				www.Dispose();
 				if (js["info"].ToString() == "ok")
 				{
 					if (this.NowRoomButton != null)
@@ -405,6 +408,7 @@ namespace Main_UI
 			else
 			{
 				JsonData js = JsonMapper.ToObject(www.downloadHandler.text);
+				www.Dispose();
 				if (js["info"].ToString() == "ok")
 				{
 					if (this.NowRoomButton != null)

@@ -299,7 +299,7 @@ namespace Main_UI
             {
                 UnityEngine.Object.Destroy(avatarspanel.transform.GetChild(i).gameObject);
             }
-            for (int ii = setPage * pagecountnum; ii < (setPage + 1) * pagecountnum; ii++)
+            for (int ii = nowpage * pagecountnum; ii < (nowpage + 1) * pagecountnum; ii++)
             {
                 if (ii < wsAvatarFrame.Count)
                 {
@@ -622,6 +622,7 @@ namespace Main_UI
 
             if (NowRoomButton == null||NowRoomButton.roominfo == null)
             {
+                SetCloseStatus();
                 yield break;
             }
             string url = mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/" + "sharerooms?roomid=" + NowRoomButton.roominfo["vr_rooms_id"].ToString() + "&token=" + gentoken;
@@ -632,9 +633,11 @@ namespace Main_UI
             {
                 GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRRoomInfoController_1") + request.error, InfoColor.red, 6);
                 request.Dispose();
+                SetCloseStatus();
                 yield break;
             }
             JsonData jd = JsonMapper.ToObject(request.downloadHandler.text);
+            request.Dispose();
 
             if (jd["info"].ToString() == "ok")
             {
@@ -649,6 +652,7 @@ namespace Main_UI
             else
             {
                 GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRRoomInfoController_3") + jd["info"].ToString(), InfoColor.red, 6);
+                SetCloseStatus();
 
             }
         }
@@ -687,6 +691,7 @@ namespace Main_UI
             }
 
             JsonData jd = JsonMapper.ToObject(request.downloadHandler.text);
+            request.Dispose();
 
             if (jd["info"].ToString() == "ok")
             {

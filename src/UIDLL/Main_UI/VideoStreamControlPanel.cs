@@ -58,7 +58,7 @@ namespace Main_UI
             videoscrolls[0] = BaseMono.ExtralDatas[0].Target.GetComponent<Scrollbar>();
             videoscrolls[1] = GameManager.Instance.transform.GetComponent<HFExtralData>().ExtralDatas[3].Target.GetComponent<Scrollbar>();
             videonames[0] = BaseMono.ExtralDatas[1].Target.GetComponent<Text>();
-            videovolume[0] = BaseMono.ExtralDatas[0].Target.GetComponent<Scrollbar>();
+            videovolume[0] = BaseMono.ExtralDatas[11].Target.GetComponent<Scrollbar>();
 
             BT_volon = BaseMono.ExtralDatas[2].Target.gameObject;
             BT_voloff = BaseMono.ExtralDatas[3].Target.gameObject;

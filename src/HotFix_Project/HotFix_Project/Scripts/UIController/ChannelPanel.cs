@@ -470,6 +470,7 @@ namespace Main_UI
                     yield break;
                 }
                 JsonData getdata = JsonMapper.ToObject(request.downloadHandler.text);
+                request.Dispose();
                 Debug.Log(getdata["alist"].Count.ToString()+"   "+ mStaticThings.I.nowRoomMaxCount.ToString()+" vip "+ vipNumber.ToString());
                 int limitnum = mStaticThings.I.nowRoomMaxCount;
                 if (IgnoreMaxNumberLimit)

@@ -89,6 +89,7 @@ public class RoomShare: HFGenerateBase
             yield break;
         }
         JsonData userjson = LitJson.JsonMapper.ToObject(request.downloadHandler.text);
+        request.Dispose();
             #region 返回结果判定
         if (userjson["info"].ToString() == "ok")
         {
