@@ -152,10 +152,10 @@ public class SharingTests
         string output = Run(Enter("2004", group: "1") + "send UpdateShareMedia WsMediaFile{\"ext\":\"screen\",\"url\":\"https://files.example/files/screenshare.txt\",\"isupdate\":false}\nwait 1\n"
             + "send AgoraEvent \"user,wb1,9001,true\"\nwait 0.5\n" + Screen + "send AgoraEvent \"user,wb1,9001,false\"\nwait 0.5\n" + Screen
             + "send InitWhightBoad \"bad\"\nwait 0.5\nsend InitWhightBoad \"app1,null,wb2,9002,60\"\nwait 0.5\nsend AgoraEvent \"user,wb2,9002,true\"\nwait 0.5\n" + Screen
-            + "send AgoraScreenDisconnect\nwait 0.5\n" + Screen);
+            + "send InitWhightBoad \"app1,null,wb2,9002,60\"\nwait 0.5\n" + Screen + "send AgoraScreenDisconnect\nwait 0.5\n" + Screen);
         Assert.Contains("[INFO green] Connect PC Screen : wb1", output);
         Assert.Contains("[INFO green] Screen Format OFF", output);
         Assert.Contains("[INFO green] Connect PC Screen : wb2", output);
-        Assert.Equal("+-+-", States(output));
+        Assert.Equal("+-++-", States(output));
     }
 }

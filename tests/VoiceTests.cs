@@ -56,8 +56,12 @@ public class VoiceTests
     [Fact]
     public void GmeRoomEntersVoiceAndMutesMic()
     {
-        string output = Run(Enter(Gme) + "show GME\nsend SetVoiceMicOrSpeak false\nwait 0.3\nshow GME\nsend ClearVoiceConfig true\nwait 0.3\nshow GME\nsend VRResetVoice\nwait 0.5\nshow GME");
+        // a config whose init fails, twice: the second tries the init again
+        string config = "VRVoiceInitConfig{\"appid\":\"\",\"userid\":\"1001\",\"roomid\":\"2005\",\"appkey\":\"Z21lLWRlbW8ta2V5\"}";
+        string output = Run(Enter(Gme) + "show GME\nsend SetVoiceMicOrSpeak false\nwait 0.3\nshow GME\nsend ClearVoiceConfig true\nwait 0.3\nshow GME\nsend VRResetVoice\nwait 0.5\nshow GME\n"
+            + "send SetVoiceInitConfig " + config + "\nwait 0.3\nsend SetVoiceInitConfig " + config + "\nwait 0.3");
         Assert.Equal(2, Count(output, "[INFO blue] 3D voice connected"));
+        Assert.Equal(2, Count(output, "init gme error"));
         Assert.Equal(new[] { "mic- speak+ 50 50", "mic+ speak+ 50 50", "mic- speak- 50 50", "mic- speak+ 50 50" }, Marks(output));
         Assert.DoesNotContain("Exception", output);
     }

@@ -84,9 +84,10 @@ namespace HotFix_Project
                     return;
                 }
                 VRVoiceInitConfig config = msg.Data as VRVoiceInitConfig;
-                if (Application.platform == RuntimePlatform.Android)
+                if (Application.platform == RuntimePlatform.Android && !permissionList.Contains("android.permission.RECORD_AUDIO"))
                 {
                     permissionList.Add("android.permission.RECORD_AUDIO");
+                    CheckPermission();
                 }
               
                 if (config.roomid.StartsWith("null"))
@@ -660,7 +661,10 @@ namespace HotFix_Project
 
 
             screenShareAvatar = datas[3];
-            int.TryParse(datas[4], out screenrange);
+            if (!int.TryParse(datas[4], out screenrange))
+            {
+                screenrange = 50;
+            }
             if (nowusers.Contains(screenShareAvatar) || screenShareAvatar == mStaticThings.I.mAvatarID)
             {
                 UpScreen(uint.Parse(screenShareAvatar));
@@ -1191,6 +1195,8 @@ namespace HotFix_Project
                 if (deviceCount <= 0)
                 {
                     Debug.LogError("CloudRendChangeAudioDevice DeviceCount = " + deviceCount);
+                    audioRecordingDeviceManager.ReleaseAAudioRecordingDeviceManager();
+                    audioPlaybackDeviceManager.ReleaseAAudioPlaybackDeviceManager();
                     return;
                 }
                 string[] name2 = new string[deviceCount];
@@ -1199,10 +1205,20 @@ namespace HotFix_Project
                 {
                     audioRecordingDeviceManager.GetAudioRecordingDevice(i, ref name2[i], ref id2[i]);
                 }
+                int playCount = audioPlaybackDeviceManager.GetAudioPlaybackDeviceCount();
+                string[] name3 = new string[playCount];
+                string[] id3 = new string[playCount];
+                for (int i = 0; i < playCount; i++)
+                {
+                    audioPlaybackDeviceManager.GetAudioPlaybackDevice(i, ref name3[i], ref id3[i]);
+                }
                 if (VRPublishSettingController.I.cloudRender_Platform == CloudRenderPlatform.Volcengine)
                 {
                     audioRecordingDeviceManager.SetAudioRecordingDevice(id2[0]);
-                    audioPlaybackDeviceManager.SetAudioPlaybackDevice(id2[0]);
+                    if (playCount > 0)
+                    {
+                        audioPlaybackDeviceManager.SetAudioPlaybackDevice(id3[0]);
+                    }
                 }
                 else
                 {
@@ -1210,7 +1226,10 @@ namespace HotFix_Project
                     {
                         string cur_recordId = id2[VRPublishSettingController.nowMultiID - 1];
                         audioRecordingDeviceManager.SetAudioRecordingDevice(cur_recordId);
-                        audioPlaybackDeviceManager.SetAudioPlaybackDevice(cur_recordId);
+                        if (VRPublishSettingController.nowMultiID <= playCount)
+                        {
+                            audioPlaybackDeviceManager.SetAudioPlaybackDevice(id3[VRPublishSettingController.nowMultiID - 1]);
+                        }
                     }
                 }
 

@@ -925,6 +925,22 @@ namespace agora_gaming_rtc
             return true;
         }
 
+        public int GetAudioPlaybackDeviceCount()
+        {
+            return 1;
+        }
+
+        public int GetAudioPlaybackDevice(int index, ref string deviceName, ref string deviceId)
+        {
+            if (index != 0)
+            {
+                return -(int)ERROR_CODE_TYPE.ERR_NOT_READY;
+            }
+            deviceName = "Default";
+            deviceId = "default";
+            return 0;
+        }
+
         public int SetAudioPlaybackDevice(string deviceId)
         {
             return 0;

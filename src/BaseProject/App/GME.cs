@@ -59,6 +59,7 @@ public class GME : MonoBehaviour
         MessageDispatcher.RemoveListener(VrDispMessageType.SocketConnect.ToString(), VoiceDisconnected);
         MessageDispatcher.RemoveListener(VoiceDispMessageType.V_SWITCH_ROOM.ToString(), SwitchRoom);
         MessageDispatcher.RemoveListener(VoiceDispMessageType.Voice_VoiceModel_MSG_ConnectVoice.ToString(), SwitchRoom);
+        ITMGContext.GetInstance().OnEnterRoomCompleteEvent -= OnEnterRoomComplete;
     }
 
     // the voice (re)joins the sub-room given (a share's reconnect, a broadcaster back from the broadcast channel)
@@ -109,6 +110,7 @@ public class GME : MonoBehaviour
             ITMGContext ctx = ITMGContext.GetInstance();
             if (!gmeinited)
             {
+                ctx.OnEnterRoomCompleteEvent -= OnEnterRoomComplete;
                 ctx.OnEnterRoomCompleteEvent += OnEnterRoomComplete;
             }
             if (ctx.Init(appid, config.userid) != QAVError.OK)
@@ -168,6 +170,7 @@ public class GME : MonoBehaviour
         }
         else
         {
+            ITMGContext.GetInstance().ExitRoom();
             InitGME(mStaticThings.I.nowRoomGMEappID, mStaticThings.I.nowRoomGMEroomID + exid, mStaticThings.I.nowRoomGMEappKey, mStaticThings.I.nowRoomGMETxtEnabled);
         }
     }

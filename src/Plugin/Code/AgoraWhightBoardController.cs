@@ -124,6 +124,7 @@ namespace HotFix_Project
             if (AppStartConfig.I.mRtcEngine != null && vobj[0] + vobj[2] + vobj[3] == appid + chanel + screenid)
             {
                 Debug.Log("Engine exists.");
+                AppStartConfig.I.mRtcEngine.LeaveChannel();
             }
             else if (AppStartConfig.I.mRtcEngine != null)
             {
@@ -136,8 +137,10 @@ namespace HotFix_Project
             token = vobj[1];
             chanel = vobj[2];
             screenid = vobj[3];
-            scrennvol = 90;
-            int.TryParse(vobj[4], out scrennvol);
+            if (!int.TryParse(vobj[4], out scrennvol))
+            {
+                scrennvol = 90;
+            }
             scrennvol = Mathf.Clamp(scrennvol, 0, 100);
 
             // create a instance of Agora engine

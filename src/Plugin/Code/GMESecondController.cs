@@ -25,7 +25,7 @@ namespace HotFix_Project
                 var vinitcod = (msg.Data as VRVoiceInitConfig);
                 if (mStaticThings.I.nowRoomVoiceType == voicemod)
                 {
-                    if (nowappid != vinitcod.appid || nowuser != vinitcod.userid)
+                    if (!isinited || nowappid != vinitcod.appid || nowuser != vinitcod.userid)
                     {
                         nowappid = vinitcod.appid;
                         nowuser = vinitcod.userid;

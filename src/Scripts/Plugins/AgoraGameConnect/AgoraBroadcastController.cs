@@ -330,7 +330,7 @@ namespace HotFix_Project
         }
         static void onLeaveChannel(string channelId, RtcStats rtcStats)
         {
-            if (broadcastChannel.channel != null && broadcastChannel.channel.ChannelId() == channelId)
+            if (broadcastChannel != null && broadcastChannel.channel != null && broadcastChannel.channel.ChannelId() == channelId)
             {
                 if (broadcastChannel.options.publishLocalAudio)
                 {

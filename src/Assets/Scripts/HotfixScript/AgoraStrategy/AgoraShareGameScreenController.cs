@@ -158,6 +158,8 @@ namespace HotFix_Project
                 if (nret != 0)
                 {
                     Debug.LogError("Error 启动外部视频源失败 ret = " + nret);
+                    AppStartConfig.I.mRtcEngine.DisableVideo();
+                    AppStartConfig.I.mRtcEngine.DisableVideoObserver();
                     return;
                 }
 

@@ -266,6 +266,11 @@ namespace HotFix_Project
                 deviceManager.ReleaseAAudioRecordingDeviceManager();
                 audioRecordingDeviceMgr = null;
             }
+            if (AppStartConfig.I.mRtcEngine != null)
+            {
+                AppStartConfig.I.mRtcEngine.OnAudioDeviceTestVolumeIndication -= OnAudioDeviceTestVolumeIndication;
+                AppStartConfig.I.mRtcEngine.OnAudioDeviceStateChanged -= OnAudioDeviceStateChanged;
+            }
         }
     }
 }
