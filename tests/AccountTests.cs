@@ -42,7 +42,9 @@ public class AccountTests
         Assert.Contains("+ SelectGroupPanel", output);
         Assert.Contains("Text \"Demo School\"", output);
         Assert.Contains("Text \"Auto Hall\"", output);
-        Assert.Contains("Phone [13800000001]", AppRun.Run(dir, "show LoginPanel"));
+        string again = AppRun.Run(dir, "show LoginPanel");
+        Assert.Contains("Phone [13800000001]", again);
+        Assert.Contains("Password []", again);
     }
 
     [Theory]
@@ -166,19 +168,20 @@ public class AccountTests
         Assert.Contains("[INFO red] Registration request failed: Cannot connect to destination host", output);
     }
 
+    // An e-mail with a plus sign and a nickname with "&" reach the server as typed.
     [Fact]
     public void RegistrationReturnsToLoginWithFieldsFilledIn()
     {
-        string phone = NewPhone();
+        string mail = "li+" + NewPhone() + "@x.com";
         using (Session s = new Session(AppRun.NewDataDir()))
         {
             s.Send(Enter + "click LoginPanel/RegisterBtn");
-            s.Send(RegisterForm(phone, ImageCode(s, 1)) + "click RegisterPanel/GetCodeBtn");
-            s.WaitFor("[INFO green] Verification code sent to your phone");
-            s.Send("type RegisterPanel/Code " + SmsCode(phone) + "\nclick RegisterPanel/SubmitBtn\nwait 1\nshow LoginUICanvas\nclick LoginPanel/LoginBtn\nwait 2\nshow ChannelPanel");
-            string output = s.WaitFor("Logged in: Newbie");
+            s.Send(RegisterForm(mail, ImageCode(s, 1)) + "type RegisterPanel/Nickname Tom&Jerry\nclick RegisterPanel/GetCodeBtn");
+            s.WaitFor("[INFO green] Verification code sent to your e-mail");
+            s.Send("type RegisterPanel/Code " + SmsCode(mail) + "\nclick RegisterPanel/SubmitBtn\nwait 1\nshow LoginUICanvas\nclick LoginPanel/LoginBtn\nwait 2\nshow ChannelPanel");
+            string output = s.WaitFor("Logged in: Tom&Jerry");
             Assert.Contains("[INFO green] Registered, please log in", output);
-            Assert.Contains("Phone [" + phone + "]", output);
+            Assert.Contains("Phone [" + mail + "]", output);
             Assert.Contains("Password [abcdef]", output);
             Assert.Contains("- RegisterPanel\n    + User []\n    + Nickname []\n    + Password []", output);
         }
@@ -204,7 +207,7 @@ public class AccountTests
             s.Send("type RegisterPanel/ImgCode " + ImageCode(s, 3) + "\nclick RegisterPanel/GetCodeBtn");
             s.WaitFor("[INFO yellow] A code was sent already, please wait");
             s.Send("wait 1\nclick RegisterPanel/CodeImage");
-            s.Send("type RegisterPanel/ImgCode " + ImageCode(s, 4) + "\ntype RegisterPanel/User a+b@x.com\nclick RegisterPanel/GetCodeBtn");
+            s.Send("type RegisterPanel/ImgCode " + ImageCode(s, 4) + "\ntype RegisterPanel/User a@x.invalid\nclick RegisterPanel/GetCodeBtn");
             s.WaitFor("[INFO red] Could not send the e-mail code");
             s.Send("type RegisterPanel/User " + other + "\ntype RegisterPanel/Code 123456\nclick RegisterPanel/SubmitBtn");
             s.WaitFor("[INFO yellow] Verification not passed, check your input");
@@ -228,6 +231,6 @@ public class AccountTests
 
     static string SmsCode(string user)
     {
-        return Session.Until(() => AppRun.ServerLines.Select(l => Regex.Match(l, "code for " + user + ": (\\d+)")).LastOrDefault(m => m.Success)?.Groups[1].Value, "code for " + user);
+        return Session.Until(() => AppRun.ServerLines.Select(l => Regex.Match(l, "code for " + Regex.Escape(user) + ": (\\d+)")).LastOrDefault(m => m.Success)?.Groups[1].Value, "code for " + user);
     }
 }

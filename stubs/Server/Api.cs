@@ -219,7 +219,7 @@ static class Api
         if (!string.Equals(ic.code, imgcode, StringComparison.OrdinalIgnoreCase)) return Info("imgcodewrong");
         if (pendings.TryGetValue(username, out Pending old) && DateTime.UtcNow - old.Time < TimeSpan.FromSeconds(120)) return Info("markon");
         bool phone = RegPhone.IsMatch(username);
-        if (!phone && !RegEmail.IsMatch(username)) return Info(username.Contains('@') ? "sendmailfail" : "senderror");
+        if (!phone && (!RegEmail.IsMatch(username) || username.EndsWith(".invalid"))) return Info(username.Contains('@') ? "sendmailfail" : "senderror");
         Pending pd = new Pending { Code = Random("0123456789", 6), Time = DateTime.UtcNow };
         pendings[username] = pd;
         Console.WriteLine("[register] " + (phone ? "SMS" : "e-mail") + " code for " + username + ": " + pd.Code);

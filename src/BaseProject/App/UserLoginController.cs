@@ -42,18 +42,27 @@ public class UserLoginController : MonoBehaviour
         MessageDispatcher.AddListener(VrDispMessageType.ConnectAvatars.ToString(), HideLoadingPanel);
         MessageDispatcher.AddListener(VrDispMessageType.VrScenePrefabLoadEnd.ToString(), HideLoadingPanel);
         // the logged-in user's admin flag (vr_user_admin "1"), cleared on logout; then the user's properties are set (HFAsyncPhotonSetRoomProperty)
-        MessageDispatcher.AddListener(VrDispMessageType.VrUserLogin.ToString(), delegate (IMessage msg)
-        {
-            mStaticThings.I.isAdmin = (msg.Data as JsonData)["vr_user_admin"].ToString() == "1";
-            MessageDispatcher.SendMessage(this, VrDispMessageType.HFAsyncPhotonSetRoomProperty.ToString(), msg.Data, 0f);
-        });
-        MessageDispatcher.AddListener(VrDispMessageType.VrUserLogout.ToString(), delegate (IMessage msg) { mStaticThings.I.isAdmin = false; });
+        MessageDispatcher.AddListener(VrDispMessageType.VrUserLogin.ToString(), OnUserLogin);
+        MessageDispatcher.AddListener(VrDispMessageType.VrUserLogout.ToString(), OnUserLogout);
     }
 
     void OnDestroy()
     {
         MessageDispatcher.RemoveListener(VrDispMessageType.ConnectAvatars.ToString(), HideLoadingPanel);
         MessageDispatcher.RemoveListener(VrDispMessageType.VrScenePrefabLoadEnd.ToString(), HideLoadingPanel);
+        MessageDispatcher.RemoveListener(VrDispMessageType.VrUserLogin.ToString(), OnUserLogin);
+        MessageDispatcher.RemoveListener(VrDispMessageType.VrUserLogout.ToString(), OnUserLogout);
+    }
+
+    void OnUserLogin(IMessage msg)
+    {
+        mStaticThings.I.isAdmin = (msg.Data as JsonData)["vr_user_admin"].ToString() == "1";
+        MessageDispatcher.SendMessage(this, VrDispMessageType.HFAsyncPhotonSetRoomProperty.ToString(), msg.Data, 0f);
+    }
+
+    void OnUserLogout(IMessage msg)
+    {
+        mStaticThings.I.isAdmin = false;
     }
 
     void HideLoadingPanel(IMessage msg)
@@ -141,6 +150,7 @@ public class KodExplorerVRController : MonoBehaviour
     public void KODLogin(string server, string fileurl, string name, string pass)
     {
         KODLogout();
+        trytime = 0;
         mStaticThings.I.ThisKODfileUrl = fileurl;
         login = StartCoroutine(IE_KODLogin(server, name, pass));
     }
@@ -167,8 +177,15 @@ public class KodExplorerVRController : MonoBehaviour
             yield return request.SendWebRequest();
             if (request.error == null)
             {
-                JsonData res = JsonMapper.ToObject(request.downloadHandler.text);
-                if (res["code"] != null && res["code"].ToString() == "True")
+                JsonData res = null;
+                try
+                {
+                    res = JsonMapper.ToObject(request.downloadHandler.text);
+                }
+                catch (System.Exception)
+                {
+                }
+                if (res != null && res["code"] != null && res["code"].ToString() == "True")
                 {
                     request.Dispose();
                     break;

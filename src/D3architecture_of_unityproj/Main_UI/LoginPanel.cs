@@ -286,7 +286,7 @@ namespace Main_UI
             }
 
             PlayerPrefs.SetString("nowphone", now_phone);
-            PlayerPrefs.SetString("nowpass", now_pass);
+            PlayerPrefs.DeleteKey("nowpass");
 
             nowtoken = VRUtils.GenerateRandomString(8);
             mStaticThings.I.AutoLogin = false;
@@ -337,9 +337,12 @@ namespace Main_UI
             {
                 mStaticThings.serverhttp = "";
             }
-            string url = mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/usertklogin?phone=" + now_phone + "&pass=" + VRUtils.GetMD5(now_pass) + "&token=" + nowtoken;
+            string url = mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/usertklogin?phone=" + Uri.EscapeDataString(now_phone) + "&token=" + nowtoken;
             mStaticThings.apikey = VRUtils.GetMD5(now_phone);
-            UnityWebRequest request = UnityWebRequest.Get(url);
+            UnityWebRequest request = new UnityWebRequest(url, "POST");
+            request.uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes("pass=" + VRUtils.GetMD5(now_pass)));
+            request.downloadHandler = new DownloadHandlerBuffer();
+            request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
             request.timeout = 8;
             yield return request.SendWebRequest();
             if (meth != null)
@@ -355,7 +358,16 @@ namespace Main_UI
                 if (request != null) request.Dispose();
                 yield break;
             }
-            var temp = JsonMapper.ToObject(request.downloadHandler.text);
+            JsonData temp;
+            try
+            {
+                temp = JsonMapper.ToObject(request.downloadHandler.text);
+            }
+            catch (Exception)
+            {
+                temp = new JsonData();
+                temp["info"] = "";
+            }
             if (temp["info"].ToString() == "pass")
             {
                 if (autologin)
@@ -379,7 +391,6 @@ namespace Main_UI
                 mStaticThings.apitoken = temp["apitoken"].ToString();
                 mStaticThings.urltokenfix = "&apikey=" + mStaticThings.apikey + "&apitoken=" + mStaticThings.apitoken + "&version=" + VRSetVersionController.nowVersion;
                 PlayerPrefs.SetString("nowphone", now_phone);
-                PlayerPrefs.SetString("nowpass", now_pass);
                 GetGroups();
                 MessageDispatcher.SendMessage(this, ((VrDispMessageType)46).ToString(), temp["data"][0], 0f);
                 islogedin = true;
@@ -390,6 +401,7 @@ namespace Main_UI
             else if (temp["info"].ToString() == "nouser") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, ((VrDispMessageType)104).ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_7"), InfoColor.red, 6); Debug.Log("用户名输入错误或无此用户"); MessageDispatcher.SendMessage(((VrDispMessageType)47).ToString(), 0f); }
             else if (temp["info"].ToString() == "tokenerror") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, ((VrDispMessageType)104).ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_8"), InfoColor.red, 6); MessageDispatcher.SendMessage(((VrDispMessageType)47).ToString(), 0f); }
             else { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, ((VrDispMessageType)104).ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_9") + request.downloadHandler.text, InfoColor.red, 6); MessageDispatcher.SendMessage(((VrDispMessageType)47).ToString(), 0f); }
+            request.Dispose();
         }
         private void GetGroups()
         {

@@ -172,7 +172,7 @@ namespace Main_UI
                     GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_11"), InfoColor.red, 6f);
                     return;
                 }
-                UserRegisterCheck(reg_username.text, reg_token.text, "86", reg_password.text, reg_nickname.text);
+                UserRegisterCheck(noSpaceStr, reg_token.text, "86", reg_password.text, reg_nickname.text);
             }
             else
             {
@@ -188,14 +188,13 @@ namespace Main_UI
             }
             WebRequest.GetTxt(
             mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.userversion + "/userregistercheck?" +
-                "username=" + username +
-                "&code=" + code +
+                "username=" + Uri.EscapeDataString(username) +
+                "&code=" + Uri.EscapeDataString(code) +
                 "&country=" + country +
-                "&password=" + VRUtils.GetMD5(password) +
-                "&nickname=" + nickname +
+                "&nickname=" + Uri.EscapeDataString(nickname) +
                 "&appname=" + VRSetVersionController.nowAppname +
                 "&device=" + mStaticThings.I.nowdevicename,
-            new Dictionary<string, object>(),
+            new Dictionary<string, object>() { { "password", VRUtils.GetMD5(password) } },
             res =>
             {
                 if (res.Error == null)
@@ -244,7 +243,7 @@ namespace Main_UI
         private void checkregsuccess()
         {
             OneParamMsg.AutoAllocate(100, true);
-            OneParamMsg.AutoAllocate(203, reg_username.text);
+            OneParamMsg.AutoAllocate(203, Regex.Replace(reg_username.text, @"\s", ""));
             OneParamMsg.AutoAllocate(204, reg_password.text);
             ResetRegPanel();
             BaseMono.gameObject.SetActive(false);
@@ -285,6 +284,7 @@ namespace Main_UI
         }
 
         int regwtime = 120;
+        int regcountdown;
 
         IEnumerator IE_UserRegGetImgcode()
         {
@@ -370,9 +370,9 @@ namespace Main_UI
             }
             WebRequest.GetTxt(
             mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.userversion + "/userregister?" +
-                "username=" + username +
+                "username=" + Uri.EscapeDataString(username) +
                 "&regcode=" + regcode +
-                "&imgcode=" + imgcode +
+                "&imgcode=" + Uri.EscapeDataString(imgcode) +
                 "&country=" + country +
                 "&appname=" + VRSetVersionController.nowAppname +
                 "&device=" + mStaticThings.I.nowdevicename +
@@ -459,9 +459,11 @@ namespace Main_UI
 
         IEnumerator RegCountDown()
         {
+            int id = ++regcountdown;
             while (regwtime >= 0)
             {
                 yield return new WaitForSeconds(1);
+                if (id != regcountdown) yield break;
                 regwtime--;
                 PlayerPrefs.SetInt("RegWaitCountDown", regwtime);
             }

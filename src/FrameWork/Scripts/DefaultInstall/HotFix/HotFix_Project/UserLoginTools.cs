@@ -115,6 +115,7 @@ namespace Main_UI
                     GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_2") + mStaticThings.I.nowRoomMaxCount, InfoColor.red, 6f);
                     MessageDispatcher.SendMessage(VrDispMessageType.RunLogin.ToString(), mStaticThings.I.nowRoomServerUrl, 0);
                 }
+                request.Dispose();
             }
             
         }
