@@ -218,7 +218,7 @@ namespace Main_UI
                     else if (testdata["info"].ToString() == "sucess")
                     {
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_37"), InfoColor.green, 6f);
-                        checkregsuccess();
+                        checkregsuccess(username);
                         return;
                     }
                     else
@@ -240,10 +240,10 @@ namespace Main_UI
             );
         }
 
-        private void checkregsuccess()
+        private void checkregsuccess(string username)
         {
             OneParamMsg.AutoAllocate(100, true);
-            OneParamMsg.AutoAllocate(203, Regex.Replace(reg_username.text, @"\s", ""));
+            OneParamMsg.AutoAllocate(203, username);
             OneParamMsg.AutoAllocate(204, reg_password.text);
             ResetRegPanel();
             BaseMono.gameObject.SetActive(false);
