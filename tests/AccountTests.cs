@@ -1,4 +1,4 @@
-// J9–J12: log in, guest login, log out and register, through the program's own login and register pages.
+// log in, guest login, log out and register, through the program's own login and register pages.
 using System;
 using System.Linq;
 using System.Net;

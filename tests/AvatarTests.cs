@@ -1,4 +1,4 @@
-// J34–J39: avatars shown and hidden, members' animation, own jump/move/chairs, dance, avatar config and VR controller buttons, through the program.
+// avatars shown and hidden, members' animation, own jump/move/chairs, dance, avatar config and VR controller buttons, through the program.
 using System.Threading.Tasks;
 using Xunit;
 

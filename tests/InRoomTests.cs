@@ -1,4 +1,4 @@
-// J4–J8, J21–J24, J40: in the room (app reactions, pause and quit, admin avatar panel, control panel, PDF and stream on the big screen, scene loading), through the program.
+// in the room (app reactions, pause and quit, admin avatar panel, control panel, PDF and stream on the big screen, scene loading), through the program.
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;

@@ -1,4 +1,4 @@
-// J14–J20: choosing a group, room lists, room info, sharing, joining by code, choosing an avatar and entering a room, through the program's own scene.
+// choosing a group, room lists, room info, sharing, joining by code, choosing an avatar and entering a room, through the program's own scene.
 using System.Text.RegularExpressions;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// J28–J33: screen, game, PC window and camera shares on the big screen and the whiteboard, in rooms reached as a user reaches them.
+// screen, game, PC window and camera shares on the big screen and the whiteboard, in rooms reached as a user reaches them.
 using System.Threading.Tasks;
 using Xunit;
 

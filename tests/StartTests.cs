@@ -1,4 +1,4 @@
-// J1–J3: the start, the agreement and the language choice, through the program's own scene.
+// the start, the agreement and the language choice, through the program's own scene.
 using Xunit;
 
 public class StartTests

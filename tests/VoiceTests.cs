@@ -1,4 +1,4 @@
-// J25–J27: Agora voice, GME voice and the broadcast channel, in rooms reached as a user reaches them.
+// Agora voice, GME voice and the broadcast channel, in rooms reached as a user reaches them.
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Xunit;
