@@ -1,4 +1,4 @@
-// log in, guest login, log out and register, through the program's own login and register pages.
+// Log in, guest login, log out and register, through the program's own login and register pages.
 using System;
 using System.Linq;
 using System.Net;

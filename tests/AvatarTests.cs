@@ -1,4 +1,4 @@
-// avatars shown and hidden, members' animation, own jump/move/chairs, dance, avatar config and VR controller buttons, through the program.
+// Avatars shown and hidden, members' animation, own jump/move/chairs, dance, avatar config and VR controller buttons, through the program.
 using System.Threading.Tasks;
 using Xunit;
 

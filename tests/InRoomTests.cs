@@ -1,4 +1,4 @@
-// in the room (app reactions, pause and quit, admin avatar panel, control panel, PDF and stream on the big screen, scene loading), through the program.
+// In the room (app reactions, pause and quit, admin avatar panel, control panel, PDF and stream on the big screen, scene loading), through the program.
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;

@@ -1,4 +1,4 @@
-// choosing a group, room lists, room info, sharing, joining by code, choosing an avatar and entering a room, through the program's own scene.
+// Choosing a group, room lists, room info, sharing, joining by code, choosing an avatar and entering a room, through the program's own scene.
 using System.Text.RegularExpressions;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// screen, game, PC window and camera shares on the big screen and the whiteboard, in rooms reached as a user reaches them.
+// Screen, game, PC window and camera shares on the big screen and the whiteboard, in rooms reached as a user reaches them.
 using System.Threading.Tasks;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// the start, the agreement and the language choice, through the program's own scene.
+// The start, the agreement and the language choice, through the program's own scene.
 using Xunit;
 
 public class StartTests
