@@ -112,7 +112,7 @@ namespace Main_UI
 
         public override void Awake()
         {
-            MessageDispatcher.AddListener(((VrDispMessageType)46).ToString(), delegate (com.ootii.Messages.IMessage msg)
+            MessageDispatcher.AddListener(VrDispMessageType.VrUserLogin.ToString(), delegate (com.ootii.Messages.IMessage msg)
             {
                 if (guestlogin)
                 {
@@ -125,7 +125,7 @@ namespace Main_UI
                 }
             });
 
-            MessageDispatcher.AddListener(((VrDispMessageType)52).ToString(), delegate (com.ootii.Messages.IMessage msg)
+            MessageDispatcher.AddListener(VrDispMessageType.VrUserLogout.ToString(), delegate (com.ootii.Messages.IMessage msg)
             {
                 if (isguest)
                 {
@@ -181,9 +181,9 @@ namespace Main_UI
             mStaticThings.urltokenfix = "&apikey=" + mStaticThings.apikey + "&apitoken=" + mStaticThings.apitoken + "&version=" + VRSetVersionController.nowVersion + "&appname=" + VRSetVersionController.nowAppname;
 
             //添加登录失败监听
-            MessageDispatcher.AddListener(((VrDispMessageType)47).ToString(), LoginFalse, true);
+            MessageDispatcher.AddListener(VrDispMessageType.VrUserLoginFaild.ToString(), LoginFalse, true);
 
-            MessageDispatcher.AddListener(((VrDispMessageType)46).ToString(), Logedin, true);
+            MessageDispatcher.AddListener(VrDispMessageType.VrUserLogin.ToString(), Logedin, true);
 
             LanguageDropdowns = GUIManager.Instance.languageDropdowns;
             if (PlayerPrefs.HasKey("NowLanguageType"))
@@ -299,7 +299,7 @@ namespace Main_UI
         private void CheckTimeOut()
         {
             GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_4"), InfoColor.red, 6);
-            MessageDispatcher.SendMessage(((VrDispMessageType)47).ToString(), 0f);
+            MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f);
             if(enumerator != null)
             {
                 this.BaseMono.StopCoroutine(enumerator);
@@ -352,9 +352,9 @@ namespace Main_UI
             if (request.error != null)
             {
                 Debug.Log("Room Server get /userlogin error");
-                if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, ((VrDispMessageType)104).ToString(), true, 0.0f);
+                if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLoginFaildNotice.ToString(), true, 0.0f);
                 GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_5") + request.error, InfoColor.red, 6);
-                MessageDispatcher.SendMessage(((VrDispMessageType)47).ToString(), 0f);
+                MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f);
                 if (request != null) request.Dispose();
                 yield break;
             }
@@ -392,15 +392,15 @@ namespace Main_UI
                 mStaticThings.urltokenfix = "&apikey=" + mStaticThings.apikey + "&apitoken=" + mStaticThings.apitoken + "&version=" + VRSetVersionController.nowVersion;
                 PlayerPrefs.SetString("nowphone", now_phone);
                 GetGroups();
-                MessageDispatcher.SendMessage(this, ((VrDispMessageType)46).ToString(), temp["data"][0], 0f);
+                MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLogin.ToString(), temp["data"][0], 0f);
                 islogedin = true;
                 kickouttrigger = false;
                 LoginBtn.enabled = true;
             }
-            else if (temp["info"].ToString() == "forbidden") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, ((VrDispMessageType)104).ToString(), true, 0.0f); Debug.Log("密码输入错误"); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_6"), InfoColor.red, 6); MessageDispatcher.SendMessage(((VrDispMessageType)47).ToString(), 0f); }
-            else if (temp["info"].ToString() == "nouser") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, ((VrDispMessageType)104).ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_7"), InfoColor.red, 6); Debug.Log("用户名输入错误或无此用户"); MessageDispatcher.SendMessage(((VrDispMessageType)47).ToString(), 0f); }
-            else if (temp["info"].ToString() == "tokenerror") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, ((VrDispMessageType)104).ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_8"), InfoColor.red, 6); MessageDispatcher.SendMessage(((VrDispMessageType)47).ToString(), 0f); }
-            else { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, ((VrDispMessageType)104).ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_9") + request.downloadHandler.text, InfoColor.red, 6); MessageDispatcher.SendMessage(((VrDispMessageType)47).ToString(), 0f); }
+            else if (temp["info"].ToString() == "forbidden") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLoginFaildNotice.ToString(), true, 0.0f); Debug.Log("密码输入错误"); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_6"), InfoColor.red, 6); MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f); }
+            else if (temp["info"].ToString() == "nouser") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLoginFaildNotice.ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_7"), InfoColor.red, 6); Debug.Log("用户名输入错误或无此用户"); MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f); }
+            else if (temp["info"].ToString() == "tokenerror") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLoginFaildNotice.ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_8"), InfoColor.red, 6); MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f); }
+            else { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLoginFaildNotice.ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_9") + request.downloadHandler.text, InfoColor.red, 6); MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f); }
             request.Dispose();
         }
         private void GetGroups()
@@ -454,7 +454,7 @@ namespace Main_UI
             this.BaseMono.ExtralDatas[2].Target.gameObject.SetActive(true);
             this.BaseMono.gameObject.SetActive(true);
             OneParamMsg.AutoAllocate((int)MsgEnum_RoomSelectUI.Exit, true);
-            MessageDispatcher.SendMessage(this, ((VrDispMessageType)52).ToString(), true, 0.0f);
+            MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLogout.ToString(), true, 0.0f);
             GameManager.Instance.playceporterController.EnablePlacePort(true);
             GameManager.Instance.userLoginController.islogedin = false;
             MessageDataManager.roomData.isfirstopen = true;
