@@ -37,15 +37,15 @@ namespace Main_UI
 		{
 			OneParamMsg.AutoAllocate(103, false);
 			OneParamMsg.AutoAllocate(100, true);
-			OneParamMsg.AutoAllocate(201, "");
+			OneParamMsg.AutoAllocate((int)MsgEnum_LoginUI.logout, "");
 		}
 
 		public void OnClickZhuxiao()
 		{
 			GameManager.Instance.userLoginController.now_phone = "";
 			GameManager.Instance.userLoginController.now_pass = "";
-			OneParamMsg.AutoAllocate(203, "");
-			OneParamMsg.AutoAllocate(204, "");
+			OneParamMsg.AutoAllocate((int)MsgEnum_LoginUI.OnPhoneChange, "");
+			OneParamMsg.AutoAllocate((int)MsgEnum_LoginUI.OnPassChange, "");
 			PlayerPrefs.SetString("nowphone", "");
 			PlayerPrefs.SetString("nowpass", "");
 			this.phone.text = "";

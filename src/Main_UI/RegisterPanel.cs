@@ -243,8 +243,8 @@ namespace Main_UI
         private void checkregsuccess(string username)
         {
             OneParamMsg.AutoAllocate(100, true);
-            OneParamMsg.AutoAllocate(203, username);
-            OneParamMsg.AutoAllocate(204, reg_password.text);
+            OneParamMsg.AutoAllocate((int)MsgEnum_LoginUI.OnPhoneChange, username);
+            OneParamMsg.AutoAllocate((int)MsgEnum_LoginUI.OnPassChange, reg_password.text);
             ResetRegPanel();
             BaseMono.gameObject.SetActive(false);
         }

@@ -76,7 +76,7 @@ namespace Main_UI
             //单机静默协同
             if (mStaticThings.I.nowRoomServerGetUrl.Contains("127.0.0.1"))
             {
-                OneParamMsg.AutoAllocate(809, false);
+                OneParamMsg.AutoAllocate((int)MsgEnum_Root.StartServerProcDone, false);
                 if (!mStaticThings.I.isVRApp && mStaticThings.I.ismobile)
                 {
                     CommonVREventController.I.SetOritPorton();
@@ -104,7 +104,7 @@ namespace Main_UI
                     {
                         mStaticThings.I.nowRoomGMEroomExID = "";
                     }
-                    OneParamMsg.AutoAllocate(809, true);
+                    OneParamMsg.AutoAllocate((int)MsgEnum_Root.StartServerProcDone, true);
                     if (!mStaticThings.I.isVRApp && mStaticThings.I.ismobile)
                     {
                         CommonVREventController.I.SetOritPorton();
