@@ -75,28 +75,25 @@ namespace Main_UI
 			this.AvatarJsonlist.Clear();
 			this.AvatarIDlist.Clear();
 			this.AvatarPages.Clear();
-			int num = 1;
-			int num2 = 0;
+			int pageNumber = 1;
+			int avatarCount = 0;
 			if (avatarinfo != null && avatarinfo["alist"].Count > 0)
 			{
-				float num3 = (float)avatarinfo["alist"].Count / 24f;
-				int num4 = Mathf.CeilToInt(num3);
-				for (int i = 0; i < num4; i++)
+				int pageCount = Mathf.CeilToInt(avatarinfo["alist"].Count / 24f);
+				for (int i = 0; i < pageCount; i++)
 				{
-					List<JsonData> item = new List<JsonData>();
-					this.AvatarPages.Add(item);
+					this.AvatarPages.Add(new List<JsonData>());
 				}
-				foreach (object obj in avatarinfo["alist"])
+				foreach (JsonData avatar in avatarinfo["alist"])
 				{
-					num2++;
-					if (num2 > num * 24)
+					avatarCount++;
+					if (avatarCount > pageNumber * 24)
 					{
-						num++;
+						pageNumber++;
 					}
-					JsonData jsonData = (JsonData)obj;
-					this.AvatarJsonlist.Add(jsonData);
-					this.AvatarIDlist.Add(jsonData["id"].ToString());
-					this.AvatarPages[num - 1].Add(jsonData);
+					this.AvatarJsonlist.Add(avatar);
+					this.AvatarIDlist.Add(avatar["id"].ToString());
+					this.AvatarPages[pageNumber - 1].Add(avatar);
 				}
 			}
 			if (rbm == null)
