@@ -141,11 +141,11 @@ namespace Main_UI
 			}
 			if (roominfo != null && rbm == null && hasdata)
 			{
-				string token = roominfo["vr_rooms_icon"].ToString();
+				string iconUrl = roominfo["vr_rooms_icon"].ToString();
 				mStaticThings.I.nowroomtoken = roominfo["vr_rooms_token"].ToString();
-				if (token.StartsWith("http"))
+				if (iconUrl.StartsWith("http"))
 				{
-					string md = VRUtils.GetMD5(token);
+					string md = VRUtils.GetMD5(iconUrl);
 					if (VRLoadAssetsData.CachedFileDic.ContainsKey(md))
 					{
 						WebRequest.GetImg("File://" + VRLoadAssetsData.CachedFileDic[md], delegate(WebResponse res2)
@@ -155,7 +155,7 @@ namespace Main_UI
 						this.RoomInfoPanel.SetActive(true);
 						return;
 					}
-					LocalFileCache.GetLocalPath(token, token, md, delegate(WebResponse res)
+					LocalFileCache.GetLocalPath(iconUrl, iconUrl, md, delegate(WebResponse res)
 					{
 						if (res.Error == null)
 						{
@@ -192,13 +192,13 @@ namespace Main_UI
 		private void SetRoomInfo()
 		{
 			this.roominfoAsset.roomname.text = this.NowRoominfo["vr_rooms_name"].ToString();
-			string text = this.NowRoominfo["vr_rooms_socketioserver"].ToString();
-			string text2 = "";
-			if (!text.Contains("127.0.0.1"))
+			string socketioserver = this.NowRoominfo["vr_rooms_socketioserver"].ToString();
+			string memberCount = "";
+			if (!socketioserver.Contains("127.0.0.1"))
 			{
-				text2 = this.AvatarJsonlist.Count.ToString() + " / " + this.NowRoominfo["vr_rooms_max"].ToString();
+				memberCount = this.AvatarJsonlist.Count.ToString() + " / " + this.NowRoominfo["vr_rooms_max"].ToString();
 			}
-			this.roominfoAsset.roommax.text = text2;
+			this.roominfoAsset.roommax.text = memberCount;
 			this.InitAllAvatars(this.nowpage);
 		}
 
