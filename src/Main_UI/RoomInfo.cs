@@ -221,7 +221,7 @@ namespace Main_UI
 
 		private void InitAvatarlist(ShareVRRoomPanelMark svrp, int page)
 		{
-			int num = page;
+			int shownPage = page;
 			if (page == 0)
 			{
 				svrp.btn_up.gameObject.SetActive(false);
@@ -233,7 +233,7 @@ namespace Main_UI
 				if (page >= this.AvatarPages.Count - 1)
 				{
 					svrp.btn_next.gameObject.SetActive(false);
-					num = this.AvatarPages.Count - 1;
+					shownPage = this.AvatarPages.Count - 1;
 				}
 				else if (page > 0)
 				{
@@ -244,28 +244,28 @@ namespace Main_UI
 			{
 				UnityEngine.Object.Destroy(svrp.MemberRoot.GetChild(i).gameObject);
 			}
-			if (this.AvatarPages.Count > 0 && num <= this.AvatarPages.Count)
+			if (this.AvatarPages.Count > 0 && shownPage <= this.AvatarPages.Count)
 			{
-				for (int j = 0; j < this.AvatarPages[num].Count; j++)
+				for (int j = 0; j < this.AvatarPages[shownPage].Count; j++)
 				{
-					if (this.AvatarPages[num][j]["id"] != null)
+					if (this.AvatarPages[shownPage][j]["id"] != null)
 					{
-						GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(svrp.memberprefab);
-						gameObject.transform.SetParent(svrp.MemberRoot);
-						gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-						gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-						gameObject.transform.localEulerAngles = new Vector3(0f, 0f, 0f);
-						gameObject.transform.Find("Text").GetComponent<Text>().text = this.AvatarPages[num][j]["name"].ToString();
+						GameObject member = UnityEngine.Object.Instantiate<GameObject>(svrp.memberprefab);
+						member.transform.SetParent(svrp.MemberRoot);
+						member.transform.localPosition = new Vector3(0f, 0f, 0f);
+						member.transform.localScale = new Vector3(1f, 1f, 1f);
+						member.transform.localEulerAngles = new Vector3(0f, 0f, 0f);
+						member.transform.Find("Text").GetComponent<Text>().text = this.AvatarPages[shownPage][j]["name"].ToString();
 						try
 						{
-							if (this.AvatarPages[num][j]["ae"].ToString() == "True")
+							if (this.AvatarPages[shownPage][j]["ae"].ToString() == "True")
 							{
-								gameObject.transform.Find("Image").GetComponent<Image>().color = this.normalcolor;
+								member.transform.Find("Image").GetComponent<Image>().color = this.normalcolor;
 							}
 							else
 							{
-								gameObject.transform.Find("Image").GetComponent<Image>().color = this.hidecolor;
-								gameObject.transform.Find("Text").GetComponent<Text>().color = Color.red;
+								member.transform.Find("Image").GetComponent<Image>().color = this.hidecolor;
+								member.transform.Find("Text").GetComponent<Text>().color = Color.red;
 							}
 						}
 						catch
