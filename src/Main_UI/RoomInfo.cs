@@ -483,7 +483,7 @@ namespace Main_UI
 
 		public string GenerateRandomString(int length)
 		{
-			string text = string.Empty;
+			string randomString = string.Empty;
 			using (System.Security.Cryptography.RandomNumberGenerator random = System.Security.Cryptography.RandomNumberGenerator.Create())
 			{
 				byte[] buffer = new byte[4];
@@ -491,22 +491,22 @@ namespace Main_UI
 				{
 					random.GetBytes(buffer);
 					uint value = BitConverter.ToUInt32(buffer, 0);
-					text += this.constant[(int)(value % 29u)];
+					randomString += this.constant[(int)(value % 29u)];
 				}
 			}
-			return text;
+			return randomString;
 		}
 
 		public string Md5Sum(string strToEncrypt)
 		{
 			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(strToEncrypt);
 			byte[] buffer = System.Security.Cryptography.MD5.Create().ComputeHash(bytes);
-			string text = "";
+			string hash = "";
 			for (int i = 0; i < buffer.Length; i++)
 			{
-				text += System.Convert.ToString(buffer[i], 16).PadLeft(2, '0');
+				hash += System.Convert.ToString(buffer[i], 16).PadLeft(2, '0');
 			}
-			return text.PadLeft(32, '0');
+			return hash.PadLeft(32, '0');
 		}
 
 		public ChannelPanel getRoomSelectController;
