@@ -458,8 +458,7 @@ namespace Main_UI
                 string surl = mStaticThings.I.nowRoomServerGetUrl + "/avatars?" + "room=" + mStaticThings.I.nowRoomStartChID + "&apitoken=" + mStaticThings.apitoken + "&apikey=" + mStaticThings.apikey;
                 UnityWebRequest request = UnityWebRequest.Get(surl);
                 request.timeout = 8;
-                var asyncRequest = request.SendWebRequest();
-                yield return asyncRequest;
+                yield return request.SendWebRequest();
                 if (request.isNetworkError || request.isHttpError)
                 {
                     Debug.LogWarning(request.error);

@@ -115,7 +115,7 @@ namespace Main_UI
 			this.SetRoomInfo();
 			if (roominfo != null && roominfo["vr_scenes_id"].ToString() != "0" && roominfo["vr_scenes_id"].ToString() != "")
 			{
-				WsSceneInfo wsSceneInfo = new WsSceneInfo
+				mStaticThings.I.nowRoomLinkScene = new WsSceneInfo
 				{
 					iskod = false,
 					isremote = true,
@@ -123,7 +123,6 @@ namespace Main_UI
 					scene = roominfo["vr_scenes_id"].ToString(),
 					id = roominfo["vr_scenes_id"].ToString()
 				};
-				mStaticThings.I.nowRoomLinkScene = wsSceneInfo;
 			}
 			else
 			{
