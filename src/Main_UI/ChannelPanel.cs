@@ -85,7 +85,7 @@ namespace Main_UI
         }
         public override void OnEnable()
         {
-            ((MsgHandler)BaseMono).InitMsg(Tools.EnumToList(typeof(MsgEnum_ChannelUI)));
+            BaseMono.InitMsg(Tools.EnumToList(typeof(MsgEnum_ChannelUI)));
         }
         public override void HandleMsg(int msgId, object data)
         {

@@ -39,33 +39,33 @@ namespace Main_UI
         {
             Debug.Log("HoffixTestMono Init!");
 
-            reg_username = (BaseMono.ExtralDatas[0].Target as Component).GetComponent<InputField>();
+            reg_username = BaseMono.ExtralDatas[0].Target.GetComponent<InputField>();
 
-            reg_nickname = (BaseMono.ExtralDatas[1].Target as Component).GetComponent<InputField>();
+            reg_nickname = BaseMono.ExtralDatas[1].Target.GetComponent<InputField>();
 
-            reg_password = (BaseMono.ExtralDatas[2].Target as Component).GetComponent<InputField>();
+            reg_password = BaseMono.ExtralDatas[2].Target.GetComponent<InputField>();
 
-            reg_password2 = (BaseMono.ExtralDatas[3].Target as Component).GetComponent<InputField>();
+            reg_password2 = BaseMono.ExtralDatas[3].Target.GetComponent<InputField>();
 
-            reg_token = (BaseMono.ExtralDatas[6].Target as Component).GetComponent<InputField>();
+            reg_token = BaseMono.ExtralDatas[6].Target.GetComponent<InputField>();
 
-            imgcodeInput = (BaseMono.ExtralDatas[4].Target as Component).GetComponent<InputField>();
-            codimages = (BaseMono.ExtralDatas[5].Target as Component).GetComponent<RawImage>();
+            imgcodeInput = BaseMono.ExtralDatas[4].Target.GetComponent<InputField>();
+            codimages = BaseMono.ExtralDatas[5].Target.GetComponent<RawImage>();
 
             imgcode = imgcodeInput.text;
-            submitbtn = (BaseMono.ExtralDatas[8].Target as Component).GetComponent<Button>();
+            submitbtn = BaseMono.ExtralDatas[8].Target.GetComponent<Button>();
             submitbtn.onClick.AddListener(RegSubmitClick);
 
-            (BaseMono.ExtralDatas[5].Target as Component).GetComponent<Button>().onClick.AddListener(ImgCodeClick);
+            BaseMono.ExtralDatas[5].Target.GetComponent<Button>().onClick.AddListener(ImgCodeClick);
 
 
-            gettokebbtn = (BaseMono.ExtralDatas[7].Target as Component).GetComponent<Button>();
+            gettokebbtn = BaseMono.ExtralDatas[7].Target.GetComponent<Button>();
             gettokebbtn.onClick.AddListener(RegGetTokenClick);
 
-            (BaseMono.ExtralDatas[10].Target as Component).GetComponent<Button>().onClick.AddListener(OnClickCloseBtn);
+            BaseMono.ExtralDatas[10].Target.GetComponent<Button>().onClick.AddListener(OnClickCloseBtn);
 
-            codimages = (BaseMono.ExtralDatas[5].Target as Component).GetComponent<RawImage>();
-            imgcodeInput = (BaseMono.ExtralDatas[4].Target as Component).GetComponent<InputField>();
+            codimages = BaseMono.ExtralDatas[5].Target.GetComponent<RawImage>();
+            imgcodeInput = BaseMono.ExtralDatas[4].Target.GetComponent<InputField>();
             codimageloading = (BaseMono.ExtralDataObjs[0].Target as Texture2D);
         }
 
@@ -104,7 +104,7 @@ namespace Main_UI
 
         public void Agreelick()
         {
-            if ((BaseMono.ExtralDatas[9].Target as Component).GetComponent<Toggle>().isOn)
+            if (BaseMono.ExtralDatas[9].Target.GetComponent<Toggle>().isOn)
             {
                 Agreed = true;
             }
@@ -118,18 +118,18 @@ namespace Main_UI
         {
             Debug.Log("开始注册");
 
-            reg_username = (BaseMono.ExtralDatas[0].Target as Component).GetComponent<InputField>();
+            reg_username = BaseMono.ExtralDatas[0].Target.GetComponent<InputField>();
 
-            reg_nickname = (BaseMono.ExtralDatas[1].Target as Component).GetComponent<InputField>();
+            reg_nickname = BaseMono.ExtralDatas[1].Target.GetComponent<InputField>();
 
-            reg_password = (BaseMono.ExtralDatas[2].Target as Component).GetComponent<InputField>();
+            reg_password = BaseMono.ExtralDatas[2].Target.GetComponent<InputField>();
 
-            reg_password2 = (BaseMono.ExtralDatas[3].Target as Component).GetComponent<InputField>();
+            reg_password2 = BaseMono.ExtralDatas[3].Target.GetComponent<InputField>();
 
-            reg_token = (BaseMono.ExtralDatas[6].Target as Component).GetComponent<InputField>();
+            reg_token = BaseMono.ExtralDatas[6].Target.GetComponent<InputField>();
 
-            imgcodeInput = (BaseMono.ExtralDatas[4].Target as Component).GetComponent<InputField>();
-            codimages = (BaseMono.ExtralDatas[5].Target as Component).GetComponent<RawImage>();
+            imgcodeInput = BaseMono.ExtralDatas[4].Target.GetComponent<InputField>();
+            codimages = BaseMono.ExtralDatas[5].Target.GetComponent<RawImage>();
 
             imgcode = imgcodeInput.text;
             if (!Agreed)
@@ -321,7 +321,7 @@ namespace Main_UI
 
         public void RegGetTokenClick()
         {
-            imgcode = (BaseMono.ExtralDatas[4].Target as Component).GetComponent<InputField>().text;
+            imgcode = BaseMono.ExtralDatas[4].Target.GetComponent<InputField>().text;
             if (!Agreed)
             {
                 GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_0"), InfoColor.yellow, 6f);
