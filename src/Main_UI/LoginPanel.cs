@@ -358,17 +358,17 @@ namespace Main_UI
                 if (request != null) request.Dispose();
                 yield break;
             }
-            JsonData temp;
+            JsonData result;
             try
             {
-                temp = JsonMapper.ToObject(request.downloadHandler.text);
+                result = JsonMapper.ToObject(request.downloadHandler.text);
             }
             catch (Exception)
             {
-                temp = new JsonData();
-                temp["info"] = "";
+                result = new JsonData();
+                result["info"] = "";
             }
-            if (temp["info"].ToString() == "pass")
+            if (result["info"].ToString() == "pass")
             {
                 if (autologin)
                 {
@@ -383,23 +383,23 @@ namespace Main_UI
                         PlayerPrefs.SetString("Autologin", "-1");
                     }
                 }
-                Debug.Log(temp["data"][0]["vr_user_nickname"]);
-                mStaticThings.I.mNickName = temp["data"][0]["vr_user_nickname"].ToString();
-                mStaticThings.I.mAvatarID = temp["data"][0]["vr_user_id"].ToString();
-                mStaticThings.I.msex = int.Parse(temp["data"][0]["vr_user_sex"].ToString());
-                mStaticThings.userdata = temp;
-                mStaticThings.apitoken = temp["apitoken"].ToString();
+                Debug.Log(result["data"][0]["vr_user_nickname"]);
+                mStaticThings.I.mNickName = result["data"][0]["vr_user_nickname"].ToString();
+                mStaticThings.I.mAvatarID = result["data"][0]["vr_user_id"].ToString();
+                mStaticThings.I.msex = int.Parse(result["data"][0]["vr_user_sex"].ToString());
+                mStaticThings.userdata = result;
+                mStaticThings.apitoken = result["apitoken"].ToString();
                 mStaticThings.urltokenfix = "&apikey=" + mStaticThings.apikey + "&apitoken=" + mStaticThings.apitoken + "&version=" + VRSetVersionController.nowVersion;
                 PlayerPrefs.SetString("nowphone", now_phone);
                 GetGroups();
-                MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLogin.ToString(), temp["data"][0], 0f);
+                MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLogin.ToString(), result["data"][0], 0f);
                 islogedin = true;
                 kickouttrigger = false;
                 LoginBtn.enabled = true;
             }
-            else if (temp["info"].ToString() == "forbidden") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLoginFaildNotice.ToString(), true, 0.0f); Debug.Log("密码输入错误"); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_6"), InfoColor.red, 6); MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f); }
-            else if (temp["info"].ToString() == "nouser") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLoginFaildNotice.ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_7"), InfoColor.red, 6); Debug.Log("用户名输入错误或无此用户"); MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f); }
-            else if (temp["info"].ToString() == "tokenerror") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLoginFaildNotice.ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_8"), InfoColor.red, 6); MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f); }
+            else if (result["info"].ToString() == "forbidden") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLoginFaildNotice.ToString(), true, 0.0f); Debug.Log("密码输入错误"); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_6"), InfoColor.red, 6); MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f); }
+            else if (result["info"].ToString() == "nouser") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLoginFaildNotice.ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_7"), InfoColor.red, 6); Debug.Log("用户名输入错误或无此用户"); MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f); }
+            else if (result["info"].ToString() == "tokenerror") { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLoginFaildNotice.ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_8"), InfoColor.red, 6); MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f); }
             else { if (mStaticThings.I.isVRApp) MessageDispatcher.SendMessage(this, VrDispMessageType.VrUserLoginFaildNotice.ToString(), true, 0.0f); GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_9") + request.downloadHandler.text, InfoColor.red, 6); MessageDispatcher.SendMessage(VrDispMessageType.VrUserLoginFaild.ToString(), 0f); }
             request.Dispose();
         }
@@ -423,11 +423,11 @@ namespace Main_UI
                 request.Dispose();
                 yield break;
             }
-            var temp = JsonMapper.ToObject(request.downloadHandler.text);
-            if (temp["info"].ToString() == "ok")
+            var result = JsonMapper.ToObject(request.downloadHandler.text);
+            if (result["info"].ToString() == "ok")
             {
                 OneParamMsg.AutoAllocate((int)MsgEnum_LoginUI.LoginSuccess , true);
-                OneParamMsg.AutoAllocate((int)MsgEnum_RoomSelectUI.SetGroup, temp["data"]);
+                OneParamMsg.AutoAllocate((int)MsgEnum_RoomSelectUI.SetGroup, result["data"]);
                 GUIManager.Instance.LoginPanelbg.SetActive(false);
             }
             else
@@ -440,8 +440,8 @@ namespace Main_UI
 
         private void Logedin(com.ootii.Messages.IMessage msg)
         {
-            var temp = msg.Data as JsonData;
-            string nickname = temp["vr_user_nickname"].ToString();
+            var userData = msg.Data as JsonData;
+            string nickname = userData["vr_user_nickname"].ToString();
             mStaticThings.I.islogedin = true;
             GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "LoginUIController_2") + nickname, InfoColor.green, 2 );
             Debug.Log("Login Success!");
