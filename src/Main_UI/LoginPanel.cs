@@ -24,7 +24,7 @@ namespace Main_UI
         private bool guestlogin = false;
         private bool isguest = false;
         private bool IsUnmuntLogout = false;
-        private object meth;
+        private object timeoutTimer;
         private IEnumerator enumerator;
 
         public string now_phone
@@ -290,7 +290,7 @@ namespace Main_UI
 
             nowtoken = VRUtils.GenerateRandomString(8);
             mStaticThings.I.AutoLogin = false;
-            meth = GameManager.Instance.timerManager.doOnce(12000, CheckTimeOut);
+            timeoutTimer = GameManager.Instance.timerManager.doOnce(12000, CheckTimeOut);
             enumerator = IE_Login(autologin);
             this.BaseMono.StartCoroutine(enumerator);
             LoginBtn.enabled = false;
@@ -345,9 +345,9 @@ namespace Main_UI
             request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
             request.timeout = 8;
             yield return request.SendWebRequest();
-            if (meth != null)
+            if (timeoutTimer != null)
             {
-                GameManager.Instance.timerManager.clearTimer(meth);
+                GameManager.Instance.timerManager.clearTimer(timeoutTimer);
             }
             if (request.error != null)
             {
