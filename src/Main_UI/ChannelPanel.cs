@@ -92,9 +92,9 @@ namespace Main_UI
             switch (msgId)
             {
                 case (int)FrameWork.MsgEnum_ChannelUI.GetGroups:
-                    var d = data as FrameWork.OneParamMsg;
+                    var msg = data as FrameWork.OneParamMsg;
                     selectGroup.BaseMono.gameObject.SetActive(true);
-                    selectGroup.GetGroups((LitJson.JsonData)d.data1);
+                    selectGroup.GetGroups((LitJson.JsonData)msg.data1);
                     break;
                 case (int)FrameWork.MsgEnum_ChannelUI.GetRemoteAvatars:
                     selectAvatarController.Back();

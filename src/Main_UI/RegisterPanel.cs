@@ -328,8 +328,8 @@ namespace Main_UI
                 return;
             }
 
-            string noSpaceStr = reg_username.text;
-            if (!RegPhone.IsMatch(noSpaceStr) && !RegEmail.IsMatch(noSpaceStr))
+            string username = reg_username.text;
+            if (!RegPhone.IsMatch(username) && !RegEmail.IsMatch(username))
             {
                 GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_1"), InfoColor.red, 6f);
                 return;
@@ -354,7 +354,7 @@ namespace Main_UI
 
             if (reg_nickname.text != null && Encoding.Default.GetBytes(reg_nickname.text).Length > 3 && !RegSpace.IsMatch(reg_nickname.text))
             {
-                UserRegister(noSpaceStr, "86");
+                UserRegister(username, "86");
             }
             else
             {

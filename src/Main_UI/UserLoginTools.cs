@@ -15,9 +15,9 @@ namespace Main_UI
     {
         public static void Logedin(IMessage msg)
         {
-            var un = (msg.Data as JsonData)["vr_user_nickname"].ToString();
+            var nickname = (msg.Data as JsonData)["vr_user_nickname"].ToString();
             mStaticThings.I.islogedin = true;
-            GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "LoginUIController_2") + un, InfoColor.green, 2f);
+            GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "LoginUIController_2") + nickname, InfoColor.green, 2f);
             Debug.Log("登陆成功");
         }
 
