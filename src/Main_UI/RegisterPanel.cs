@@ -199,23 +199,23 @@ namespace Main_UI
             {
                 if (res.Error == null)
                 {
-                    JsonData testdata = JsonMapper.ToObject(res.txt);
-                    if (testdata["info"].ToString() == "overrun")
+                    JsonData result = JsonMapper.ToObject(res.txt);
+                    if (result["info"].ToString() == "overrun")
                     {
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_34"), InfoColor.red, 6f);
                         return;
                     }
-                    else if (testdata["info"].ToString() == "nopass")
+                    else if (result["info"].ToString() == "nopass")
                     {
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_35"), InfoColor.yellow, 6f);
                         return;
                     }
-                    else if (testdata["info"].ToString() == "codenopass")
+                    else if (result["info"].ToString() == "codenopass")
                     {
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_36"), InfoColor.red, 6f);
                         return;
                     }
-                    else if (testdata["info"].ToString() == "sucess")
+                    else if (result["info"].ToString() == "sucess")
                     {
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_37"), InfoColor.green, 6f);
                         checkregsuccess(username);
@@ -223,7 +223,7 @@ namespace Main_UI
                     }
                     else
                     {
-                        GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_38") + testdata["info"].ToString(), InfoColor.red, 6f);
+                        GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_38") + result["info"].ToString(), InfoColor.red, 6f);
 
                         return;
                     }
@@ -382,50 +382,50 @@ namespace Main_UI
             {
                 if (res.Error == null)
                 {
-                    JsonData testdata = JsonMapper.ToObject(res.txt);
+                    JsonData result = JsonMapper.ToObject(res.txt);
                     UnityEngine.Debug.Log(res.txt);
-                    if (testdata["info"].ToString() == "hasuser")
+                    if (result["info"].ToString() == "hasuser")
                     {
 
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_23"), InfoColor.red, 6f);
                         return;
                     }
-                    else if (testdata["info"].ToString() == "markon")
+                    else if (result["info"].ToString() == "markon")
                     {
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_24"), InfoColor.yellow, 6f);
                         regwtime = 120;
                         BaseMono.StartCoroutine(RegCountDown());
                         return;
                     }
-                    else if (testdata["info"].ToString() == "tokenerror")
+                    else if (result["info"].ToString() == "tokenerror")
                     {
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_25"), InfoColor.yellow, 6f);
                         regwtime = 120;
                         BaseMono.StartCoroutine(RegCountDown());
                         return;
                     }
-                    else if (testdata["info"].ToString() == "senderror")
+                    else if (result["info"].ToString() == "senderror")
                     {
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_26"), InfoColor.red, 6f);
                         return;
                     }
-                    else if (testdata["info"].ToString() == "sendmailfail")
+                    else if (result["info"].ToString() == "sendmailfail")
                     {
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_27"), InfoColor.red, 6f);
                         return;
                     }
-                    else if (testdata["info"].ToString() == "imgcodewrong")
+                    else if (result["info"].ToString() == "imgcodewrong")
                     {
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_28"), InfoColor.red, 6f);
                         UserRegGetImgcode();
                         return;
                     }
-                    else if (testdata["info"].ToString() == "apitimeup")
+                    else if (result["info"].ToString() == "apitimeup")
                     {
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_29"), InfoColor.red, 6f);
                         return;
                     }
-                    else if (testdata["info"].ToString() == "sucess")
+                    else if (result["info"].ToString() == "sucess")
                     {
                         if (RegPhone.IsMatch(username))
                         {
@@ -442,7 +442,7 @@ namespace Main_UI
                     }
                     else
                     {
-                        GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_32") + testdata["info"].ToString(), InfoColor.red, 6f);
+                        GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserRegisterController_32") + result["info"].ToString(), InfoColor.red, 6f);
                         return;
                     }
                 }

@@ -88,14 +88,14 @@ public class RoomShare: HFGenerateBase
             request.Dispose();
             yield break;
         }
-        JsonData userjson = LitJson.JsonMapper.ToObject(request.downloadHandler.text);
+        JsonData roomjson = LitJson.JsonMapper.ToObject(request.downloadHandler.text);
         request.Dispose();
             #region 返回结果判定
-        if (userjson["info"].ToString() == "ok")
+        if (roomjson["info"].ToString() == "ok")
         {
-            GetRoomStatus(userjson["data"][0]);
+            GetRoomStatus(roomjson["data"][0]);
         }
-        else if(userjson["info"].ToString()=="noroom")
+        else if(roomjson["info"].ToString()=="noroom")
         {
             PanelMask.SetActive(false);
             GameManager.Instance.infoController.InfoLog
@@ -106,7 +106,7 @@ public class RoomShare: HFGenerateBase
             PanelMask.SetActive(false);
             GameManager.Instance.infoController.InfoLog
                 (LanguageDataBase.GetLanguageString("WsSocketIOController", "VRRoomShareController_4")
-                + userjson["info"].ToString(), InfoColor.red, 6);
+                + roomjson["info"].ToString(), InfoColor.red, 6);
         }
         #endregion
     }
