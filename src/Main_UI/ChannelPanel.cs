@@ -262,7 +262,6 @@ namespace Main_UI
                 Dic_Info.Add("userid", mStaticThings.I.mAvatarID);
                 Dic_Info.Add("gmeroomid", jsdinput["vr_rooms_gmeroomid"].ToString());
                 GameManager.Instance.userLoginController.SetLoadingPanelEnabled(true);
-                WsSceneInfo tempwsinfo;
                 MELTAVIA.Net.WebRequest.GetTxt(surl, Dic_Info, (res) =>
                 {
                     GameManager.Instance.userLoginController.SetLoadingPanelEnabled(false);
@@ -357,8 +356,7 @@ namespace Main_UI
 
                                 if (get["vr_scenes_id"].ToString() != "0" && get["vr_scenes_id"].ToString() != "")//有预制场景联动
                                 {
-                                    tempwsinfo = new WsSceneInfo() { iskod = false, isremote = true, isupdate = false, scene = get["vr_scenes_id"].ToString(), id = get["vr_scenes_id"].ToString() };
-                                    mStaticThings.I.nowRoomLinkScene = tempwsinfo;
+                                    mStaticThings.I.nowRoomLinkScene = new WsSceneInfo() { iskod = false, isremote = true, isupdate = false, scene = get["vr_scenes_id"].ToString(), id = get["vr_scenes_id"].ToString() };
                                     GameDataManager.LoadAssetsData.LoadFromeSDK = false;
                                     VRRootChanelRoom vrcrm = new VRRootChanelRoom()
                                     {
