@@ -328,7 +328,7 @@ namespace Main_UI
         /// </summary>
         void ShowPDF()
         {
-            FrameWork.OneParamMsg.AutoAllocate(601, 0);
+            FrameWork.OneParamMsg.AutoAllocate((int)FrameWork.MsgEnum_ControlPanel.ShowPanelType, 0);
             pdfenalbed = true;
         }
 

@@ -324,7 +324,7 @@ namespace Main_UI
         }
         void BigScreenRecieveRTSP(IMessage msg)
         {
-            FrameWork.OneParamMsg.AutoAllocate(601, 3);
+            FrameWork.OneParamMsg.AutoAllocate((int)FrameWork.MsgEnum_ControlPanel.ShowPanelType, 3);
 
             string vurl = (string)msg.Data;
             InitUniPlayer(vurl, () =>
