@@ -125,7 +125,7 @@ public class SelectAvatar : HFGenerateBase
         bool has = PlayerPrefs.HasKey("UserStartAid" + mStaticThings.I.mAvatarID);
         nowpage = 0;
         int currentpage = 1;
-        int uint16 = 0;
+        int avatarCount = 0;
         AvatarPages.Clear();
         AvatarDic.Clear();
         AvatarList.Clear();
@@ -188,8 +188,8 @@ public class SelectAvatar : HFGenerateBase
                             AvatarDic.Add(aid, false);
                         }
                     }
-                    uint16 += 1;
-                    if (uint16 > currentpage * pagecountnum)
+                    avatarCount += 1;
+                    if (avatarCount > currentpage * pagecountnum)
                     {
                         currentpage += 1;
                     }
@@ -340,7 +340,7 @@ public class SelectAvatar : HFGenerateBase
     }
     void ClearSelectAvatarButtons()
     {
-        for (int i = svrrpm.AvatarRoot.childCount, j = 0; j < i; j++)
+        for (int childCount = svrrpm.AvatarRoot.childCount, j = 0; j < childCount; j++)
         {
             svrrpm.AvatarRoot.GetChild(j).GetComponent<Button>().onClick.RemoveAllListeners();
             GameObject.Destroy(svrrpm.AvatarRoot.GetChild(j).gameObject);
