@@ -145,21 +145,21 @@ namespace Main_UI
                 {
                     linkRoomid = PlayerPrefs.GetString("Autologin");
                 }
-                foreach (JsonData a in resjson)
+                foreach (JsonData room in resjson)
                 {
                             
-                    if (a["vr_rooms_id"] != null)
+                    if (room["vr_rooms_id"] != null)
                     {
                         nownumb++;
                         if (nownumb > pageid * roomnumb)
                         {
                             pageid++;
                         }
-                        RoomPages[pageid - 1].Add(a);
-                        if (linkRoomid == a["vr_rooms_id"].ToString())
+                        RoomPages[pageid - 1].Add(room);
+                        if (linkRoomid == room["vr_rooms_id"].ToString())
                         {
                             Debug.Log("vr_rooms_id");
-                            GameManager.Instance.userLoginController.MenuConnectWSRoom(new List<string>(), a);
+                            GameManager.Instance.userLoginController.MenuConnectWSRoom(new List<string>(), room);
                         }
                     }
                 }
@@ -218,10 +218,10 @@ namespace Main_UI
                 }
             }
 
-            for (int o = 0; o < svrpm.RoomButtonRoot.childCount; o++)
+            for (int i = 0; i < svrpm.RoomButtonRoot.childCount; i++)
             {
-                svrpm.RoomButtonRoot.GetChild(o).GetComponent<Button>().onClick.RemoveAllListeners();
-                GameObject.Destroy(svrpm.RoomButtonRoot.GetChild(o).gameObject);
+                svrpm.RoomButtonRoot.GetChild(i).GetComponent<Button>().onClick.RemoveAllListeners();
+                GameObject.Destroy(svrpm.RoomButtonRoot.GetChild(i).gameObject);
             }
 
             if (RoomPages.Count > 0)
@@ -230,21 +230,21 @@ namespace Main_UI
                 {
                     if (RoomPages[currentPage][j]["vr_rooms_id"] != null)
                     {
-                        GameObject game = GameObject.Instantiate(RoomButtonPrefab, svrpm.RoomButtonRoot);
-                        game.transform.localPosition = new Vector3(0, 0, 0);
-                        game.transform.localScale = new Vector3(1, 1, 1);
-                        game.transform.localEulerAngles = new Vector3(0, 0, 0);
-                        RoomButtonMark rbm = game.GetComponent<RoomButtonMark>();
+                        GameObject roomButton = GameObject.Instantiate(RoomButtonPrefab, svrpm.RoomButtonRoot);
+                        roomButton.transform.localPosition = new Vector3(0, 0, 0);
+                        roomButton.transform.localScale = new Vector3(1, 1, 1);
+                        roomButton.transform.localEulerAngles = new Vector3(0, 0, 0);
+                        RoomButtonMark rbm = roomButton.GetComponent<RoomButtonMark>();
                         rbm.roomname.text = RoomPages[currentPage][j]["vr_rooms_name"].ToString();
                         rbm.roominfo = RoomPages[currentPage][j];
                         rbm.maxnumber = RoomPages[currentPage][j]["vr_rooms_max"].ToString();
-                        game.name = RoomPages[currentPage][j]["vr_rooms_id"].ToString();
+                        roomButton.name = RoomPages[currentPage][j]["vr_rooms_id"].ToString();
                         bool tempisshareon = isshareon;
                         if (RoomPages[currentPage][j]["vr_rooms_socketioserver"].ToString().Contains("127.0.0.1"))
                         {
                             tempisshareon = false;
                         }
-                        game.GetComponent<Button>().onClick.AddListener(() =>
+                        roomButton.GetComponent<Button>().onClick.AddListener(() =>
                         {
                             getRoomSelectController.OpenPanel("RoomInfoPanel");
                             OnRoomButtonClick(rbm, tempisshareon);
