@@ -206,14 +206,14 @@ namespace Main_UI
             int amount = pdfDocument.GetPageCount();
             newpage = Mathf.Clamp(newpage, 0, amount - 1);
 
-            string percent = newpage.ToString();
+            string pageString = newpage.ToString();
             //同步发送消息
             WsChangeInfo thewsobj = new WsChangeInfo()
             {
                 name = "SystemChangePDFPage",
                 a = nowurl,
                 b = nowsign,
-                c = percent,
+                c = pageString,
                 id = mStaticThings.I.mAvatarID,
                 kind = "",
                 changenum = "",
@@ -400,14 +400,14 @@ namespace Main_UI
 
             if (mStaticThings.I.GetSortNumber(mStaticThings.I.mAvatarID) == 0)
             {
-                string percent = m_Page.ToString();
+                string pageString = m_Page.ToString();
                 //同步发送消息
                 WsChangeInfo thewsobj = new WsChangeInfo()
                 {
                     name = "SystemChangePDFPage",
                     a = nowurl,
                     b = nowsign,
-                    c = percent,
+                    c = pageString,
                     id = mStaticThings.I.mAvatarID,
                     kind = "",
                     changenum = "",
