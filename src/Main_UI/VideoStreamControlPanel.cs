@@ -260,11 +260,11 @@ namespace Main_UI
             MessageDispatcher.SendMessage(this, WsMessageType.WsSendMsgType.ToString(), thewsobj, 0f);
         }
 
-        void VideoTimeChanged(float obj)
+        void VideoTimeChanged(float position)
         {
             for (int i = 0; i < videoscrolls.Length; i++)
             {
-                videoscrolls[i].size = obj;
+                videoscrolls[i].size = position;
             }
         }
         public void prepareCompleted(int w, int h)
