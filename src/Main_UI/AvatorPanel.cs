@@ -220,7 +220,7 @@ namespace Main_UI
         {
             get
             {
-                List<KeyValuePair<string, WsAvatarFrame>> getdict = new List<KeyValuePair<string, WsAvatarFrame>>();
+                List<KeyValuePair<string, WsAvatarFrame>> otherAvatars = new List<KeyValuePair<string, WsAvatarFrame>>();
 
                 for (int i = 0; i < mStaticThings.AllStaticAvatarList.Count; i++)
                 {
@@ -228,13 +228,13 @@ namespace Main_UI
                     {
                         if (mStaticThings.AllStaticAvatarsDic.ContainsKey(mStaticThings.AllStaticAvatarList[i]))
                         {
-                            getdict.Add(new KeyValuePair<string, WsAvatarFrame>(mStaticThings.AllStaticAvatarList[i], mStaticThings.AllStaticAvatarsDic[mStaticThings.AllStaticAvatarList[i]]));
+                            otherAvatars.Add(new KeyValuePair<string, WsAvatarFrame>(mStaticThings.AllStaticAvatarList[i], mStaticThings.AllStaticAvatarsDic[mStaticThings.AllStaticAvatarList[i]]));
                         }
 
                     }
 
                 }
-                return getdict;
+                return otherAvatars;
             }
         }
         
