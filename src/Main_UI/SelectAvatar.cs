@@ -136,8 +136,7 @@ public class SelectAvatar : HFGenerateBase
 
             for (int i = 0; i < Mathf.CeilToInt(resjson.Count / pagecountnum); i++)
             {
-                List<LitJson.JsonData> pages = new List<LitJson.JsonData>();
-                AvatarPages.Add(pages);
+                AvatarPages.Add(new List<LitJson.JsonData>());
             }
             string hasid = "";
             string glbgender = "";

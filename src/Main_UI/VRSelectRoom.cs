@@ -130,10 +130,9 @@ namespace Main_UI
             RoomPages.Clear();
             if (resjson.Count > 0)
             {
-                for (int j = 0; j < Mathf.CeilToInt(resjson.Count*1f / roomnumb); j++)
+                for (int j = 0; j < Mathf.CeilToInt(resjson.Count / roomnumb); j++)
                 {
-                    List<JsonData> roompage = new List<JsonData>();
-                    RoomPages.Add(roompage);
+                    RoomPages.Add(new List<JsonData>());
                 }
                 string linkRoomid = "-1";
                 if ( mStaticThings.I.GrouplinkedroomID != "" && mStaticThings.I.GrouplinkedroomID != "0" && mStaticThings.I.FirstLoadGroupRoom)
