@@ -260,11 +260,11 @@ namespace Main_UI
             MessageDispatcher.SendMessage(this, WsMessageType.WsSendMsgType.ToString(), thewsobj, 0f);
         }
 
-        void VideoTimeChanged(float obj)
+        void VideoTimeChanged(float position)
         {
             for (int i = 0; i < videoscrolls.Length; i++)
             {
-                videoscrolls[i].size = obj;
+                videoscrolls[i].size = position;
             }
         }
         public void prepareCompleted(int w, int h)
@@ -324,7 +324,7 @@ namespace Main_UI
         }
         void BigScreenRecieveRTSP(IMessage msg)
         {
-            FrameWork.OneParamMsg.AutoAllocate(601, 3);
+            FrameWork.OneParamMsg.AutoAllocate((int)FrameWork.MsgEnum_ControlPanel.ShowPanelType, 3);
 
             string vurl = (string)msg.Data;
             InitUniPlayer(vurl, () =>
