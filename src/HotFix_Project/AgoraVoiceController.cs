@@ -1199,36 +1199,36 @@ namespace HotFix_Project
                     audioPlaybackDeviceManager.ReleaseAAudioPlaybackDeviceManager();
                     return;
                 }
-                string[] name2 = new string[deviceCount];
-                string[] id2 = new string[deviceCount];
+                string[] recordNames = new string[deviceCount];
+                string[] recordIds = new string[deviceCount];
                 for (int i = 0; i < deviceCount; i++)
                 {
-                    audioRecordingDeviceManager.GetAudioRecordingDevice(i, ref name2[i], ref id2[i]);
+                    audioRecordingDeviceManager.GetAudioRecordingDevice(i, ref recordNames[i], ref recordIds[i]);
                 }
                 int playCount = audioPlaybackDeviceManager.GetAudioPlaybackDeviceCount();
-                string[] name3 = new string[playCount];
-                string[] id3 = new string[playCount];
+                string[] playNames = new string[playCount];
+                string[] playIds = new string[playCount];
                 for (int i = 0; i < playCount; i++)
                 {
-                    audioPlaybackDeviceManager.GetAudioPlaybackDevice(i, ref name3[i], ref id3[i]);
+                    audioPlaybackDeviceManager.GetAudioPlaybackDevice(i, ref playNames[i], ref playIds[i]);
                 }
                 if (VRPublishSettingController.I.cloudRender_Platform == CloudRenderPlatform.Volcengine)
                 {
-                    audioRecordingDeviceManager.SetAudioRecordingDevice(id2[0]);
+                    audioRecordingDeviceManager.SetAudioRecordingDevice(recordIds[0]);
                     if (playCount > 0)
                     {
-                        audioPlaybackDeviceManager.SetAudioPlaybackDevice(id3[0]);
+                        audioPlaybackDeviceManager.SetAudioPlaybackDevice(playIds[0]);
                     }
                 }
                 else
                 {
                     if (VRPublishSettingController.nowMultiID > 0 && VRPublishSettingController.nowMultiID <= deviceCount)
                     {
-                        string cur_recordId = id2[VRPublishSettingController.nowMultiID - 1];
+                        string cur_recordId = recordIds[VRPublishSettingController.nowMultiID - 1];
                         audioRecordingDeviceManager.SetAudioRecordingDevice(cur_recordId);
                         if (VRPublishSettingController.nowMultiID <= playCount)
                         {
-                            audioPlaybackDeviceManager.SetAudioPlaybackDevice(id3[VRPublishSettingController.nowMultiID - 1]);
+                            audioPlaybackDeviceManager.SetAudioPlaybackDevice(playIds[VRPublishSettingController.nowMultiID - 1]);
                         }
                     }
                 }
