@@ -50,7 +50,7 @@ namespace HotFix_Project
             relinkerror.Add(1008);
             MessageDispatcher.AddListener(CloudRenderMessageType.onVideoStartEncoded.ToString(), (IMessage msg) =>
             {
-                bool b = (bool)msg.Data;
+                bool encoded = (bool)msg.Data;
                 if (VRPublishSettingController.I.cloudRender_Platform == CloudRenderPlatform.Aliyun ||
                     VRPublishSettingController.I.cloudRender_Platform == CloudRenderPlatform.Volcengine ||
                     VRPublishSettingController.I.cloudRender_Platform == CloudRenderPlatform.PlaneCloudRender)
@@ -59,7 +59,7 @@ namespace HotFix_Project
                 }
                 else
                 {
-                    if (b)
+                    if (encoded)
                     {
 
                         voicemod = "2";
@@ -613,7 +613,7 @@ namespace HotFix_Project
 
         }
 
-        public static void InitWhiteScreen(string param, GameObject obj,bool roomshare=false, bool islog = true)
+        public static void InitWhiteScreen(string param, GameObject sender,bool roomshare=false, bool islog = true)
         {
             Debug.Log("Init ScreenShare  voicemod:" + mStaticThings.I.nowRoomVoiceType + " param = " + param);
 
@@ -1135,18 +1135,18 @@ namespace HotFix_Project
         public static string GetSaveDataUser()
         {
             string nowsaveuser = "";
-            int index = -1;
+            int minSort = -1;
             List<string> alluser = new List<string>();
             alluser.AddRange(nowusers);
             alluser.Add(mStaticThings.I.mAvatarID);
             for (int i = 0; i < alluser.Count; i++)
             {
-                string item = alluser[i];
-                int sort = mStaticThings.I.GetSortNumber(item);
-                if (sort < index|| index==-1)
+                string userId = alluser[i];
+                int sort = mStaticThings.I.GetSortNumber(userId);
+                if (sort < minSort|| minSort==-1)
                 {
-                    index = sort;
-                    nowsaveuser = item;
+                    minSort = sort;
+                    nowsaveuser = userId;
                 }
             }
             return nowsaveuser;
