@@ -108,7 +108,6 @@ namespace HotFix_Project
 
         public static void AgoraUserLeaveChannel(IMessage msg)
         {
-            var sender = msg.Sender;
             var data = (string)msg.Data;
             DealAgoraUserLeaveChannel(data);
         }

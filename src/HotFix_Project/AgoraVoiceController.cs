@@ -545,7 +545,6 @@ namespace HotFix_Project
                 {
                     return;
                 }
-                string json = msg.Data as string;
                 if (mStaticThings.I.nowRoomSettings.ContainsKey("vr_screenshare"))
                 {
                     InitWhiteScreen(mStaticThings.I.nowRoomSettings["vr_screenshare"], null, true, false);
