@@ -166,9 +166,9 @@ namespace HotFix_Project
                 bRecordingVideo = true;
                 AgoraVoiceController.screenShareAvatar = mStaticThings.I.mAvatarID;
                 AgoraVoiceController.screenShareType = (int)AgoraShareType.Game;
-                var objl = new List<string>();
-                objl.Add(mStaticThings.I.mAvatarID);
-                agoraShareParam = new AgoraShareParam() { bshare = true, type = (int)AgoraShareType.Game, excludePlayerIds = objl };
+                var excludePlayers = new List<string>();
+                excludePlayers.Add(mStaticThings.I.mAvatarID);
+                agoraShareParam = new AgoraShareParam() { bshare = true, type = (int)AgoraShareType.Game, excludePlayerIds = excludePlayers };
             }
         }
 
@@ -187,9 +187,9 @@ namespace HotFix_Project
 
                 if ((bool)msg.Data)
                 {
-                    var objl = new List<string>();
-                    objl.Add(mStaticThings.I.mAvatarID);
-                    var param = new AgoraShareParam() { bshare = false, type = (int)AgoraShareType.Game, excludePlayerIds = objl };
+                    var excludePlayers = new List<string>();
+                    excludePlayers.Add(mStaticThings.I.mAvatarID);
+                    var param = new AgoraShareParam() { bshare = false, type = (int)AgoraShareType.Game, excludePlayerIds = excludePlayers };
                     MessageDispatcher.SendMessageData(AgoraShareController.BroadcastAgoraVideoShare, AgoraShareParam.ParseToString(param));
                 }
 
