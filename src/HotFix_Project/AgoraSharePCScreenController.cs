@@ -203,10 +203,10 @@ namespace HotFix_Project
                 System.String deviceName = "";
                 System.String deviceId = "";
                 int value = deviceManager.GetCurrentRecordingDeviceInfo(ref deviceName, ref deviceId);
-                int c = deviceManager.GetAudioRecordingDeviceCount();
-                int recordIndex = deviceManager.GetAudioRecordingDeviceVolume();
+                int deviceCount = deviceManager.GetAudioRecordingDeviceCount();
+                int recordVolume = deviceManager.GetAudioRecordingDeviceVolume();
                 bool mute = deviceManager.IsAudioRecordingDeviceMute();
-                Debug.Log("EnableLoopbackRecording *** name = " + deviceName + " id = " + deviceId + " ret = " + value + " count " + c + " volume = " + recordIndex + " ismute = " + mute);
+                Debug.Log("EnableLoopbackRecording *** name = " + deviceName + " id = " + deviceId + " ret = " + value + " count " + deviceCount + " volume = " + recordVolume + " ismute = " + mute);
                 int ret = AppStartConfig.I.mRtcEngine.EnableLoopbackRecording(benable, deviceName);
                 Debug.Log("EnableLoopbackRecording recording = " + ret);
             }
