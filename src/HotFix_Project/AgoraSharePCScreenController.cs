@@ -142,7 +142,7 @@ namespace HotFix_Project
                     AppStartConfig.I.mRtcEngine.SetScreenCaptureContentHint(VideoContentHint.ContentHintMotion);
                     EnableLoopbackRecording(true);
                     AgoraVoiceController.screenShareAvatar = mStaticThings.I.mAvatarID;
-                    AgoraVoiceController.screenShareType = 0;
+                    AgoraVoiceController.screenShareType = (int)AgoraShareType.Screen;
                     string broadCastString = string.Format("{0},{1},{2}", 1, 0, "");
                     MessageDispatcher.SendMessageData("BroadcastAgoraVideoShare", broadCastString, 0f);
                 }
@@ -161,7 +161,7 @@ namespace HotFix_Project
             if (AppStartConfig.I.mRtcEngine != null && (AgoraVoiceController.screenShareAvatar == mStaticThings.I.mAvatarID))
             {
                 AgoraScreenShareControllerForPC.Instance.DefaultShareScreenIndex = -1;
-                if (AgoraVoiceController.screenShareType == 0)
+                if (AgoraVoiceController.screenShareType == (int)AgoraShareType.Screen)
                 {
                     Debug.Log("结束分享PC窗口 " + mStaticThings.I.mAvatarID);
                     AgoraVoiceController.screenShareAvatar = "";
@@ -176,7 +176,7 @@ namespace HotFix_Project
                         MessageDispatcher.SendMessageData("BroadcastAgoraVideoShare", broadCastString, 0f);
                     }
                 }
-                else if (AgoraVoiceController.screenShareType == 2)
+                else if (AgoraVoiceController.screenShareType == (int)AgoraShareType.Game)
                 {
                     MessageDispatcher.SendMessageData("Agora_StopShareGameScreen", msg.Data, 0f);
                 }
@@ -185,7 +185,7 @@ namespace HotFix_Project
 
         public static bool IsPCWindowShare()
         {
-            return (AgoraVoiceController.screenShareType == 0 && AgoraVoiceController.screenShareAvatar == mStaticThings.I.mAvatarID);
+            return (AgoraVoiceController.screenShareType == (int)AgoraShareType.Screen && AgoraVoiceController.screenShareAvatar == mStaticThings.I.mAvatarID);
         }
 
         public static bool IsApplicationRunInPC()
