@@ -75,8 +75,8 @@ namespace HotFix_Project
             public void JoinChannel()
             {
                 bleavechannel = false;
-                uint uid1 = uint.Parse(mStaticThings.I.mAvatarID);
-                channel.JoinChannel(token, "", uid1, options);
+                uint avatarUid = uint.Parse(mStaticThings.I.mAvatarID);
+                channel.JoinChannel(token, "", avatarUid, options);
             }
             public void LeaveChannel()
             {
@@ -397,12 +397,12 @@ namespace HotFix_Project
                 {
                     if (kp.Value != "")
                     {
-                        string[] tmps = kp.Value.Split('_');
-                        if (tmps.Length != 2 || tmps[0] != mStaticThings.I.nowRoomGMEroomID)
+                        string[] savedParts = kp.Value.Split('_');
+                        if (savedParts.Length != 2 || savedParts[0] != mStaticThings.I.nowRoomGMEroomID)
                         {
                             break;
                         }
-                        string channelname = tmps[1]+ "_1_0_0_0";
+                        string channelname = savedParts[1]+ "_1_0_0_0";
                         JoinBroadcastChannel(channelname);
                     }
                     break;
