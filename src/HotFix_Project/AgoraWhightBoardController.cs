@@ -57,10 +57,10 @@ namespace HotFix_Project
                 {
                     return;
                 }
-                var sc = (msg.Data as ConnectAvatars);
-                if (sc.chdata != null && sc.chdata.ContainsKey("vr_screenshare"))
+                var connectData = (msg.Data as ConnectAvatars);
+                if (connectData.chdata != null && connectData.chdata.ContainsKey("vr_screenshare"))
                 {
-                    InitWhiteScreen(sc.chdata["vr_screenshare"], null, false);
+                    InitWhiteScreen(connectData.chdata["vr_screenshare"], null, false);
                 }
             });
             MessageDispatcher.AddListener(VrDispMessageType.AgoraScreenDisconnect.ToString(), (IMessage msg) =>
@@ -88,13 +88,13 @@ namespace HotFix_Project
         }
 
 
-        static void InitWhiteScreen(string param, GameObject obj = null, bool islog = true)
+        static void InitWhiteScreen(string param, GameObject sender = null, bool islog = true)
         {
             if (mStaticThings.I.nowRoomVoiceType == voicemod)
             {
                 return;
             }
-            var vobj = param.Split(',');
+            var fields = param.Split(',');
             var roomdata = new VRSaveRoomData() { sall = false, key = "vr_screenshare", value = param };
             var nownb = mStaticThings.I.GetSortNumber(mStaticThings.I.mAvatarID);
 
@@ -103,7 +103,7 @@ namespace HotFix_Project
                 MessageDispatcher.SendMessage("", WsMessageType.UpdateVRSaveRoom.ToString(), roomdata, 0);
             }
 
-            if (vobj.Length != 5)
+            if (fields.Length != 5)
             {
                 if (AppStartConfig.I.mRtcEngine != null)
                 {
@@ -121,7 +121,7 @@ namespace HotFix_Project
             }
 
             AppStartConfig.I.ScreenWhiteBoad.SetActive(false);
-            if (AppStartConfig.I.mRtcEngine != null && vobj[0] + vobj[2] + vobj[3] == appid + chanel + screenid)
+            if (AppStartConfig.I.mRtcEngine != null && fields[0] + fields[2] + fields[3] == appid + chanel + screenid)
             {
                 Debug.Log("Engine exists.");
                 AppStartConfig.I.mRtcEngine.LeaveChannel();
@@ -133,11 +133,11 @@ namespace HotFix_Project
             }
 
 
-            appid = vobj[0];
-            token = vobj[1];
-            chanel = vobj[2];
-            screenid = vobj[3];
-            if (!int.TryParse(vobj[4], out scrennvol))
+            appid = fields[0];
+            token = fields[1];
+            chanel = fields[2];
+            screenid = fields[3];
+            if (!int.TryParse(fields[4], out scrennvol))
             {
                 scrennvol = 90;
             }
