@@ -54,11 +54,11 @@ namespace HotFix_Project
             });
             MessageDispatcher.AddListener(VRVoiceModelEventType.SetVoiceMicOrSpeak.ToString(), (IMessage msg) =>
             {
-                var misok = (bool)msg.Data;
+                var mute = (bool)msg.Data;
                   if (mStaticThings.I.nowRoomVoiceType == voicemod)
                     {
-                       GME.I.MicEnabled = !misok;
-                    if (misok)
+                       GME.I.MicEnabled = !mute;
+                    if (mute)
                     {
                             ITMGContext.GetInstance().GetAudioCtrl().EnableAudioSend(false);
                             if (!ITMGContext.GetInstance().GetAudioCtrl().IsAudioPlayDeviceEnabled())
@@ -85,7 +85,7 @@ namespace HotFix_Project
 
                 if (mStaticThings.I.nowRoomVoiceType == "1")
                 {
-                    if (misok)
+                    if (mute)
                     {
                         if (VRSetVersionController.nowVersion.StartsWith("1.7.7"))
                         {
