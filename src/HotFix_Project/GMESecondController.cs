@@ -47,8 +47,8 @@ namespace HotFix_Project
                     }
                     ITMGContext.GetInstance().SetRangeAudioTeamID(0);
                     ITMGContext.GetInstance().SetRangeAudioMode(TencentMobileGaming.ITMGRangeAudioMode.ITMG_RANGE_AUDIO_MODE_WORLD);
-                    var txt = Convert.FromBase64String(vinitcod.appkey);
-                    ITMGContext.GetInstance().EnterRoom(vinitcod.roomid, TencentMobileGaming.ITMGRoomType.ITMG_ROOM_TYPE_HIGHQUALITY, txt);
+                    var authBuffer = Convert.FromBase64String(vinitcod.appkey);
+                    ITMGContext.GetInstance().EnterRoom(vinitcod.roomid, TencentMobileGaming.ITMGRoomType.ITMG_ROOM_TYPE_HIGHQUALITY, authBuffer);
                 }
 
             });
