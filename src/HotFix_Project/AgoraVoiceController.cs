@@ -50,7 +50,7 @@ namespace HotFix_Project
             relinkerror.Add(1008);
             MessageDispatcher.AddListener(CloudRenderMessageType.onVideoStartEncoded.ToString(), (IMessage msg) =>
             {
-                bool b = (bool)msg.Data;
+                bool encoded = (bool)msg.Data;
                 if (VRPublishSettingController.I.cloudRender_Platform == CloudRenderPlatform.Aliyun ||
                     VRPublishSettingController.I.cloudRender_Platform == CloudRenderPlatform.Volcengine ||
                     VRPublishSettingController.I.cloudRender_Platform == CloudRenderPlatform.PlaneCloudRender)
@@ -59,7 +59,7 @@ namespace HotFix_Project
                 }
                 else
                 {
-                    if (b)
+                    if (encoded)
                     {
 
                         voicemod = "2";
@@ -545,7 +545,6 @@ namespace HotFix_Project
                 {
                     return;
                 }
-                string json = msg.Data as string;
                 if (mStaticThings.I.nowRoomSettings.ContainsKey("vr_screenshare"))
                 {
                     InitWhiteScreen(mStaticThings.I.nowRoomSettings["vr_screenshare"], null, true, false);
@@ -613,7 +612,7 @@ namespace HotFix_Project
 
         }
 
-        public static void InitWhiteScreen(string param, GameObject obj,bool roomshare=false, bool islog = true)
+        public static void InitWhiteScreen(string param, GameObject sender,bool roomshare=false, bool islog = true)
         {
             Debug.Log("Init ScreenShare  voicemod:" + mStaticThings.I.nowRoomVoiceType + " param = " + param);
 
@@ -1135,18 +1134,18 @@ namespace HotFix_Project
         public static string GetSaveDataUser()
         {
             string nowsaveuser = "";
-            int index = -1;
+            int minSort = -1;
             List<string> alluser = new List<string>();
             alluser.AddRange(nowusers);
             alluser.Add(mStaticThings.I.mAvatarID);
             for (int i = 0; i < alluser.Count; i++)
             {
-                string item = alluser[i];
-                int sort = mStaticThings.I.GetSortNumber(item);
-                if (sort < index|| index==-1)
+                string userId = alluser[i];
+                int sort = mStaticThings.I.GetSortNumber(userId);
+                if (sort < minSort|| minSort==-1)
                 {
-                    index = sort;
-                    nowsaveuser = item;
+                    minSort = sort;
+                    nowsaveuser = userId;
                 }
             }
             return nowsaveuser;
@@ -1199,36 +1198,36 @@ namespace HotFix_Project
                     audioPlaybackDeviceManager.ReleaseAAudioPlaybackDeviceManager();
                     return;
                 }
-                string[] name2 = new string[deviceCount];
-                string[] id2 = new string[deviceCount];
+                string[] recordNames = new string[deviceCount];
+                string[] recordIds = new string[deviceCount];
                 for (int i = 0; i < deviceCount; i++)
                 {
-                    audioRecordingDeviceManager.GetAudioRecordingDevice(i, ref name2[i], ref id2[i]);
+                    audioRecordingDeviceManager.GetAudioRecordingDevice(i, ref recordNames[i], ref recordIds[i]);
                 }
                 int playCount = audioPlaybackDeviceManager.GetAudioPlaybackDeviceCount();
-                string[] name3 = new string[playCount];
-                string[] id3 = new string[playCount];
+                string[] playNames = new string[playCount];
+                string[] playIds = new string[playCount];
                 for (int i = 0; i < playCount; i++)
                 {
-                    audioPlaybackDeviceManager.GetAudioPlaybackDevice(i, ref name3[i], ref id3[i]);
+                    audioPlaybackDeviceManager.GetAudioPlaybackDevice(i, ref playNames[i], ref playIds[i]);
                 }
                 if (VRPublishSettingController.I.cloudRender_Platform == CloudRenderPlatform.Volcengine)
                 {
-                    audioRecordingDeviceManager.SetAudioRecordingDevice(id2[0]);
+                    audioRecordingDeviceManager.SetAudioRecordingDevice(recordIds[0]);
                     if (playCount > 0)
                     {
-                        audioPlaybackDeviceManager.SetAudioPlaybackDevice(id3[0]);
+                        audioPlaybackDeviceManager.SetAudioPlaybackDevice(playIds[0]);
                     }
                 }
                 else
                 {
                     if (VRPublishSettingController.nowMultiID > 0 && VRPublishSettingController.nowMultiID <= deviceCount)
                     {
-                        string cur_recordId = id2[VRPublishSettingController.nowMultiID - 1];
+                        string cur_recordId = recordIds[VRPublishSettingController.nowMultiID - 1];
                         audioRecordingDeviceManager.SetAudioRecordingDevice(cur_recordId);
                         if (VRPublishSettingController.nowMultiID <= playCount)
                         {
-                            audioPlaybackDeviceManager.SetAudioPlaybackDevice(id3[VRPublishSettingController.nowMultiID - 1]);
+                            audioPlaybackDeviceManager.SetAudioPlaybackDevice(playIds[VRPublishSettingController.nowMultiID - 1]);
                         }
                     }
                 }

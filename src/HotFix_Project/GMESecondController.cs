@@ -47,18 +47,18 @@ namespace HotFix_Project
                     }
                     ITMGContext.GetInstance().SetRangeAudioTeamID(0);
                     ITMGContext.GetInstance().SetRangeAudioMode(TencentMobileGaming.ITMGRangeAudioMode.ITMG_RANGE_AUDIO_MODE_WORLD);
-                    var txt = Convert.FromBase64String(vinitcod.appkey);
-                    ITMGContext.GetInstance().EnterRoom(vinitcod.roomid, TencentMobileGaming.ITMGRoomType.ITMG_ROOM_TYPE_HIGHQUALITY, txt);
+                    var authBuffer = Convert.FromBase64String(vinitcod.appkey);
+                    ITMGContext.GetInstance().EnterRoom(vinitcod.roomid, TencentMobileGaming.ITMGRoomType.ITMG_ROOM_TYPE_HIGHQUALITY, authBuffer);
                 }
 
             });
             MessageDispatcher.AddListener(VRVoiceModelEventType.SetVoiceMicOrSpeak.ToString(), (IMessage msg) =>
             {
-                var misok = (bool)msg.Data;
+                var mute = (bool)msg.Data;
                   if (mStaticThings.I.nowRoomVoiceType == voicemod)
                     {
-                       GME.I.MicEnabled = !misok;
-                    if (misok)
+                       GME.I.MicEnabled = !mute;
+                    if (mute)
                     {
                             ITMGContext.GetInstance().GetAudioCtrl().EnableAudioSend(false);
                             if (!ITMGContext.GetInstance().GetAudioCtrl().IsAudioPlayDeviceEnabled())
@@ -85,7 +85,7 @@ namespace HotFix_Project
 
                 if (mStaticThings.I.nowRoomVoiceType == "1")
                 {
-                    if (misok)
+                    if (mute)
                     {
                         if (VRSetVersionController.nowVersion.StartsWith("1.7.7"))
                         {
