@@ -494,7 +494,7 @@ namespace HotFix_Project
                 CommonVREventController.I.nowpose = 2002;
                 MessageDispatcher.SendMessage("", VrDispMessageType.VrDestoryLightScreen.ToString(), "cadmin", 0);
 
-                FrameWork.OneParamMsg.AutoAllocate(809, true);
+                FrameWork.OneParamMsg.AutoAllocate((int)MsgEnum_Root.StartServerProcDone, true);
 
                 if (mStaticThings.I.nowRoomServerUrl.Contains("127.0.0.1"))
                 {
@@ -688,7 +688,7 @@ namespace HotFix_Project
 
             MessageDispatcher.AddListener(HotFixMessageKey.SyncSelfFrameDataToServer.ToString(), delegate (IMessage msg)
             {
-                FrameWork.OneParamMsg.AutoAllocate(807, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
+                FrameWork.OneParamMsg.AutoAllocate((int)MBMsgCmd.SyncAllData_Jian, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
             });
         }
 
@@ -741,7 +741,7 @@ namespace HotFix_Project
                 if (ReConnecttrigger)
                 {
                     ReConnecttrigger = false;
-                    FrameWork.OneParamMsg.AutoAllocate(809, true);
+                    FrameWork.OneParamMsg.AutoAllocate((int)MsgEnum_Root.StartServerProcDone, true);
                 }
             }
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using com.ootii.Messages;
+using FrameWork;
 
 namespace HotFix_Project
 {
@@ -56,7 +57,7 @@ namespace HotFix_Project
                 CommonVREventController.I.lpose = 1;
             }
 
-            FrameWork.OneParamMsg.AutoAllocate(807, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
+            OneParamMsg.AutoAllocate((int)MBMsgCmd.SyncAllData_Jian, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
             GameManager.Instance.avatarManager.RecieveWsAvatar(GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
         }
 
