@@ -92,29 +92,29 @@ namespace HotFix_Project
 
         void CleanVRTipController()
         {
-            GameObject vf = new GameObject("ctl");
-            vf.transform.parent = VRTipController.I.transform;
-            vf.SetActive(false);
-            vf.transform.position = new Vector3(0, -1000, 0);
+            GameObject placeholder = new GameObject("ctl");
+            placeholder.transform.parent = VRTipController.I.transform;
+            placeholder.SetActive(false);
+            placeholder.transform.position = new Vector3(0, -1000, 0);
             for (int i = 0; i < VRTipController.I.leftHandModel.Length; i++)
             {
                 if (VRTipController.I.leftHandModel[i] == null)
                 {
-                    VRTipController.I.leftHandModel[i] = vf;
+                    VRTipController.I.leftHandModel[i] = placeholder;
                 }
             }
             for (int i = 0; i < VRTipController.I.rightHandModel.Length; i++)
             {
                 if (VRTipController.I.rightHandModel[i] == null)
                 {
-                    VRTipController.I.rightHandModel[i] = vf;
+                    VRTipController.I.rightHandModel[i] = placeholder;
                 }
             }
 
             if (CommonVRActorController.I.actors[1].actor.MainVRROOT == null)
             {
-                CommonVRActorController.I.actors[1].actor.MainVRROOT = vf.transform;
-                GameManager.Instance.playceporterController.cc = vf.AddComponent<CharacterController>();
+                CommonVRActorController.I.actors[1].actor.MainVRROOT = placeholder.transform;
+                GameManager.Instance.playceporterController.cc = placeholder.AddComponent<CharacterController>();
 
             }
         }
@@ -292,11 +292,11 @@ namespace HotFix_Project
             //avatar加载失败
             MessageDispatcher.AddListener("AvatarLoadFaild", delegate (IMessage msg)
             {
-                GameObject asg = msg.Data as GameObject;
-                if (asg != null && asg.GetComponent<CustomAvatarDriver>())
+                GameObject avatarObject = msg.Data as GameObject;
+                if (avatarObject != null && avatarObject.GetComponent<CustomAvatarDriver>())
                 {
-                    string aid = asg.GetComponent<CustomAvatarDriver>().GetAvatarAid();
-                    MessageDispatcher.SendMessage(asg.GetComponent<CustomAvatarDriver>(), "DestroyAvatarMesh", asg, 0);
+                    string aid = avatarObject.GetComponent<CustomAvatarDriver>().GetAvatarAid();
+                    MessageDispatcher.SendMessage(avatarObject.GetComponent<CustomAvatarDriver>(), "DestroyAvatarMesh", avatarObject, 0);
                     LocalFileCache.DeleteAvatar(aid);
                 }
             });
@@ -676,9 +676,9 @@ namespace HotFix_Project
 
             MessageDispatcher.AddListener("ChangeAvatarWsSendFrame", delegate (IMessage msg)
             {
-                float a = (float)msg.Data;
+                float frames = (float)msg.Data;
                 mStaticThings.I.movingmarklist[1] = true;
-                GameManager.Instance.ovrAvatarWSSender.SetTempFrameSend(a);
+                GameManager.Instance.ovrAvatarWSSender.SetTempFrameSend(frames);
             });
             MessageDispatcher.AddListener("SetBackAvatarWsSendFrame", delegate (IMessage msg)
             {
