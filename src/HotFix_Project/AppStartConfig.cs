@@ -121,8 +121,7 @@ namespace HotFix_Project
 
         IEnumerator IE_GotoLoadingScene()
         {
-            AsyncOperation a = SceneManager.LoadSceneAsync("Loading");
-            yield return a;
+            yield return SceneManager.LoadSceneAsync("Loading");
         }
 
 
