@@ -450,7 +450,7 @@ namespace HotFix_Project
             {
             });
 
-            //更换房間進入별
+            //更换房間進入
             MessageDispatcher.AddListener("MenuConnectWSRoom", delegate (IMessage msg)
             {
                 DllMain.LoadsceneLocked = false;
