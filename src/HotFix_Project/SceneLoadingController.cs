@@ -19,7 +19,7 @@ namespace HotFix_Project
     {
 
         GameObject PCUIObject;
-        string isloadingscene = "";
+        string loadingSceneId = "";
         string nowloadingurl = "";
         private Coroutine cacheDownloadCt;
         private WebRequest uwr;
@@ -182,7 +182,7 @@ namespace HotFix_Project
                     GameManager.Instance.userLoginController.Login(false);
                     isloaded = true;
                 }
-                isloadingscene = "";
+                loadingSceneId = "";
             });
 
             MessageDispatcher.AddListener(VrDispMessageType.SetUncontrollableOnline.ToString(), delegate (IMessage msg)
@@ -255,7 +255,7 @@ namespace HotFix_Project
                 {
                     return;
                 }
-                if (isloadingscene == nsceneid)
+                if (loadingSceneId == nsceneid)
                 {
                     return;
                 }
@@ -271,25 +271,25 @@ namespace HotFix_Project
                 };
                 if (GameDataManager.socketIOData.isonline && mStaticThings.AllStaticAvatarsDic.Count == 1)
                 {
-                    WsSceneInfo old = new WsSceneInfo();
+                    WsSceneInfo sceneInfo = new WsSceneInfo();
 
-                    old.id = mStaticThings.I.mAvatarID;
-                    old.scene = nsceneid;
+                    sceneInfo.id = mStaticThings.I.mAvatarID;
+                    sceneInfo.scene = nsceneid;
 
 
-                    old.name = nsceneln;
-                    old.version = nsceneversion;
-                    old.isremote = true;
-                    old.isupdate = false;
-                    old.iskod = false;
-                    old.ckind = ckind;
-                    old.cryptAPI = scrypt;
-                    MessageDispatcher.SendMessage(this, WsMessageType.SceneChange.ToString(), old, 0);
+                    sceneInfo.name = nsceneln;
+                    sceneInfo.version = nsceneversion;
+                    sceneInfo.isremote = true;
+                    sceneInfo.isupdate = false;
+                    sceneInfo.iskod = false;
+                    sceneInfo.ckind = ckind;
+                    sceneInfo.cryptAPI = scrypt;
+                    MessageDispatcher.SendMessage(this, WsMessageType.SceneChange.ToString(), sceneInfo, 0);
                 }
-                if (isloadingscene != "")
+                if (loadingSceneId != "")
                 {
 
-                    if (scene.id != isloadingscene)
+                    if (scene.id != loadingSceneId)
                     {
                         StopDownloadScene();
                         cacheDownloadCt = BaseMono.StartCoroutine(IE_GotoLoadingServerScene(scene, nsceneurl, nsceneversion, scrypt, ckind, inserver, nsceneln));
@@ -308,7 +308,7 @@ namespace HotFix_Project
         }
         void StopDownloadScene()
         {
-            if (isloadingscene != "")
+            if (loadingSceneId != "")
             {
                 if (cacheDownloadCt != null)
                 {
@@ -328,7 +328,7 @@ namespace HotFix_Project
                 }
                 finally
                 {
-                    isloadingscene = "";
+                    loadingSceneId = "";
                 }
             }
         }
@@ -343,7 +343,7 @@ namespace HotFix_Project
 
             if (!update)
             {
-                isloadingscene = rscene.id;
+                loadingSceneId = rscene.id;
                 if (rscene.icon != null)
                 {
                     mStaticThings.I.nowSceneLoadIcon = rscene.icon;
@@ -396,7 +396,7 @@ namespace HotFix_Project
                 MessageDispatcher.SendMessage(this, VrDispMessageType.UnLoadLoadingProgressValue.ToString() + rscene.id, rscene, 0);
                 rscene.localpath = ares.localpath;
                 nowloadingurl = "";
-                isloadingscene = "";
+                loadingSceneId = "";
                 if (ares.Error == null)
                 {
                     if (!update)
@@ -471,9 +471,9 @@ namespace HotFix_Project
                     if (data.status == 0)
                     {
                         string remoteurl = data.data.scene.url;
-                        string everest = remoteurl.Substring(remoteurl.LastIndexOf('/') + 1);
+                        string fileName = remoteurl.Substring(remoteurl.LastIndexOf('/') + 1);
                         string userpath = remoteurl.Substring(0, remoteurl.LastIndexOf('/') + 1);
-                        string scenename = mStaticThings.I.now_ScenePrefix + everest.Substring(1, everest.Length - 1);
+                        string scenename = mStaticThings.I.now_ScenePrefix + fileName.Substring(1, fileName.Length - 1);
                         string scenePath = userpath + scenename;
                         string md5sign = data.data.scene.md5;
                         string scneicon = data.data.scene.iconwait;
