@@ -115,7 +115,7 @@ namespace HotFix_Project
                 avatarAni = transroot.gameObject.GetComponent<Animator>();
                 if (avatarAni == null)
                 {
-                    avatarAni = transroot.gameObject.AddComponent<Animator>() as Animator;
+                    avatarAni = transroot.gameObject.AddComponent<Animator>();
                 } 
                 if (avatarAni != null)
                 {

@@ -21,7 +21,7 @@ namespace HotFix_Project
         {
             base.Start();
 
-            GameManager.Instance.StartCoroutine(GetAvatarManagerConfig(new Action<string>(DealConfig)));
+            GameManager.Instance.StartCoroutine(GetAvatarManagerConfig(DealConfig));
         }
 
         private void DealConfig(string value)
