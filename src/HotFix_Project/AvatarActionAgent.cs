@@ -307,17 +307,17 @@ namespace HotFix_Project
             GameObject chair = msg.Data as GameObject;
             if (chair != null)
             {
-                var item = chair.GetComponent<AvatarChairMark>();
+                var chairMark = chair.GetComponent<AvatarChairMark>();
                 CharacterController cter = mStaticThings.I.MainVRROOT.GetComponent<CharacterController>();
                 if (cter != null)
                 {
                     cter.enabled = false;
                 }
 
-                Vector3 pos = item.ForwardTransform.transform.position;
+                Vector3 pos = chairMark.ForwardTransform.transform.position;
                 mStaticThings.I.MainVRROOT.position = pos;
 
-                var look = Quaternion.LookRotation(item.ForwardTransform.transform.forward);
+                var look = Quaternion.LookRotation(chairMark.ForwardTransform.transform.forward);
                 mStaticThings.I.MainVRROOT.rotation = look;
 
                 this.StopNextStepAction();
