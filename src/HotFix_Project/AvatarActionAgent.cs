@@ -91,9 +91,9 @@ namespace HotFix_Project
 
             if(this.actorMoveControl!=null)
             {
-                if(this.actorMoveControlActive && !this.actorMoveControl.gameObject.activeInHierarchy && CommonVREventController.I.lpose != 16)
+                if(this.actorMoveControlActive && !this.actorMoveControl.gameObject.activeInHierarchy && CommonVREventController.I.lpose != (int)AvatarActionController.AvatarActionState.Sitting)
                 {
-                    CommonVREventController.I.lpose = 1;
+                    CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.Stand;
                     SycnAvatarStateImmediately();
                 }
                 if (!this.actorMoveControl.gameObject.activeInHierarchy && ThirdPersionController.Instance.jumpbutton.axis.isJump)
@@ -124,7 +124,7 @@ namespace HotFix_Project
         void ResetLposeState()
         {
             jumptimer = 0;
-            CommonVREventController.I.lpose = 1;
+            CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.Stand;
 
             CharacterController cter = mStaticThings.I.MainVRROOT.GetComponent<CharacterController>();
             if (cter!=null)
@@ -159,7 +159,7 @@ namespace HotFix_Project
 
             ETCAxis.DirectAction cur = (ETCAxis.DirectAction)directAction;
 
-            if (CommonVREventController.I.lpose == 16)
+            if (CommonVREventController.I.lpose == (int)AvatarActionController.AvatarActionState.Sitting)
             {
                 if (cur != ETCAxis.DirectAction.Rotate && cur != ETCAxis.DirectAction.RotateLocal)
                 {
@@ -173,12 +173,12 @@ namespace HotFix_Project
                 }
 
             }
-            else if (CommonVREventController.I.lpose == 32)
+            else if (CommonVREventController.I.lpose == (int)AvatarActionController.AvatarActionState.StandUp)
             {
                 // 正在从坐下状态切换站立状态过程中，这里就直接不做处理
                 ret = -1;
             }
-            else if (CommonVREventController.I.lpose == 8)
+            else if (CommonVREventController.I.lpose == (int)AvatarActionController.AvatarActionState.Jump)
             {
                 if (cur == ETCAxis.DirectAction.Jump)
                 {
@@ -202,7 +202,7 @@ namespace HotFix_Project
             if (axis == ETCAxis.DirectAction.Jump)
             {
                 this.StopNextStepAction();
-                CommonVREventController.I.lpose = 8;
+                CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.Jump;
                 this.jumptimer = Time.realtimeSinceStartup;
                 this.SycnAvatarStateImmediately();
                 this.DelayDoNextStepAction(AvatarActionController.AvatarActionState.MaleJumpStart);
@@ -212,11 +212,11 @@ namespace HotFix_Project
                 float curTimer = Time.realtimeSinceStartup - this.jumptimer;
                 float timer = this.GetAnimationTimer(AvatarActionController.AvatarActionState.MaleJumpStart.ToString());
                 bool inSecondStep = curTimer >= (timer * 0.8f) && curTimer <= timer;
-                bool toGround = CommonVREventController.I.lpose != 8 | inSecondStep;
+                bool toGround = CommonVREventController.I.lpose != (int)AvatarActionController.AvatarActionState.Jump | inSecondStep;
                 if (toGround)
                 {
                     this.StopNextStepAction();
-                    CommonVREventController.I.lpose = 2;
+                    CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.Move;
                     this.jumptimer = 0;
                     if (inSecondStep)
                     {
@@ -226,19 +226,19 @@ namespace HotFix_Project
                 }
             }
             else if (axis != ETCAxis.DirectAction.Rotate && axis != ETCAxis.DirectAction.RotateLocal
-                && CommonVREventController.I.lpose != 16
-                && CommonVREventController.I.lpose != 32)
+                && CommonVREventController.I.lpose != (int)AvatarActionController.AvatarActionState.Sitting
+                && CommonVREventController.I.lpose != (int)AvatarActionController.AvatarActionState.StandUp)
             {
                 float curTimer = Time.realtimeSinceStartup - this.jumptimer;
                 float timer = this.GetAnimationTimer(AvatarActionController.AvatarActionState.MaleJumpStart.ToString());
                 if (curTimer < timer)
                 {
-                    CommonVREventController.I.lpose = 8;
+                    CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.Jump;
                 }
                 else
                 {
                     this.StopNextStepAction();
-                    CommonVREventController.I.lpose = 1;
+                    CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.Stand;
                     this.jumptimer = 0;
                 }
             }
@@ -254,12 +254,12 @@ namespace HotFix_Project
             {
                 case AvatarActionController.AvatarActionState.MaleJumpStart:
                     {
-                        this.delayNextStepCoroutine = GameManager.Instance.StartCoroutine(this.DelayDoAction(timer, 1));
+                        this.delayNextStepCoroutine = GameManager.Instance.StartCoroutine(this.DelayDoAction(timer, (int)AvatarActionController.AvatarActionState.Stand));
                     }
                     break;
                 case AvatarActionController.AvatarActionState.StandUp:
                     {
-                        this.delayNextStepCoroutine = GameManager.Instance.StartCoroutine(this.DelayDoAction(timer, 1));
+                        this.delayNextStepCoroutine = GameManager.Instance.StartCoroutine(this.DelayDoAction(timer, (int)AvatarActionController.AvatarActionState.Stand));
                     }
                     break;
                 default:
@@ -321,7 +321,7 @@ namespace HotFix_Project
                 mStaticThings.I.MainVRROOT.rotation = look;
 
                 this.StopNextStepAction();
-                CommonVREventController.I.lpose = 16;
+                CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.Sitting;
                 GameManager.Instance.avatarManager.SetSelfAvatarSitRotation(look);
 
                 Transform mtr = ThirdPersionController.Instance.GetAvatarBody(false);
@@ -339,9 +339,9 @@ namespace HotFix_Project
 
         void OnStandUpFromChair(IMessage msg)
         {
-            if (CommonVREventController.I.lpose == 16)
+            if (CommonVREventController.I.lpose == (int)AvatarActionController.AvatarActionState.Sitting)
             {
-                CommonVREventController.I.lpose = 32;
+                CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.StandUp;
                 this.SycnAvatarStateImmediately();
                 this.DelayDoNextStepAction(AvatarActionController.AvatarActionState.StandUp);
 
@@ -393,11 +393,11 @@ namespace HotFix_Project
         }
         void OnSelfPlayceChange()
         {
-            if (CommonVREventController.I.lpose == 16)
+            if (CommonVREventController.I.lpose == (int)AvatarActionController.AvatarActionState.Sitting)
             {
                 MessageDispatcher.SendMessage(SelfStandUpFromChair, 0);
                 this.StopNextStepAction();
-                this.delayNextStepCoroutine = GameManager.Instance.StartCoroutine(this.DelayDoAction(0.1f, 1));
+                this.delayNextStepCoroutine = GameManager.Instance.StartCoroutine(this.DelayDoAction(0.1f, (int)AvatarActionController.AvatarActionState.Stand));
             }
         }
     }

@@ -231,18 +231,18 @@ namespace HotFix_Project
             Transform mtransform = avatar.GetTransform();
             if (avatar.CheckAvatarActionUseAnimation())
             {
-                if (CurWsAvatarFrame.lp == 2 || CurWsAvatarFrame.lp == 4)
+                if (CurWsAvatarFrame.lp == (int)AvatarActionController.AvatarActionState.Move || CurWsAvatarFrame.lp == (int)AvatarActionController.AvatarActionState.Rotate)
                 {
                     positioninst.SetInterpolatRotate(mtransform, CurWsAvatarFrame.wr, 0.1f, TransformInterpolat.InterpolatType.Rotation);
                 }
-                else if (CurWsAvatarFrame.lp <= 1)
+                else if (CurWsAvatarFrame.lp <= (int)AvatarActionController.AvatarActionState.Stand)
                 {
                     positioninst.SetInterpolatRotate(mtransform, CurWsAvatarFrame.wr, 0.1f, TransformInterpolat.InterpolatType.Rotation);
                 }
-                if (CurWsAvatarFrame.lp == 16)
+                if (CurWsAvatarFrame.lp == (int)AvatarActionController.AvatarActionState.Sitting)
                 {
                     WsAvatarFrameJian lastdata = avatar.GetLastAvatarFrameData();
-                    if (lastdata == null || lastdata.lp != 16)
+                    if (lastdata == null || lastdata.lp != (int)AvatarActionController.AvatarActionState.Sitting)
                     {
                         positioninst.RemoveItem(mtransform, TransformInterpolat.InterpolatType.Rotation);
                     }

@@ -268,7 +268,7 @@ namespace HotFix_Project
             {
                 CurPlayState = CalWalkAnimation(CurWsAvatarFrame);
             }
-            else if (CurWsAvatarFrame.lp == 1)
+            else if (CurWsAvatarFrame.lp == (int)AvatarActionController.AvatarActionState.Stand)
             {
                 int RotateAni = CalRotateAnimationState(CurWsAvatarFrame);
                 if (RotateAni != 0)

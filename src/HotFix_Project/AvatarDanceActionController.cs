@@ -54,7 +54,7 @@ namespace HotFix_Project
             }
             else
             {
-                CommonVREventController.I.lpose = 1;
+                CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.Stand;
             }
 
             OneParamMsg.AutoAllocate((int)MBMsgCmd.SyncAllData_Jian, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
