@@ -92,37 +92,36 @@ namespace HotFix_Project
 
         void CleanVRTipController()
         {
-            GameObject vf = new GameObject("ctl");
-            vf.transform.parent = VRTipController.I.transform;
-            vf.SetActive(false);
-            vf.transform.position = new Vector3(0, -1000, 0);
+            GameObject placeholder = new GameObject("ctl");
+            placeholder.transform.parent = VRTipController.I.transform;
+            placeholder.SetActive(false);
+            placeholder.transform.position = new Vector3(0, -1000, 0);
             for (int i = 0; i < VRTipController.I.leftHandModel.Length; i++)
             {
                 if (VRTipController.I.leftHandModel[i] == null)
                 {
-                    VRTipController.I.leftHandModel[i] = vf;
+                    VRTipController.I.leftHandModel[i] = placeholder;
                 }
             }
             for (int i = 0; i < VRTipController.I.rightHandModel.Length; i++)
             {
                 if (VRTipController.I.rightHandModel[i] == null)
                 {
-                    VRTipController.I.rightHandModel[i] = vf;
+                    VRTipController.I.rightHandModel[i] = placeholder;
                 }
             }
 
             if (CommonVRActorController.I.actors[1].actor.MainVRROOT == null)
             {
-                CommonVRActorController.I.actors[1].actor.MainVRROOT = vf.transform;
-                GameManager.Instance.playceporterController.cc = vf.AddComponent<CharacterController>();
+                CommonVRActorController.I.actors[1].actor.MainVRROOT = placeholder.transform;
+                GameManager.Instance.playceporterController.cc = placeholder.AddComponent<CharacterController>();
 
             }
         }
 
         IEnumerator IE_GotoLoadingScene()
         {
-            AsyncOperation a = SceneManager.LoadSceneAsync("Loading");
-            yield return a;
+            yield return SceneManager.LoadSceneAsync("Loading");
         }
 
 
@@ -292,11 +291,11 @@ namespace HotFix_Project
             //avatar加载失败
             MessageDispatcher.AddListener("AvatarLoadFaild", delegate (IMessage msg)
             {
-                GameObject asg = msg.Data as GameObject;
-                if (asg != null && asg.GetComponent<CustomAvatarDriver>())
+                GameObject avatarObject = msg.Data as GameObject;
+                if (avatarObject != null && avatarObject.GetComponent<CustomAvatarDriver>())
                 {
-                    string aid = asg.GetComponent<CustomAvatarDriver>().GetAvatarAid();
-                    MessageDispatcher.SendMessage(asg.GetComponent<CustomAvatarDriver>(), "DestroyAvatarMesh", asg, 0);
+                    string aid = avatarObject.GetComponent<CustomAvatarDriver>().GetAvatarAid();
+                    MessageDispatcher.SendMessage(avatarObject.GetComponent<CustomAvatarDriver>(), "DestroyAvatarMesh", avatarObject, 0);
                     LocalFileCache.DeleteAvatar(aid);
                 }
             });
@@ -451,7 +450,7 @@ namespace HotFix_Project
             {
             });
 
-            //更换房間進入별
+            //更换房間進入
             MessageDispatcher.AddListener("MenuConnectWSRoom", delegate (IMessage msg)
             {
                 DllMain.LoadsceneLocked = false;
@@ -494,7 +493,7 @@ namespace HotFix_Project
                 CommonVREventController.I.nowpose = 2002;
                 MessageDispatcher.SendMessage("", VrDispMessageType.VrDestoryLightScreen.ToString(), "cadmin", 0);
 
-                FrameWork.OneParamMsg.AutoAllocate(809, true);
+                FrameWork.OneParamMsg.AutoAllocate((int)MsgEnum_Root.StartServerProcDone, true);
 
                 if (mStaticThings.I.nowRoomServerUrl.Contains("127.0.0.1"))
                 {
@@ -676,9 +675,9 @@ namespace HotFix_Project
 
             MessageDispatcher.AddListener("ChangeAvatarWsSendFrame", delegate (IMessage msg)
             {
-                float a = (float)msg.Data;
+                float frames = (float)msg.Data;
                 mStaticThings.I.movingmarklist[1] = true;
-                GameManager.Instance.ovrAvatarWSSender.SetTempFrameSend(a);
+                GameManager.Instance.ovrAvatarWSSender.SetTempFrameSend(frames);
             });
             MessageDispatcher.AddListener("SetBackAvatarWsSendFrame", delegate (IMessage msg)
             {
@@ -688,7 +687,7 @@ namespace HotFix_Project
 
             MessageDispatcher.AddListener(HotFixMessageKey.SyncSelfFrameDataToServer.ToString(), delegate (IMessage msg)
             {
-                FrameWork.OneParamMsg.AutoAllocate(807, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
+                FrameWork.OneParamMsg.AutoAllocate((int)MBMsgCmd.SyncAllData_Jian, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
             });
         }
 
@@ -741,7 +740,7 @@ namespace HotFix_Project
                 if (ReConnecttrigger)
                 {
                     ReConnecttrigger = false;
-                    FrameWork.OneParamMsg.AutoAllocate(809, true);
+                    FrameWork.OneParamMsg.AutoAllocate((int)MsgEnum_Root.StartServerProcDone, true);
                 }
             }
 

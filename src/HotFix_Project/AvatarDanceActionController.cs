@@ -1,5 +1,6 @@
 using UnityEngine;
 using com.ootii.Messages;
+using FrameWork;
 
 namespace HotFix_Project
 {
@@ -53,10 +54,10 @@ namespace HotFix_Project
             }
             else
             {
-                CommonVREventController.I.lpose = 1;
+                CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.Stand;
             }
 
-            FrameWork.OneParamMsg.AutoAllocate(807, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
+            OneParamMsg.AutoAllocate((int)MBMsgCmd.SyncAllData_Jian, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
             GameManager.Instance.avatarManager.RecieveWsAvatar(GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
         }
 
